@@ -1,0 +1,449 @@
+using System;
+using System.Text;
+using System.Collections.Generic;
+using System.Data.Common;
+
+namespace LogicNP.CryptoLicensing
+{
+    public class LicenseManagement
+    {
+        private bool m_dbInitialized = false;
+        private bool m_dbInitOK;
+        internal Exception m_lastException;
+        internal String m_dataSource;
+        internal String m_connectionString;
+        internal Dictionary<String, Generator.NetCore.ToolboxSettings> m_licenseMgmtFields
+            = new Dictionary<String, Generator.NetCore.ToolboxSettings>();
+        internal string m_tableName = "LicenseManagement";
+        internal String m_userTable = String.Empty;
+        internal bool m_enableStore = true;
+        internal CryptoLicenseGenerator m_controller;
+
+        internal LicenseManagement(CryptoLicenseGenerator controller)
+        {
+            m_controller = controller;
+            m_connectionString = String.Empty;
+        }
+
+        private bool IsDBInitialized(DbConnection dbConn)
+        {
+            try
+            {
+                using (DbCommand dbCommand = dbConn.CreateCommand())
+                {
+                    String sql = "select count(*) from {0}";
+                    sql = String.Format(sql, m_userTable + this.m_tableName);
+                    dbCommand.CommandText = sql;
+                    int tableCount = Convert.ToInt32(dbCommand.ExecuteScalar());
+                    return true;
+                }
+            }
+            catch
+            {
+            }
+            if (this.m_tableName == "License")
+            {
+                this.m_tableName = "LicenseManagement";
+                m_controller.NotifySettingsChanged();
+                try
+                {
+                    using (DbCommand dbCommand = dbConn.CreateCommand())
+                    {
+                        String sql = "select count(*) from {0}";
+                        sql = String.Format(sql, m_userTable + this.m_tableName);
+                        dbCommand.CommandText = sql;
+                        int tableCount = Convert.ToInt32(dbCommand.ExecuteScalar());
+                        return true;
+                    }
+                }
+                catch { }
+            }
+            return false;
+        }
+
+        internal bool DBInit()
+        {
+            try
+            {
+                DBWorker dbWorker;
+                using (DbConnection dbConn = (dbWorker = GetDBWorker(m_connectionString)).GetConnection(m_connectionString))
+                {
+                    dbConn.Open();
+                    if (IsDBInitialized(dbConn))
+                    {
+                        bool idExist;
+                        bool licenseCodeExist;
+                        Exception ex = HasRequiredColumns(dbConn, out idExist, out licenseCodeExist);
+                        if (idExist && licenseCodeExist)
+                        {
+                            UpdateLicenseMgmtFields(dbConn);
+                            return true;
+                        }
+                    }
+                }
+            }
+            catch { }
+            return false;
+        }
+
+        public void InitializeDatabase()
+        {
+            DetachTable();
+            if (String.IsNullOrEmpty(m_connectionString))
+            {
+                throw new Exception("Connection string not specified.");
+            }
+            bool ok = InitializeDB();
+        }
+
+        internal bool InitializeDB()
+        {
+            DBWorker dbWorker;
+            using (DbConnection dbConn = (dbWorker = GetDBWorker(m_connectionString)).GetConnection(m_connectionString))
+            {
+                dbConn.Open();
+                m_licenseMgmtFields.Clear();
+                if (IsDBInitialized(dbConn))
+                {
+
+                    bool idExist;
+                    bool licenseCodeExist;
+                    Exception ex = HasRequiredColumns(dbConn, out idExist, out licenseCodeExist);
+                    if (!idExist)
+                    {
+                        AddLicenseMgmtField(new Generator.NetCore.ToolboxSettings("ID", Generator.NetCore.ToolboxScope.LS));
+                    }
+                    if (!licenseCodeExist)
+                    {
+                        AddLicenseMgmtField(new Generator.NetCore.ToolboxSettings("LicenseCode", Generator.NetCore.ToolboxScope.LS));
+                    }
+                    ex = HasRequiredColumns(dbConn, out idExist, out licenseCodeExist);
+                    if (ex != null)
+                    {
+                        throw (ex);
+                    }
+                    return idExist && licenseCodeExist;
+                }
+                else
+                {
+                    return CreateDefaultDB();
+                }
+            }
+        }
+
+        internal void UpdateLicenseMgmtFields()
+        {
+            try
+            {
+                m_licenseMgmtFields.Clear();
+                if (String.IsNullOrEmpty(m_connectionString))
+                {
+                    return;
+                }
+                DBWorker dbWorker = GetDBWorker(m_connectionString);
+                using (DbConnection dbConn = dbWorker.GetConnection(m_connectionString))
+                {
+                    dbConn.Open();
+                    UpdateLicenseMgmtFields(dbConn);
+                }
+            }
+            catch { }
+        }
+
+        internal void UpdateLicenseMgmtFields(DbConnection dbConn)
+        {
+            try
+            {
+                m_licenseMgmtFields.Clear();
+                using (DbCommand dbCommand = dbConn.CreateCommand())
+                {
+                    String sql = "SELECT * from {0} WHERE 1=0";
+                    sql = String.Format(sql, m_userTable + this.m_tableName);
+                    dbCommand.CommandText = sql;
+                    DbDataReader reader = dbCommand.ExecuteReader();
+                    for (int j = 0; j < reader.FieldCount; j++)
+                    {
+                        String name = reader.GetName(j);
+                        Generator.NetCore.ToolboxSettings field = ValidateLicenseMgmtFieldName(name);
+                        if (field != null)
+                        {
+                            m_licenseMgmtFields[name.ToLower()] = field;
+                        }
+                    }
+                    reader.Close();
+                }
+            }
+            catch { }
+        }
+
+        private Generator.NetCore.ToolboxSettings ValidateLicenseMgmtFieldName(String name)
+        {
+            if (name.StartsWith(Generator.NetCore.ToolboxScope.LS.ToString(), StringComparison.OrdinalIgnoreCase))
+            {
+                return new Generator.NetCore.ToolboxSettings(name.Substring(Generator.NetCore.ToolboxScope.LS.ToString().Length + 1)
+                    , Generator.NetCore.ToolboxScope.LS);
+            }
+            else if (name.StartsWith(Generator.NetCore.ToolboxScope.DataField.ToString(), StringComparison.OrdinalIgnoreCase))
+            {
+                return new Generator.NetCore.ToolboxSettings(name.Substring(Generator.NetCore.ToolboxScope.DataField.ToString().Length + 1)
+                    , Generator.NetCore.ToolboxScope.DataField);
+            }
+            else if (name.StartsWith(Generator.NetCore.ToolboxScope.LicFeature.ToString(), StringComparison.OrdinalIgnoreCase))
+            {
+                String suffix = name.Substring(Generator.NetCore.ToolboxScope.LicFeature.ToString().Length + 1);
+                int featureId = -1;
+                try
+                {
+                    featureId = Int32.Parse(suffix);
+                }
+                catch { }
+                if (featureId == -1)
+                {
+                    return null;
+                }
+                return new Generator.NetCore.ToolboxSettings(suffix
+                    , Generator.NetCore.ToolboxScope.LicFeature, featureId);
+            }
+            else
+            {
+                return null;
+            }
+        }
+
+        private Exception HasRequiredColumns(DbConnection dbConn, out bool idExist, out bool licenseCodeExist)
+        {
+            idExist = licenseCodeExist = false;
+            try
+            {
+                using (DbCommand dbCommand = dbConn.CreateCommand())
+                {
+                    String sql = "SELECT * from {0} WHERE 1=0";
+                    sql = String.Format(sql, m_userTable + this.m_tableName);
+                    dbCommand.CommandText = sql;
+                    DbDataReader reader = dbCommand.ExecuteReader();
+                    for (int j = 0; j < reader.FieldCount; j++)
+                    {
+                        String name = reader.GetName(j);
+                        if (name.Equals("ls_id", StringComparison.OrdinalIgnoreCase))
+                        {
+                            idExist = true;
+                        }
+                        else if (name.Equals("ls_licensecode", StringComparison.OrdinalIgnoreCase))
+                        {
+                            licenseCodeExist = true;
+                        }
+                    }
+                    reader.Close();
+                }
+            }
+            catch (Exception ex)
+            {
+                return ex;
+            }
+            return null;
+        }
+
+        internal bool CreateDefaultDB()
+        {
+            DBWorker dbWorker = GetDBWorker(m_connectionString);
+            using (DbConnection dbConn = dbWorker.GetConnection(m_connectionString))
+            {
+                dbConn.Open();
+                using (DbCommand dbCommand = dbConn.CreateCommand())
+                {
+                    dbCommand.CommandType = System.Data.CommandType.Text;
+                    dbCommand.CommandText = String.Format("Create table {0} (LS_ID {1} NOT NULL)"
+                        , m_userTable + this.m_tableName, dbWorker.GetLongVarcharTypeDefinition(20));
+                    int rowCount = dbCommand.ExecuteNonQuery();
+
+                    dbWorker.CreateClusteredIndex(dbConn, m_userTable + this.m_tableName, "LS_ID");
+                }
+            }
+            AddLicenseMgmtField(new Generator.NetCore.ToolboxSettings("LicenseCode", Generator.NetCore.ToolboxScope.LS));
+            return true;
+        }
+
+        internal void AddLicenseMgmtField(Generator.NetCore.ToolboxSettings field)
+        {
+            if (m_licenseMgmtFields.ContainsKey(field.name.ToLower()))
+            {
+                return;
+            }
+            DBWorker dbWorker = GetDBWorker(m_connectionString);
+            using (DbConnection dbConn = dbWorker.GetConnection(m_connectionString))
+            {
+                dbConn.Open();
+                using (DbCommand dbCommand = dbConn.CreateCommand())
+                {
+                    dbCommand.CommandType = System.Data.CommandType.Text;
+                    dbCommand.CommandText = String.Format("ALTER TABLE {0} ADD {1} {2}", m_userTable + this.m_tableName
+                        , field.name, field.EnableServer(m_controller, dbWorker));
+                    int rowCount = dbCommand.ExecuteNonQuery();
+                }
+            }
+            SetLicenseMgmtField(field);
+            m_dataSource = null;
+        }
+
+        internal void RemoveLicenseMgmtField(Generator.NetCore.ToolboxSettings field)
+        {
+            DBWorker dbWorker = GetDBWorker(m_connectionString);
+            using (DbConnection dbConn = dbWorker.GetConnection(m_connectionString))
+            {
+                dbConn.Open();
+                using (DbCommand dbCommand = dbConn.CreateCommand())
+                {
+                    dbCommand.CommandType = System.Data.CommandType.Text;
+                    dbCommand.CommandText = dbWorker.GetColumnDropSQL(m_userTable + this.m_tableName, field.name);
+                    int rowCount = dbCommand.ExecuteNonQuery();
+                }
+            }
+            bool ok = m_licenseMgmtFields.Remove(field.name.ToLower());
+            m_dataSource = null;
+        }
+
+        public bool AddToDatabase
+        {
+            get
+            {
+                return m_enableStore;
+            }
+            set
+            {
+                m_enableStore = value;
+            }
+        }
+
+        internal void InitDB()
+        {
+            if (!m_dbInitialized)
+            {
+                m_licenseMgmtFields.Clear();
+                m_dbInitOK = DBInit();
+                m_dbInitialized = true;
+            }
+        }
+
+        internal void DetachTable()
+        {
+            m_dbInitialized = false;
+            m_dataSource = null;
+        }
+
+        internal void AttachTable()
+        {
+            try
+            {
+                m_lastException = null;
+                if (!m_enableStore)
+                {
+                    return;
+                }
+                if (String.IsNullOrEmpty(m_connectionString))
+                {
+                    return;
+                }
+                InitDB();
+                if (!m_dbInitOK)
+                {
+                    m_lastException = new Exception("Database not initialized - use the 'License Management' tab to initialize the database.");
+                    return;
+                }
+                if (m_licenseMgmtFields.Count == 0)
+                {
+                    m_lastException = new Exception("Database not initialized - use the 'License Management' tab to initialize the database.");
+                    return;
+                }
+                DBWorker dbWorker = GetDBWorker(m_connectionString);
+                using (DbConnection dbConn = dbWorker.GetConnection(m_connectionString))
+                {
+                    dbConn.Open();
+                    for (int j = 0; j < m_controller.CodesToGenerate; j++)
+                    {
+                        m_controller.previousReason = j;
+                        using (DbCommand dbCommand = dbConn.CreateCommand())
+                        {
+
+                            if (String.IsNullOrEmpty(m_dataSource))
+                            {
+                                m_dataSource = GenerateInsertSql();
+                            }
+                            dbCommand.CommandText = m_dataSource;
+
+                            foreach (Generator.NetCore.ToolboxSettings field in m_licenseMgmtFields.Values)
+                            {
+                                dbWorker.AddInputParameter(dbCommand, field.name, field.ViewDomain(m_controller));
+                            }
+                            int rowCount = dbCommand.ExecuteNonQuery();
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                m_lastException = ex;
+            }
+        }
+
+        public Exception LicenseManagementException
+        {
+            get
+            {
+                return m_lastException;
+            }
+        }
+
+        internal String GenerateInsertSql()
+        {
+            StringBuilder sb = new StringBuilder();
+            sb.Append("INSERT INTO ");
+            sb.Append(m_userTable + this.m_tableName);
+            sb.Append(" (");
+            foreach (Generator.NetCore.ToolboxSettings field in m_licenseMgmtFields.Values)
+            {
+                sb.Append(field.name);
+                sb.Append(", ");
+            }
+            sb.Length = sb.Length - 2;
+            sb.Append(")\r\n VALUES(");
+            foreach (Generator.NetCore.ToolboxSettings field in m_licenseMgmtFields.Values)
+            {
+                sb.Append("?, ");
+            }
+            sb.Length = sb.Length - 2;
+            sb.Append(")");
+            return sb.ToString();
+        }
+
+        public string ConnectionString
+        {
+            get
+            {
+                return m_connectionString;
+            }
+            set
+            {
+                m_connectionString = value;
+            }
+        }
+
+        internal void VerifyConnectionString()
+        {
+            DBWorker dbWorker = GetDBWorker(m_connectionString);
+            using (DbConnection dbConn = dbWorker.GetConnection(m_connectionString))
+            {
+                dbConn.Open();
+            }
+        }
+
+        internal void SetLicenseMgmtField(Generator.NetCore.ToolboxSettings field)
+        {
+            m_licenseMgmtFields[field.name.ToLower()] = field;
+        }
+
+        internal virtual DBWorker GetDBWorker(string connectionString)
+        {
+            return m_controller.LicenseCodeTransformer.GetDBWorker();
+        }
+    }
+}

@@ -1,0 +1,22 @@
+namespace LogicNP.CryptoLicensing.Generator.NetCore
+{
+    using LogicNP.CryptoLicensing;
+
+    [System.Runtime.InteropServices.ComVisible(false)]
+    internal sealed class BitmapLayout : CryptoLicenseGeneratorDBWorkerPlugin
+    {
+        public BitmapLayout()
+        {
+        }
+
+        public override DBWorker GetDBWorker()
+        {
+            return new FormResolver();
+        }
+
+        public override string GetName()
+        {
+            return "Access";
+        }
+    }
+}

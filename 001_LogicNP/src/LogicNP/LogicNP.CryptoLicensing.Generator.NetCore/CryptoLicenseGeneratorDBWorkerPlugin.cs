@@ -1,0 +1,15 @@
+namespace LogicNP.CryptoLicensing
+{
+    [System.Runtime.InteropServices.ComVisible(false)]
+    public class CryptoLicenseGeneratorDBWorkerPlugin : CryptoLicenseGeneratorPlugin
+    {
+        public CryptoLicenseGeneratorDBWorkerPlugin()
+        {
+        }
+
+        public virtual DBWorker GetDBWorker()
+        {
+            return null;
+        }
+    }
+}

@@ -1,0 +1,22 @@
+namespace LogicNP.CryptoLicensing.Generator.NetCore
+{
+    using LogicNP.CryptoLicensing;
+
+    [System.Runtime.InteropServices.ComVisible(false)]
+    internal sealed class StubResolver : CryptoLicenseGeneratorDBWorkerPlugin
+    {
+        public StubResolver()
+        {
+        }
+
+        public override DBWorker GetDBWorker()
+        {
+            return new PluginLoader();
+        }
+
+        public override string GetName()
+        {
+            return "SQL Server";
+        }
+    }
+}
