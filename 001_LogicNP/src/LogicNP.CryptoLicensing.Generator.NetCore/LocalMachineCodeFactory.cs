@@ -9,7 +9,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
         {
         }
 
-        public override System.Windows.Forms.Control GetPreferencesControl()
+        public override System.Windows.Forms.Control ExtractContext()
         {
             if (m_hashControl == null)
             {
@@ -19,7 +19,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
             return m_hashControl;
         }
 
-        public override byte[] GetSetupData()
+        public override byte[] OpenVector()
         {
             return m_cryptoLicense.GetLocalMachineCode();
         }

@@ -11,6 +11,9 @@ using System.Threading;
 using System.Security.Cryptography;
 using System.ComponentModel;
 using LogicNP.CryptoLicensing.Generator.NetCore;
+using EvaluationData = LogicNP.CryptoLicensing.Generator.NetCore.BookmarkDesigner;
+using NamedSemaphore = System.Threading.Semaphore;
+using CryptographicControl = LogicNP.CryptoLicensing.Generator.NetCore.ReferenceSettings;
 
 namespace LogicNP.CryptoLicensing {
 	/// <summary>
@@ -506,7 +509,7 @@ namespace LogicNP.CryptoLicensing {
 		private void StopRunTimeTimer() {
 			try {
 				if (this.runTimer != null) {
-					this.runTimer.StopController();
+					this.runTimer.IncreaseResource();
 					this.runTimer = null;
 				}
 			} catch { }
@@ -539,7 +542,7 @@ namespace LogicNP.CryptoLicensing {
 		private void StopEcTimer() {
 			try {
 				if (this.ecTimer != null) {
-					this.ecTimer.StopController();
+					this.ecTimer.IncreaseResource();
 					this.ecTimer = null;
 				}
 			} catch { }
@@ -589,13 +592,13 @@ namespace LogicNP.CryptoLicensing {
 		internal EvaluationData EvaluationData {
 			get {
 				if (this.evaluationData == null) {
-					this.evaluationData = this.NewEvaluationData();
+					this.evaluationData = this.ResolveOutline();
 				}
 				return this.evaluationData;
 			}
 		}
 
-		internal virtual EvaluationData NewEvaluationData() {
+		internal virtual EvaluationData ResolveOutline() {
 			return new EvaluationData(this);
 		}
 
@@ -660,7 +663,7 @@ namespace LogicNP.CryptoLicensing {
 		/// Gets the data for activation.
 		/// </summary>
 		/// <returns>The data for activation.</returns>
-		private string GetActivationData() {
+		private string ShowAspect() {
 			return this.userData + "#" + this.activationData + "#" + this.additionalData;
 		}
 
@@ -669,7 +672,7 @@ namespace LogicNP.CryptoLicensing {
 
 			try {
 				string[] parameters = new string[] { "licenseCode", "machineCodeString", "settingsFilePath" };
-				string[] values = new string[] { this.EncryptString(this.GetActivationData()), Convert.ToBase64String(this.GetLocalMachineCode()), this.configFilePath };
+				string[] values = new string[] { this.EncryptString(this.ShowAspect()), Convert.ToBase64String(this.GetLocalMachineCode()), this.configFilePath };
 
 				string newLicense = this.QueryWebService("Activate", parameters, values);
 
@@ -718,7 +721,7 @@ namespace LogicNP.CryptoLicensing {
 
 		private bool ValidateActivation() {
 			string[] parameters = new string[] { "licenseCode", "machineCodeString", "settingsFilePath" };
-			string[] values = new string[] { this.EncryptString(this.GetActivationData()), Convert.ToBase64String(this.GetLocalMachineCode()), this.configFilePath };
+			string[] values = new string[] { this.EncryptString(this.ShowAspect()), Convert.ToBase64String(this.GetLocalMachineCode()), this.configFilePath };
 
 			string newLicense = this.QueryWebService("Activate", parameters, values);
 
@@ -788,7 +791,7 @@ namespace LogicNP.CryptoLicensing {
 				}
 
 				string[] parameters = new string[] { "licenseCode", "machineCodeString", "settingsFilePath" };
-				string[] values = new string[] { this.EncryptString(this.GetActivationData()), Convert.ToBase64String(this.GetLocalMachineCode()), this.configFilePath };
+				string[] values = new string[] { this.EncryptString(this.ShowAspect()), Convert.ToBase64String(this.GetLocalMachineCode()), this.configFilePath };
 
 				string s = this.QueryWebService("Deactivate", parameters, values);
 			} catch (Exception e) {

@@ -44,7 +44,7 @@ namespace LogicNP.CryptoLicensing
 		private ReferenceSettings runSession;
 		private EventHandler secondHandler;
 		private ReferenceSettings otherSession;
-		private RegistryFactory instanceCounter;
+		private Semaphore instanceCounter;
 		internal LicenseStatus status;
 		private BookmarkDesigner cachedBookmark;
 		private AssemblyStream cachedStream;
@@ -329,13 +329,13 @@ namespace LogicNP.CryptoLicensing
 
 					if (instanceCounter == null)
 					{
-						instanceCounter = new RegistryFactory(maxInstances, maxInstances, "Global\\" + this.licenseCode);
+						instanceCounter = new Semaphore(maxInstances, maxInstances, "Global\\" + this.licenseCode);
 						createMutex = true;
 					}
 
 					if (instanceCounter.WaitOne(0, true))
 					{
-						int activeUsers = instanceCounter.DisconnectGroup(1) + 1;
+						int activeUsers = instanceCounter.Release(1) + 1;
 						return (short)(MaxInstances - activeUsers);
 					}
 					else

@@ -1,0 +1,14 @@
+namespace LogicNP.CryptoLicensing
+{
+	public interface ICryptoLicenseGeneratorPlugin
+	{
+	}
+
+	public interface ICryptoLicenseGeneratorSettingsPlugin
+	{
+	}
+
+	public interface ICryptoLicenseGeneratorUserDataPlugin
+	{
+	}
+}

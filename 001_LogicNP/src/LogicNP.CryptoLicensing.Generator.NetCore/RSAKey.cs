@@ -1,0 +1,10 @@
+namespace LogicNP.CryptoLicensing
+{
+	public class RSAKey
+	{
+	}
+
+	public class RSAKeyList
+	{
+	}
+}

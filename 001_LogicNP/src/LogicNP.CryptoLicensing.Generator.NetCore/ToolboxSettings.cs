@@ -1,0 +1,6 @@
+namespace LogicNP.CryptoLicensing.Generator.NetCore
+{
+	internal class ToolboxSettings
+	{
+	}
+}
