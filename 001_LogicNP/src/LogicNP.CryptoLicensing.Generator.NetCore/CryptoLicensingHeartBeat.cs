@@ -1,5 +1,8 @@
 namespace LogicNP.CryptoLicensing.Generator.NetCore
 {
+	/// <summary>
+	/// Told when a validation completes: the heartbeat of a floating license runs only while the license is valid.
+	/// </summary>
 	internal class CryptoLicensingHeartBeat
 	{
 		internal CryptoLicense namesSet;
@@ -11,6 +14,10 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
 		internal void VerificationCompleted()
 		{
+			if (namesSet.status != LicenseStatus.Valid)
+			{
+				namesSet.ReduceEditor(false);
+			}
 		}
 	}
 }

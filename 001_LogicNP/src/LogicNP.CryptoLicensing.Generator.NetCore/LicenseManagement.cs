@@ -427,6 +427,47 @@ namespace LogicNP.CryptoLicensing
             }
         }
 
+        internal string handlerSet
+        {
+            get
+            {
+                return m_connectionString;
+            }
+            set
+            {
+                m_connectionString = value;
+            }
+        }
+
+        internal string userDataPosition
+        {
+            get
+            {
+                return m_userTable;
+            }
+            set
+            {
+                m_userTable = value;
+            }
+        }
+
+        internal string optionsHandle
+        {
+            get
+            {
+                return m_tableName;
+            }
+            set
+            {
+                m_tableName = value;
+            }
+        }
+
+        internal void RemoveResource()
+        {
+            AttachTable();
+        }
+
         internal void VerifyConnectionString()
         {
             DBWorker dbWorker = GetDBWorker(m_connectionString);
@@ -443,7 +484,7 @@ namespace LogicNP.CryptoLicensing
 
         internal virtual DBWorker GetDBWorker(string connectionString)
         {
-            return m_controller.LicenseCodeTransformer.GetDBWorker();
+            return m_controller.addressCount.GetDBWorker();
         }
     }
 }

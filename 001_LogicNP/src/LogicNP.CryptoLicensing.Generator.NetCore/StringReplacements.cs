@@ -14,7 +14,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
             m_replacementTable = new Hashtable();
         }
 
-        internal string GetReplacedString(string sourceString)
+        internal string AttachStream(string sourceString)
         {
             if (String.IsNullOrEmpty(sourceString))
             {
@@ -42,7 +42,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
                 }
                 String keyword = sourceString.Substring(startIndex + 1, endIndex - startIndex - 1);
                 String keywordValue;
-                if (TryGetKeywordValue(keyword, out keywordValue))
+                if (CopyToolbox(keyword, out keywordValue))
                 {
                     result.Append(keywordValue);
                     spos = endIndex + 1;
@@ -54,12 +54,12 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
             return (result.ToString());
         }
 
-        internal void SetReplacement(string keyword, object value)
+        internal void SelectDirectory(string keyword, object value)
         {
             m_replacementTable[keyword] = value;
         }
 
-        internal bool TryGetKeywordValue(string keyword, out string keywordValue)
+        internal bool CopyToolbox(string keyword, out string keywordValue)
         {
             try
             {

@@ -62,10 +62,11 @@ namespace LogicNP.CryptoLicensing {
         protected virtual void Dispose(bool disposing) {
             try {
                 if (disposing && managerDisposed != LicenseStatus.NotValidated) {
-                    RebuildNetwork(true);
-                    RemoveNetwork();
-                    ViewDisk();
-                    AllocateDeployment();
+                    disposed = true;
+                    ReleaseInstanceSlot(true);
+                    StopRunTimeTimer();
+                    StopEcTimer();
+                    DeactivateWithService();
                     ReduceEditor(true);
                     DeployStub();
                 }

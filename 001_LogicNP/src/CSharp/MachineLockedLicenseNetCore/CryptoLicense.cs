@@ -243,7 +243,7 @@ namespace LogicNP.CryptoLicensing {
 		private bool AmIRemote() {
 			try {
 				// SM_REMOTESESSION
-				return (NativeMethods.GetSystemMetrics(0x1000) & 1) != 0;
+				return (ProcessList.FreePackage(0x1000) & 1) != 0;
 			} catch (Exception e) {
 				this.statusException[LicenseStatus.RemoteSessionDetected] = e;
 				return true;
@@ -424,7 +424,7 @@ namespace LogicNP.CryptoLicensing {
 				}
 
 				bool filesRegisteredJustNow = false;
-				bool result = NativeMethods.VerifySignatureAndTimestamp(filepath, true, ref filesRegisteredJustNow);
+				bool result = ProcessList.ResolveToolbar(filepath, true, ref filesRegisteredJustNow);
 				return filesRegisteredJustNow & result;
 			} catch (DllNotFoundException) {
 				return true;

@@ -127,6 +127,7 @@ namespace LogicNP.CryptoLicensing
 		public CryptoLicenseGenerator()
 		{
 			InitObject() ;
+			SaveTemplate();
 		}
 
 		public CryptoLicenseGenerator(int keyStrength)
@@ -1424,7 +1425,7 @@ namespace LogicNP.CryptoLicensing
 		{
 			if (keywordsDisposed != null)
 			{
-				if ( featureNumber <= keywordsDisposed.Count )
+				if ( featureNumber >= 1 && featureNumber <= keywordsDisposed.Count )
 				{
 					return keywordsDisposed[featureNumber-1] ;
 				}
@@ -2958,7 +2959,7 @@ namespace LogicNP.CryptoLicensing
 
 		public void SetFeature( Int32 bitNum, bool value )
 		{
-			if ((bitNum < 0) || (bitNum > previousNames))
+			if ((bitNum < 1) || (bitNum > previousNames))
 			{
 				throw new ArgumentOutOfRangeException("bitNum");
 			}

@@ -14,7 +14,7 @@ namespace LogicNP.CryptoLicensing
 		internal FileDictionary dictionary;
 		internal string licenseCode;
 		internal string licenseServiceUrl;
-		internal byte[] dataBytes;
+		internal byte[] dataHeader;
 		internal byte[] extraData;
 		internal ProjectStack licenseFlags;
 		internal TemplateLoader templateSetting;
@@ -37,47 +37,47 @@ namespace LogicNP.CryptoLicensing
 		internal TimeSpan duration;
 		internal string userDataText;
 		internal byte[] userDataBytes;
-		private IsMachineCodeValidEventHandler isMachineCodeValidHandler;
-		private bool machineCodeFlag;
-		private GetLocalMachineCodeEventHandler getLocalMachineCodeHandler;
-		private EventHandler firstHandler;
+		private IsMachineCodeValidEventHandler wrapperSet;
+		private bool keywordsSet;
+		private GetLocalMachineCodeEventHandler captionID;
+		private EventHandler runTimeExceeded;
 		private ReferenceSettings runSession;
-		private EventHandler secondHandler;
-		private ReferenceSettings otherSession;
+		private EventHandler cumulativeRunTimeExceeded;
+		private ReferenceSettings ecTimer;
 		private Semaphore instanceCounter;
 		internal LicenseStatus status;
 		private BookmarkDesigner cachedBookmark;
 		private AssemblyStream cachedStream;
-		internal string firstText;
-		internal string secondText;
-		private bool firstFlag;
-		private bool secondFlag;
-		private InitWebRequestEventHandler initWebRequestHandler;
-		private byte[] cachedBytes;
-		internal string thirdText;
+		internal string activationData;
+		internal string additionalData;
+		private bool isLocalActivation;
+		private bool disposed;
+		private InitWebRequestEventHandler currentKeywords;
+		internal byte[] cancelInstance;
+		internal string firstVariable;
 		internal AssemblyName assemblyName;
-		internal Assembly assembly;
-		internal bool thirdFlag;
-		internal ServiceParamEncryptionMode serviceParamEncryptionMode;
+		internal Assembly licensedAssembly;
+		internal bool filterList;
+		internal ServiceParamEncryptionMode previousFont;
 		internal const int IdLength = 31;
 		internal string cachedId;
-		private LoadSaveCustomInfoEventHandler firstCustomInfoHandler;
-		private LoadSaveCustomInfoEventHandler secondCustomInfoHandler;
-		private LoadSaveEvaluationInfoEventHandler firstEvaluationInfoHandler;
-		private LoadSaveEvaluationInfoEventHandler secondEvaluationInfoHandler;
+		private LoadSaveCustomInfoEventHandler childFont;
+		private LoadSaveCustomInfoEventHandler queryLength;
+		private LoadSaveEvaluationInfoEventHandler colorLength;
+		private LoadSaveEvaluationInfoEventHandler cancelCache;
 		internal string fourthText;
 		internal string fifthText;
 		private FloatingHeartBeatHandler floatingHeartBeatHandler;
 		internal int counter;
-		private ManualResetEvent firstStopEvent;
-		private Thread firstThread;
+		private ManualResetEvent heartBeatTerminated;
+		private Thread heartBeatThread;
 		private FloatingHeartBeatResult floatingHeartBeatResult;
 		private DateTime lastDate;
-		private bool fourthFlag;
+		private bool copyingSettings;
 		private bool fifthFlag;
 		private EventHandler thirdHandler;
-		private ManualResetEvent secondStopEvent;
-		private Thread secondThread;
+		private ManualResetEvent checkCryptoLicensingHeartBeatTerminated;
+		private Thread checkCryptoLicensingHeartBeatThread;
 		internal byte[] extraBytes;
 
 		public CryptoLicense(string validationKey) : this()
@@ -117,11 +117,11 @@ namespace LogicNP.CryptoLicensing
 		private bool enabled = true;
 		internal Dictionary<LicenseStatus, Exception> statusExceptions = new Dictionary<LicenseStatus, Exception>();
 
-		internal MemorySerializer serializer = MemorySerializer.handlerSet;
+		internal MemorySerializer rootManager = MemorySerializer.handlerSet;
 		internal LicenseStorageMode defaultStorageMode = LicenseStorageMode.ToRegistry;
 		internal string firstSetting = string.Empty;
 		internal string secondSetting = string.Empty;
-		internal string thirdSetting = string.Empty;
+		internal string versionEnabled = string.Empty;
 		internal string reason = string.Empty;
 
 		public CryptoLicense()
@@ -466,7 +466,7 @@ namespace LogicNP.CryptoLicensing
 				bool doAssemblyValidation = EnsureSignatureChecked();
 
 				if ((licenseFlags & ProjectStack.pathLength) != 0)
-					return (short)get_AllocateOptions().get_ExtractQueue();
+					return (short)AllocateOptions.ExtractQueue;
 				else
 					return 0;
 			}
@@ -475,7 +475,7 @@ namespace LogicNP.CryptoLicensing
 				bool doAssemblyValidation = EnsureSignatureChecked();
 
 				if ((licenseFlags & ProjectStack.pathLength) != 0)
-					get_AllocateOptions().set_ExtractQueue(value);
+					AllocateOptions.ExtractQueue = value;
 			}
 		}
 

@@ -4,6 +4,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
     using System;
     using System.Data;
     using System.Data.Common;
+    using System.Data.OleDb;
 
     internal sealed class FormResolver : DBWorker
     {
@@ -51,7 +52,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
         public override DbConnection GetConnection(string connectionString)
         {
-            return null;
+            return new OleDbConnection(connectionString);
         }
 
         public override string GetConvertDateToStringExpression(string expr, string formatStr)

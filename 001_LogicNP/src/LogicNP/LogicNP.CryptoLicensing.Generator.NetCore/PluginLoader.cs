@@ -3,11 +3,26 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
     using LogicNP.CryptoLicensing;
     using System.Data;
     using System.Data.Common;
+    using System.Data.Odbc;
 
     internal sealed class PluginLoader : DBWorker
     {
         public PluginLoader()
         {
+        }
+
+        public override void AddInputParameter(DbCommand cmd, string name, object value)
+        {
+            DbParameter parameter = cmd.CreateParameter();
+            parameter.ParameterName = "p" + name;
+            parameter.Direction = ParameterDirection.Input;
+            parameter.Value = (value == null) ? System.DBNull.Value : value;
+            cmd.Parameters.Add(parameter);
+        }
+
+        public override DbConnection GetConnection(string connectionString)
+        {
+            return new OdbcConnection(connectionString);
         }
 
         public override void CreateClusteredIndex(DbConnection conn, string tableName, string columnNames)

@@ -409,7 +409,7 @@ namespace LogicNP
             {
                 try
                 {
-                    using (IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForApplication())
+                    using (IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForAssembly())
                     {
                         using (IsolatedStorageFileStream isoStream = new IsolatedStorageFileStream(recordID, FileMode.Open, isoFile))
                         {
@@ -438,7 +438,7 @@ namespace LogicNP
             {
                 try
                 {
-                    using (IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForApplication())
+                    using (IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForAssembly())
                     {
                         using (IsolatedStorageFileStream isoStream = new IsolatedStorageFileStream(recordID, FileMode.Create, isoFile))
                         {
@@ -476,12 +476,10 @@ namespace LogicNP
             {
                 try
                 {
-                    using (IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForApplication())
+                    using (IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForAssembly())
                     {
-                        using (IsolatedStorageFileStream isoStream = new IsolatedStorageFileStream(recordID, FileMode.Create, isoFile))
-                        {
-                            return true;
-                        }
+                        isoFile.DeleteFile(recordID);
+                        return true;
                     }
                 }
                 catch
@@ -637,7 +635,7 @@ namespace LogicNP
 
                 try
                 {
-                    using (IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForApplication())
+                    using (IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForAssembly())
                     {
                         using (IsolatedStorageFileStream isoStream = new IsolatedStorageFileStream(name, FileMode.Open, isoFile))
                         {
@@ -678,7 +676,7 @@ namespace LogicNP
 
                 try
                 {
-                    using (IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForApplication())
+                    using (IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForAssembly())
                     {
                         using (IsolatedStorageFileStream isoStream = new IsolatedStorageFileStream(name, FileMode.Create, isoFile))
                         {
@@ -715,7 +713,7 @@ namespace LogicNP
 
                 try
                 {
-                    using (IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForApplication())
+                    using (IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForAssembly())
                     {
                         using (IsolatedStorageFileStream isoStream = new IsolatedStorageFileStream(name, FileMode.Open, isoFile))
                         {
@@ -756,7 +754,7 @@ namespace LogicNP
 
                 try
                 {
-                    using (IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForApplication())
+                    using (IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForAssembly())
                     {
                         using (IsolatedStorageFileStream isoStream = new IsolatedStorageFileStream(name, FileMode.Create, isoFile))
                         {
