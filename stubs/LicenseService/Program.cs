@@ -28,7 +28,8 @@ namespace LicenseServiceStandIn
 			while (true)
 			{
 				HttpListenerContext context = listener.GetContext();
-				string method = context.Request.Url.AbsolutePath.Trim('/');
+				string path = context.Request.Url.AbsolutePath;
+				string method = path.Substring(path.LastIndexOf('/') + 1);
 				string body;
 				using (StreamReader reader = new StreamReader(context.Request.InputStream, Encoding.ASCII))
 				{

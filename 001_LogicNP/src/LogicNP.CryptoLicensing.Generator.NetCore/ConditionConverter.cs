@@ -106,7 +106,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
         public override bool SaveSettings(XmlNode node)
         {
             SaveDialog(node);
-            return true;
+            return base.SaveSettings(node);
         }
 
         private void UncheckDeployment(XmlNode node)
@@ -124,8 +124,9 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
         public override bool LoadSettings(XmlNode node)
         {
+            lineList.Clear();
             UncheckDeployment(node);
-            return true;
+            return base.LoadSettings(node);
         }
     }
 }

@@ -8,6 +8,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
     {
         internal ResourceHelper wrapperCache;
         internal NodeSet containerToken;
+        internal string namesHandle = string.Empty;
 
         public NetworkSite()
         {
@@ -30,7 +31,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
         /// </summary>
         public override byte[] OpenVector()
         {
-            string input = wrapperCache.namesHandle.valuesMap;
+            string input = namesHandle;
 
             if (input == string.Empty)
             {
@@ -68,6 +69,20 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
         public override string GetName()
         {
             return "Explicitly Specified Machine Code";
+        }
+
+        public override bool SaveSettings(System.Xml.XmlNode node)
+        {
+            MenuSerializer.SplitClient(node, "MachineCode", namesHandle);
+            MenuSerializer.SplitClient(node, "Encoding", (int)containerToken);
+            return base.SaveSettings(node);
+        }
+
+        public override bool LoadSettings(System.Xml.XmlNode node)
+        {
+            namesHandle = MenuSerializer.PublishComponent(node, "MachineCode", namesHandle);
+            containerToken = (NodeSet)MenuSerializer.PublishComponent(node, "Encoding", (int)containerToken);
+            return base.LoadSettings(node);
         }
     }
 }

@@ -41,7 +41,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
             XmlAttribute generateFilePathAttr = MenuSerializer.SplitClient(node, "GenerateFilePath", logAvailable);
             XmlAttribute fileModeAttr = MenuSerializer.SplitClient(node, "FileMode", (int)fontCollection);
 
-            return true;
+            return base.SaveSettings(node);
         }
 
         public override bool LoadSettings(XmlNode node)
@@ -51,7 +51,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
             logAvailable = MenuSerializer.PublishComponent(node, "GenerateFilePath", string.Empty);
             fontCollection = (DeviceLayout)MenuSerializer.PublishComponent(node, "FileMode", (int)fontCollection);
 
-            return true;
+            return base.LoadSettings(node);
         }
 
         public override Control GetSettingsUI()

@@ -3,6 +3,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
     internal sealed class ReferenceToken : MenuConverter
     {
         private FunctionResolver wrapperCache;
+        internal byte handlerSet;
 
         public ReferenceToken()
         {
@@ -24,7 +25,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
         public override byte[] OpenVector()
         {
 
-            return (new byte[] {wrapperCache.optionsSet.handlerSet});
+            return (new byte[] {handlerSet});
 
         }
 
@@ -33,6 +34,18 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
             return ("Test Mode");
 
+        }
+
+        public override bool SaveSettings(System.Xml.XmlNode node)
+        {
+            MenuSerializer.SplitClient(node, "MachineCode", (int)handlerSet);
+            return base.SaveSettings(node);
+        }
+
+        public override bool LoadSettings(System.Xml.XmlNode node)
+        {
+            handlerSet = (byte)MenuSerializer.PublishComponent(node, "MachineCode", (int)handlerSet);
+            return base.LoadSettings(node);
         }
 
     }

@@ -62,7 +62,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
             MenuSerializer.SplitClient(node, "Split", this.handlerSet);
             MenuSerializer.SplitClient(node, "Chars", this.childVariable);
             MenuSerializer.SplitClient(node, "TemplateString", this.queryAvailable);
-            return true;
+            return base.SaveSettings(node);
         }
 
         public override bool LoadSettings(XmlNode node)
@@ -70,7 +70,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
             this.handlerSet = MenuSerializer.PublishComponent(node, "Split", this.handlerSet);
             this.childVariable = MenuSerializer.PublishComponent(node, "Chars", this.childVariable);
             this.queryAvailable = MenuSerializer.PublishComponent(node, "TemplateString", this.queryAvailable);
-            return true;
+            return base.LoadSettings(node);
         }
     }
 }

@@ -2,6 +2,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 {
     using LogicNP.CryptoLicensing;
     using System.Windows.Forms;
+    using System.Xml;
 
     internal sealed class VectorEventArgs : CryptoLicenseGeneratorUserDataPlugin
     {
@@ -34,10 +35,23 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
         public override void SetUserData(string userData)
         {
+            this.windowList = userData;
             if (this.userDataUI != null)
             {
                 this.userDataUI.dataHeader.valuesMap = userData;
             }
+        }
+
+        public override bool SaveSettings(XmlNode node)
+        {
+            MenuSerializer.SplitClient(node, "Text", this.windowList);
+            return base.SaveSettings(node);
+        }
+
+        public override bool LoadSettings(XmlNode node)
+        {
+            this.windowList = MenuSerializer.PublishComponent(node, "Text", this.windowList);
+            return base.LoadSettings(node);
         }
     }
 }
