@@ -65,6 +65,9 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 		}
 
 		// checks the signature of license.userDataPosition (the licence code) and reads the licence from it
+		private const string SignatureMismatch = "The license code's signature does not match the validation key.";
+
+		// verifies a license code with the public key and decodes it into the license; a mismatch throws the reason
 		internal static bool AttachStream(CryptoLicense license, byte[] key)
 		{
 			byte[][] fields = ReadKey(key);
@@ -72,7 +75,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 			byte[] code = bits == 64 ? MenuSerializer.OpenVector(license.userDataPosition) : Convert.FromBase64String(license.userDataPosition);
 			if (code.Length < bits / 8 + 4)
 			{
-				return false;
+				throw new CryptographicException("The license code is too short for the validation key.");
 			}
 			byte[] data = new byte[code.Length - bits / 8];
 			byte[] signature = new byte[bits / 8];
@@ -82,7 +85,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 			{
 				if (BigInteger.ModPow(ToNumber(signature), ToNumber(fields[1]), ToNumber(fields[0])) != Digest(data, bits))
 				{
-					return false;
+					throw new CryptographicException(SignatureMismatch);
 				}
 			}
 			else
@@ -91,7 +94,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 				{
 					if (!rsa.VerifyData(data, "SHA1", signature))
 					{
-						return false;
+						throw new CryptographicException(SignatureMismatch);
 					}
 				}
 			}

@@ -1,0 +1,235 @@
+using System;
+using System.Collections.Generic;
+using System.Security.Cryptography;
+using System.Text;
+using LogicNP.CryptoLicensing.Generator.NetCore;
+using Action = System.Action;
+using Xunit;
+
+namespace LogicNP.CryptoLicensing.Tests
+{
+	// issue 3: one CryptoLicense (J1 status, J2 settings, J5 machine code, J6 user data) and the rules they rest on
+	public class CryptoLicenseTests
+	{
+		private static readonly string key = new CryptoLicenseGenerator(384).GetValidationKey();
+
+		private static string MadeUpCode()
+		{
+			byte[] data = new byte[80];
+			new Random(7).NextBytes(data);
+			return Convert.ToBase64String(data);
+		}
+
+		[Fact]
+		public void MadeUpLicenceCodeReportsSignatureInvalidWithItsReason()
+		{
+			CryptoLicense lic = new CryptoLicense(MadeUpCode(), key);
+			Assert.Equal(LicenseStatus.SignatureInvalid, lic.Status);
+			Assert.False(lic.ValidateSignature());
+			Assert.NotNull(lic.GetStatusException(LicenseStatus.SignatureInvalid));
+		}
+
+		[Fact]
+		public void EmptyCodeAndEmptyKeyEachGiveTheirOwnMessage()
+		{
+			CryptoLicense noCode = new CryptoLicense(string.Empty, key);
+			CryptoLicense noKey = new CryptoLicense(MadeUpCode(), string.Empty);
+			Assert.Equal(LicenseStatus.SignatureInvalid, noCode.Status);
+			Assert.Equal(LicenseStatus.SignatureInvalid, noKey.Status);
+			Assert.StartsWith("The LicenseCode property is null or empty.", noCode.GetStatusException(LicenseStatus.SignatureInvalid).Message);
+			Assert.StartsWith("The ValidationKey property is null or empty.", noKey.GetStatusException(LicenseStatus.SignatureInvalid).Message);
+		}
+
+		[Fact]
+		public void PublishedSettingsDecodeToTheSameSettings()
+		{
+			CryptoLicenseGenerator gen = new CryptoLicenseGenerator(384);
+			DateTime generated = new DateTime(2024, 3, 1, 10, 0, 0), expires = new DateTime(2031, 1, 2, 3, 4, 5);
+			gen.ID = generated.ToFileTime();
+			gen.DateExpires = expires;
+			gen.UserData = "Name=Ann#Company=Acme";
+			gen.MaxUsageDays = 30;
+			gen.MaxUniqueUsageDays = 20;
+			gen.MaxExecutions = 300;
+			gen.NumberOfUsers = 5;
+			gen.MaxInstances = 2;
+			gen.MaxRuntime = 60;
+			gen.MaxCumulativeRuntime = 600;
+			gen.MaxActivations = 3;
+			gen.Features = LicenseFeatures.Feature4 | LicenseFeatures.Feature5;
+			gen.SetFeature(12, true);
+			gen.MachineCode = new byte[] { 1, 2, 3, 4 };
+			gen.AllowedDomains = "example.org";
+			gen.ReplaceXmlFile("MyApp, Version=1.2");
+			gen.HasProfileName = true;
+			gen.lastVersion = "Pro";
+
+			CryptoLicense lic = new CryptoLicense();
+			lic.CleanSymbol(gen.PublishWindow());
+
+			Assert.Equal(generated, lic.DateGenerated);
+			Assert.Equal(expires, lic.DateExpires);
+			Assert.Equal("Ann", lic.GetUserDataFieldValue("Name", "#"));
+			Assert.Equal(new short[] { 30, 20, 300, 5, 2, 60, 600, 3 }, new short[] { lic.MaxUsageDays, lic.MaxUniqueUsageDays, lic.MaxExecutions,
+				lic.NumberOfUsers, lic.MaxInstances, lic.MaxRuntime, lic.MaxCumulativeRuntime, lic.MaxActivations });
+			Assert.Equal(LicenseFeatures.Feature4 | LicenseFeatures.Feature5, lic.Features);
+			Assert.Equal(new byte[] { 0, 8 }, lic.get_UnregisterReference());
+			Assert.Equal("AQIDBA==", lic.MachineCodeAsString);
+			Assert.Equal("example.org", lic.AllowedDomains);
+			Assert.Equal("MyApp, Version=1.2", lic.FormatToolbar());
+			Assert.Equal("Pro", lic.ProfileName);
+		}
+
+		[Fact]
+		public void LocalMachineCodeIsTheMachineNameOrItsHash()
+		{
+			CryptoLicense lic = new CryptoLicense();
+			byte[] name = Encoding.UTF8.GetBytes(Environment.MachineName);
+			Assert.Equal(name, lic.GetLocalMachineCode());
+			lic.UseHashedMachineCode = true;
+			Assert.Equal(MD5.Create().ComputeHash(name), lic.GetLocalMachineCode());
+			lic.IncludeProcessIDInMachineCode = true;
+			byte[] withPid = Encoding.UTF8.GetBytes(Environment.MachineName + System.Diagnostics.Process.GetCurrentProcess().Id);
+			Assert.Equal(Convert.ToBase64String(MD5.Create().ComputeHash(withPid)), lic.GetLocalMachineCodeAsString());
+			lic.OnGetLocalMachineCode += (s, e) => { e.LocalMachineCode = new byte[] { 9 }; e.Handled = true; };
+			Assert.Equal(new byte[] { 9 }, lic.GetLocalMachineCode());
+		}
+
+		[Fact]
+		public void MachineCodeIsCheckedAgainstValidMachineCodesThenMachineCode()
+		{
+			CryptoLicense lic = new Profile("p").LicenseSettings;
+			string local = lic.GetLocalMachineCodeAsString(), other = Convert.ToBase64String(new byte[] { 7, 7 });
+			Assert.True(lic.IsMachineCodeValid());
+			lic.MachineCodeAsString = other;
+			Assert.False(lic.IsMachineCodeValid());
+			Assert.Equal("The license is not valid for this machine", lic.GetStatusException(LicenseStatus.MachineCodeInvalid).Message);
+			lic.MachineCodeAsString = local;
+			Assert.True(lic.IsMachineCodeValid());
+			lic.UserData = "X=1#ValidMachineCodes=" + other;
+			Assert.False(lic.IsMachineCodeValid());
+			lic.UserData = "ValidMachineCodes=" + other + ";" + local + "#X=1";
+			Assert.True(lic.IsMachineCodeValid());
+			lic.OnIsMachineCodeValid += (s, e) => { e.IsValid = e.LicenseMachineCode[0] == 7; e.Handled = true; };
+			lic.UserData = "ValidMachineCodes=" + local;
+			Assert.False(lic.IsMachineCodeValid());
+			lic.UserData = "ValidMachineCodes=" + other;
+			Assert.True(lic.IsMachineCodeValid());
+		}
+
+		[Fact]
+		public void UserDataFieldsAreParsed()
+		{
+			const string data = "Email=a@b.c#EmailTwo=d@e.f#Name=Ann=Lee#Empty=";
+			Assert.Equal("d@e.f", CryptoLicense.GetUserDataFieldValueFromString(data, "EmailTwo", "#"));
+			Assert.Equal("a@b.c", CryptoLicense.GetUserDataFieldValueFromString("EmailTwo=d@e.f#Email=a@b.c", "Email", "#"));
+			Assert.Equal("Ann=Lee", CryptoLicense.GetUserDataFieldValueFromString(data, "Name", "#"));
+			Assert.Null(CryptoLicense.GetUserDataFieldValueFromString(data, "Phone", "#"));
+			Dictionary<string, string> values = CryptoLicense.ParseStringGetValues(data, "#");
+			Assert.Equal(4, values.Count);
+			Assert.Equal("Ann=Lee", values["Name"]);
+			Assert.Equal(string.Empty, values["Empty"]);
+			CryptoLicense lic = new Profile("p").LicenseSettings;
+			lic.UserData = "A=1;;B=2";
+			Assert.Equal(new[] { "A", "B" }, lic.ParseUserData(";").Keys);
+			Assert.Equal("2", lic.GetUserDataFieldValue("B", ";"));
+		}
+
+		[Fact]
+		public void EachFlagSetterSetsAndClearsOnlyItsOwnFlag()
+		{
+			CryptoLicense lic = new Profile("p").LicenseSettings;
+			var setters = new List<Tuple<string, Action<bool>, Func<bool>>>
+			{
+				Tuple.Create("MaxUsageDays", (Action<bool>)(on => lic.MaxUsageDays = (short)(on ? 30 : 0)), (Func<bool>)(() => lic.HasMaxUsageDays)),
+				Tuple.Create("MaxUniqueUsageDays", (Action<bool>)(on => lic.MaxUniqueUsageDays = (short)(on ? 30 : 0)), (Func<bool>)(() => lic.HasMaxUniqueUsageDays)),
+				Tuple.Create("MaxExecutions", (Action<bool>)(on => lic.MaxExecutions = (short)(on ? 30 : 0)), (Func<bool>)(() => lic.HasMaxExecutions)),
+				Tuple.Create("NumberOfUsers", (Action<bool>)(on => lic.NumberOfUsers = (short)(on ? 3 : 0)), (Func<bool>)(() => lic.HasNumberOfUsers)),
+				Tuple.Create("MaxInstances", (Action<bool>)(on => lic.MaxInstances = (short)(on ? 3 : 0)), (Func<bool>)(() => lic.HasMaxInstances)),
+				Tuple.Create("MaxRuntime", (Action<bool>)(on => lic.MaxRuntime = (short)(on ? 3 : 0)), (Func<bool>)(() => lic.HasMaxRuntime)),
+				Tuple.Create("MaxCumulativeRuntime", (Action<bool>)(on => lic.MaxCumulativeRuntime = (short)(on ? 3 : 0)), (Func<bool>)(() => lic.HasMaxCumulativeRuntime)),
+				Tuple.Create("MaxActivations", (Action<bool>)(on => lic.MaxActivations = (short)(on ? 3 : 0)), (Func<bool>)(() => lic.HasMaxActivations)),
+				Tuple.Create("HasSeparateRuntimeLicense", (Action<bool>)(on => lic.HasSeparateRuntimeLicense = on), (Func<bool>)(() => lic.HasSeparateRuntimeLicense)),
+				Tuple.Create("Features", (Action<bool>)(on => lic.Features = on ? LicenseFeatures.Feature4 : LicenseFeatures.None), (Func<bool>)(() => lic.HasFeatures)),
+				Tuple.Create("FeaturesEx", (Action<bool>)(on => lic.set_UnregisterReference(on ? new byte[] { 1 } : null)), (Func<bool>)(() => lic.HasFeaturesEx)),
+				Tuple.Create("DateExpires", (Action<bool>)(on => lic.DateExpires = on ? DateTime.Today : DateTime.MaxValue), (Func<bool>)(() => lic.HasDateExpires)),
+				Tuple.Create("FloatingLeasePeriod", (Action<bool>)(on => lic.FloatingLeasePeriod = TimeSpan.FromHours(on ? 1 : 0)), (Func<bool>)(() => lic.HasFloatingLeasePeriod)),
+				Tuple.Create("MachineCode", (Action<bool>)(on => lic.MachineCode = on ? new byte[] { 1 } : null), (Func<bool>)(() => lic.HasMachineCode)),
+				Tuple.Create("AllowedDomains", (Action<bool>)(on => lic.AllowedDomains = on ? "a.org" : string.Empty), (Func<bool>)(() => lic.HasAllowedDomains)),
+				Tuple.Create("ValidAtDesignTime", (Action<bool>)(on => lic.ValidAtDesignTime = on), (Func<bool>)(() => lic.ValidAtDesignTime)),
+				Tuple.Create("ValidAtRunTime", (Action<bool>)(on => lic.ValidAtRunTime = on), (Func<bool>)(() => lic.ValidAtRunTime)),
+				Tuple.Create("ActivationsAreFloating", (Action<bool>)(on => lic.ActivationsAreFloating = on), (Func<bool>)(() => lic.ActivationsAreFloating)),
+				Tuple.Create("NotifyServiceOnValidation", (Action<bool>)(on => lic.NotifyServiceOnValidation = on), (Func<bool>)(() => lic.NotifyServiceOnValidation)),
+				Tuple.Create("EnableTamperChecking", (Action<bool>)(on => lic.EnableTamperChecking = on), (Func<bool>)(() => lic.EnableTamperChecking)),
+				Tuple.Create("EnableAntiDebuggerProtection", (Action<bool>)(on => lic.EnableAntiDebuggerProtection = on), (Func<bool>)(() => lic.EnableAntiDebuggerProtection)),
+				Tuple.Create("ExplicitRunTimeLicenseCode", (Action<bool>)(on => lic.ExplicitRunTimeLicenseCode = on ? "x" : string.Empty), (Func<bool>)(() => lic.GetRunTimeLicenseCode() == "x")),
+				Tuple.Create("FloatingHeartBeatInterval", (Action<bool>)(on => lic.FloatingHeartBeatInterval = on ? 5 : 0), (Func<bool>)(() => lic.FloatingHeartBeatInterval > 0)),
+				Tuple.Create("PerformHostAssemblyStrongNameVerification", (Action<bool>)(on => lic.PerformHostAssemblyStrongNameVerification = on), (Func<bool>)(() => lic.PerformHostAssemblyStrongNameVerification)),
+				Tuple.Create("PerformCryptoLicensingModuleStrongNameVerification", (Action<bool>)(on => lic.PerformCryptoLicensingModuleStrongNameVerification = on), (Func<bool>)(() => lic.PerformCryptoLicensingModuleStrongNameVerification)),
+				Tuple.Create("DetectDateRollback", (Action<bool>)(on => lic.DetectDateRollback = on), (Func<bool>)(() => lic.DetectDateRollback)),
+				Tuple.Create("VerifyLocalTimeWithService", (Action<bool>)(on => lic.VerifyLocalTimeWithService = on), (Func<bool>)(() => lic.VerifyLocalTimeWithService)),
+			};
+			const ProjectStack all = (ProjectStack)uint.MaxValue;
+			ProjectStack used = 0;
+			foreach (var setter in setters)
+			{
+				lic.namesHandle = 0;
+				setter.Item2(true);
+				ProjectStack own = lic.namesHandle;
+				Assert.True(own != 0 && (own & (own - 1)) == 0 && (used & own) == 0, setter.Item1 + " sets " + own);
+				Assert.True(setter.Item3(), setter.Item1);
+				used |= own;
+				lic.namesHandle = all;
+				setter.Item2(false);
+				Assert.True(lic.namesHandle == (all & ~own), setter.Item1 + " clears to " + lic.namesHandle);
+				Assert.False(setter.Item3(), setter.Item1);
+			}
+		}
+
+		[Fact]
+		public void ProfileLicenceKeepsSettingsAPlainLicenceRefusesThem()
+		{
+			Profile profile = new Profile("p");
+			profile.LicenseSettings.MaxUsageDays = 14;
+			profile.LicenseSettings.UserData = "A=1";
+			profile.LicenseSettings.MaxActivations = 2;
+			Assert.Equal(14, profile.LicenseSettings.MaxUsageDays);
+			Assert.Equal("A=1", profile.LicenseSettings.UserData);
+			Assert.True(profile.LicenseSettings.HasMaxActivations);
+			CryptoLicense plain = new CryptoLicense(MadeUpCode(), key);
+			foreach (Action set in new Action[] { () => plain.MaxUsageDays = 14, () => plain.UserData = "A=1", () => plain.MaxActivations = 2, () => plain.Features = LicenseFeatures.Feature4 })
+			{
+				Assert.Equal("Setting a license property is not allowed.", Assert.Throws<InvalidOperationException>(set).Message);
+			}
+		}
+
+		[Fact]
+		public void OnlyAGeneratorSerialIsASerial()
+		{
+			CryptoLicenseGenerator gen = new CryptoLicenseGenerator(384);
+			gen.ID = DateTime.Now.ToFileTime();
+			string serial = gen.DeployGroup();
+			CryptoLicense lic = new CryptoLicense(key);
+			Assert.True(lic.IsSerial(serial));
+			Assert.StartsWith("Serial specified.", Assert.Throws<Exception>(() => lic.LicenseCode = serial).Message);
+			Assert.False(lic.IsSerial(MadeUpCode()));
+			Assert.False(lic.IsSerial("hello world"));
+			Assert.False(lic.IsSerial(serial.Substring(1)));
+		}
+
+		[Fact]
+		public void UnsignedLicenceHasNoFeatureAndIsAnEvaluationLicence()
+		{
+			CryptoLicenseGenerator gen = new CryptoLicenseGenerator(384);
+			gen.ID = DateTime.Now.ToFileTime();
+			gen.Features = LicenseFeatures.Feature4;
+			gen.SetFeature(1, true);
+			byte[] data = gen.PublishWindow(), code = new byte[data.Length + 48];
+			data.CopyTo(code, 0);
+			CryptoLicense lic = new CryptoLicense(Convert.ToBase64String(code), gen.GetValidationKey());
+			Assert.False(lic.IsFeaturePresent(LicenseFeatures.Feature4, true));
+			Assert.False(lic.IsFeaturePresentEx(1, true));
+			Assert.True(lic.IsEvaluationLicense());
+		}
+	}
+}
