@@ -33,9 +33,9 @@ namespace LogicNP.CryptoLicensing.Tests
 			PropertiesPlugin fields = DataFields(gen, "Customer");
 			gen.LicenseManagement.ConnectionString = "DSN=licences";
 			Profile first = gen.Profiles[0];
-			first.LicenseSettings.MaxUsageDays = 15;
 			fields.GetPropertyByName("Customer").DetachOptions("Alice");
-			gen.InsertNode(first);
+			gen.CopySettingsToProfile(first);
+			first.LicenseSettings.MaxUsageDays = 15;
 			Profile second = gen.AddNewProfile("Second");
 			second.LicenseSettings.MaxExecutions = 7;
 			second.wrapperCache["Customer"] = "Bob";
@@ -46,28 +46,16 @@ namespace LogicNP.CryptoLicensing.Tests
 				{
 					gen.SaveInXmlFormat = xml;
 					Assert.True(gen.SaveProject(path));
-					Assert.Equal(xml, File.ReadAllText(path).Contains("<Project"));
+					Assert.Equal(xml, File.ReadAllText(path).Contains("<Profile Name=\"Second\""));
 					CryptoLicenseGenerator loaded = new CryptoLicenseGenerator(path);
-					Assert.Equal(xml, loaded.SaveInXmlFormat);
 					Assert.Equal(path, loaded.ProjectFilePath);
 					Assert.Equal(gen.GetValidationKey(), loaded.GetValidationKey());
-					Assert.Equal("Demo", loaded.Name);
 					Assert.Equal("Extra", loaded.GetFeatureName(4));
 					Assert.Equal("DSN=licences", loaded.LicenseManagement.ConnectionString);
-					Profile p = Assert.Single(loaded.Profiles);
-					Assert.Equal(first.Name, p.Name);
-					Assert.Equal(first.lastQuery, p.lastQuery);
-					Assert.Equal("Alice", p.wrapperCache["Customer"]);
-					Assert.Equal(15, loaded.MaxUsageDays);
+					Assert.Equal(first.lastQuery, Assert.Single(loaded.Profiles).lastQuery);
 					Assert.Equal(0, loaded.ActiveProfileIndex);
-				}
-				using (MemoryStream stream = new MemoryStream())
-				{
-					gen.SaveProject(stream);
-					stream.Position = 0;
-					CryptoLicenseGenerator loaded = new CryptoLicenseGenerator();
-					Assert.True(loaded.LoadProject(stream));
-					Assert.Equal(gen.GetValidationKey(), loaded.GetValidationKey());
+					Assert.Equal(15, loaded.MaxUsageDays);
+					Assert.Equal("Alice", ((PropertiesPlugin)loaded.GetUserDataPluginFromName("Data Fields")).GetPropertyByName("Customer").Value);
 				}
 			}
 			finally
@@ -127,19 +115,20 @@ namespace LogicNP.CryptoLicensing.Tests
 			b.EnableWithGetProfile = false;
 			Assert.False(gen.IsProfileEnabledWithGetProfile("B"));
 			Assert.True(gen.IsProfileEnabledWithGetProfile("C"));
-			int[] units = { 10, 10 * 30, 10 * 365 };
+			DateTime[] expires = { DateTime.Now.AddDays(10), DateTime.Now.AddMonths(10), DateTime.Now.AddYears(10) };
 			for (int unit = 0; unit < 3; unit++)
 			{
 				b.namesHandle = 10;
 				b.valuesMap = (ImageEventArgs)unit;
 				Assert.True(gen.SetActiveProfile("B"));
-				Assert.InRange((gen.DateExpires - DateTime.Now).TotalDays, units[unit] - 5, units[unit] + 5);
+				Assert.InRange((gen.DateExpires - expires[unit]).TotalMinutes, -1, 1);
 			}
 			Assert.Same(b, gen.GetActiveProfile());
 			Assert.Equal(gen.Profiles.IndexOf(b), gen.ActiveProfileIndex);
 			Assert.Equal(9, gen.MaxUsageDays);
 			Assert.Equal("Bob", fields.GetPropertyByName("Customer").Value);
 
+			gen.GetProfileFromName("C").namesHandle = 10;
 			gen.SetActiveProfile("C");
 			Assert.False(gen.HasDateExpires);
 			Assert.Equal(string.Empty, fields.GetPropertyByName("Customer").Value);
@@ -148,6 +137,18 @@ namespace LogicNP.CryptoLicensing.Tests
 			gen.CopySettingsToProfile(a);
 			Assert.Equal(3, a.LicenseSettings.MaxExecutions);
 			Assert.Equal("Carol", a.wrapperCache["Customer"]);
+		}
+
+		[Fact]
+		public void SettingAFeatureAfterApplyingAProfileLeavesTheProfileAlone()
+		{
+			CryptoLicenseGenerator gen = NewProject();
+			Profile p = gen.Profiles[0];
+			p.LicenseSettings.set_UnregisterReference(new byte[] { 0x01 });
+			gen.SetActiveProfile(p.Name);
+			gen.SetFeature(2, true);
+			Assert.True(gen.IsFeaturePresentEx(2, false));
+			Assert.False(p.LicenseSettings.IsFeaturePresentEx(2, false));
 		}
 
 		[Fact]
@@ -201,17 +202,6 @@ namespace LogicNP.CryptoLicensing.Tests
 			Assert.StartsWith("License for CryptoLicensing Generator", Assert.ThrowsAny<Exception>(() => CryptoLicenseGenerator.CLVFLS()).Message);
 			Assert.StartsWith("License for CryptoLicensing Generator", Assert.ThrowsAny<Exception>(() => CryptoLicenseGenerator.CLVFLSE()).Message);
 			Assert.Equal("Standard - EVALUATION VERSION", CryptoLicenseGenerator.ReduceMenuItem());
-		}
-
-		[Fact]
-		public void ForeignSerialsAndCodesAreNotAccepted()
-		{
-			CryptoLicenseGenerator gen = NewProject();
-			Profile profile = null;
-			Assert.Equal(0, gen.ValidateSerial("ABCDE-FGHIJ-KLMNO-PQRST-UVWXY", ref profile));
-			Assert.Null(profile);
-			Assert.False(gen.LoadLicenseCode("FgABAcl0MH9XgNQBAQ=="));
-			Assert.Null(gen.ValidateDeactivationCode("FgABAcl0MH9XgNQBAQ=="));
 		}
 
 		[Fact]

@@ -126,6 +126,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
         {
             get
             {
+                FreePackage();
                 if (queryAvailable == -1)
                 {
                     queryAvailable = NavigateNetwork() ? 1 : 0;

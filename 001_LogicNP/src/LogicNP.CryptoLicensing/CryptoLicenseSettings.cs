@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using LogicNP.CryptoLicensing.Generator.NetCore;
 
 namespace LogicNP.CryptoLicensing
@@ -131,7 +132,9 @@ namespace LogicNP.CryptoLicensing
 				return;
 			}
 			AssemblyName hostName = new AssemblyName(name);
-			Version version = hostName.Version;
+			// the version as written: Mono's AssemblyName gives the parts that are not written as 0
+			Match written = Regex.Match(name, @"Version\s*=\s*([0-9.]+)");
+			Version version = written.Success ? new Version(written.Groups[1].Value.TrimEnd('.')) : null;
 			if (version == null)
 				hostName.Version = new Version(int.MaxValue, int.MaxValue, int.MaxValue, int.MaxValue);
 			else
@@ -215,7 +218,7 @@ namespace LogicNP.CryptoLicensing
 			valuesMap = license.valuesMap;
 			handlerSet = license.handlerSet;
 			lastHandler = license.lastHandler;
-			nameInitialized = license.nameInitialized;
+			nameInitialized = license.nameInitialized == null ? null : (byte[])license.nameInitialized.Clone();
 			rootAddress = license.rootAddress;
 			rootOutput = license.rootOutput;
 			reasonCollection = license.reasonCollection;

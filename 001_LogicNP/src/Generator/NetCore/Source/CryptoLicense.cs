@@ -409,6 +409,7 @@ namespace LogicNP
             {
                 try
                 {
+                    JoinPartition();
                     using (IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForAssembly())
                     {
                         using (IsolatedStorageFileStream isoStream = new IsolatedStorageFileStream(recordID, FileMode.Open, isoFile))
@@ -438,6 +439,7 @@ namespace LogicNP
             {
                 try
                 {
+                    JoinPartition();
                     using (IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForAssembly())
                     {
                         using (IsolatedStorageFileStream isoStream = new IsolatedStorageFileStream(recordID, FileMode.Create, isoFile))
