@@ -125,7 +125,7 @@ namespace LogicNP.CryptoLicensing.Tests
 			Assert.Null(deactivation);
 			Assert.Equal(new[] { "DeactivateCustomerDeployedLicenseService settingsFilePath", "RetrieveLicenseCodeFromCustomerDeployedLicenseService filename,settingsFilePath" }, requests);
 			Assert.NotNull(license.GetStatusException(LicenseStatus.Deactivated));
-			Assert.False(license.IsDeactivated());
+			Assert.False(license.DeployDeployment());
 		}
 
 		[Fact]

@@ -123,9 +123,9 @@ namespace LogicNP.CryptoLicensing.Tests
 			{
 				// the licence's own record, as DeactivateLocally writes it and Status reads it
 				Assert.True(license.HideGroup());
-				Assert.True(new CryptoLicense(code, key).IsDeactivated());
+				Assert.True(new CryptoLicense(code, key).DeployDeployment());
 				Assert.True(new CryptoLicense(code, key).DeleteDeactivationRecord());
-				Assert.False(license.IsDeactivated());
+				Assert.False(license.DeployDeployment());
 
 				Assert.True(new CryptoLicense(code, key).CreateDeactivationRecord(recordID));
 				Assert.True(new CryptoLicense(code, key).IsDeactivationRecordPresent(recordID), "a record made through the public API is read back");
@@ -219,11 +219,11 @@ namespace LogicNP.CryptoLicensing.Tests
 			DateTime now = DateTime.Now;
 			byte[][] saved = new byte[1][];
 			CryptoLicense noChecking = EvaluationLicense(Record(now.AddDays(2), now.AddDays(2), 2, 5), saved, false);
-			Assert.False(noChecking.EvaluationData.Modified);
+			Assert.False(noChecking.EvaluationData.SortSelection);
 			Assert.Equal(5, noChecking.CurrentExecutions);
 
 			CryptoLicense firstUseAhead = EvaluationLicense(Record(now.AddDays(2), now.AddDays(-1), 2, 5), saved, true);
-			Assert.True(firstUseAhead.EvaluationData.Modified);
+			Assert.True(firstUseAhead.EvaluationData.SortSelection);
 			Assert.Equal(0x7fff, firstUseAhead.CurrentExecutions);
 			Assert.Equal(0x7fff, firstUseAhead.CurrentUniqueUsageDays);
 			Assert.Equal(0x7fff, firstUseAhead.CurrentUsageDays);
@@ -231,7 +231,7 @@ namespace LogicNP.CryptoLicensing.Tests
 			Assert.Null(saved[0]);
 
 			CryptoLicense lastUseAhead = EvaluationLicense(Record(now.AddDays(-3), now.AddDays(2), 2, 5), saved, true);
-			Assert.True(lastUseAhead.EvaluationData.Modified);
+			Assert.True(lastUseAhead.EvaluationData.SortSelection);
 			Assert.Equal(0x7fff, lastUseAhead.CurrentExecutions);
 		}
 

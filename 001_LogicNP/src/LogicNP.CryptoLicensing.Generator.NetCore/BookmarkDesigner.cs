@@ -136,32 +136,6 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
             }
         }
 
-        internal bool Modified
-        {
-            get { return SortSelection; }
-        }
-
-        internal int EvaluationDays
-        {
-            get { return HideBuilder; }
-        }
-
-        internal int ExecutionUniqueDays
-        {
-            get { return DisposeLine; }
-        }
-
-        internal int ExecutionCount
-        {
-            get { return SortActivator; }
-        }
-
-        internal int ExecutionTime
-        {
-            get { return ExtractQueue; }
-            set { ExtractQueue = value; }
-        }
-
         #endregion
 
         #region Constructor

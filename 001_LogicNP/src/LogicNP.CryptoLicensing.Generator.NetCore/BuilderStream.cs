@@ -64,7 +64,6 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 			}
 		}
 
-		// checks the signature of license.userDataPosition (the licence code) and reads the licence from it
 		private const string SignatureMismatch = "The license code's signature does not match the validation key.";
 
 		// verifies a license code with the public key and decodes it into the license; a mismatch throws the reason

@@ -5,25 +5,10 @@ using System.Text.RegularExpressions;
 namespace LogicNP.CryptoLicensing.Generator.NetCore
 {
 	/// <summary>
-	/// The helpers of the validation code, under the names it calls them.
+	/// Wildcard matching of the allowed domains.
 	/// </summary>
 	internal static class Utilities
 	{
-		internal static bool IsNullOrEmpty(string value)
-		{
-			return MenuSerializer.ExtractQueue(value);
-		}
-
-		internal static bool IsNullOrEmpty(byte[] value)
-		{
-			return MenuSerializer.ExtractQueue(value);
-		}
-
-		internal static bool CompareArray(byte[] a, int aIndex, byte[] b, int bIndex, int length)
-		{
-			return MenuSerializer.DeleteTemplate(a, aIndex, b, bIndex, length);
-		}
-
 		// '*' matches any text, '?' one character
 		internal static string WildcardToRegex(string pattern)
 		{

@@ -73,49 +73,9 @@ namespace LogicNP.CryptoLicensing
 		private ReferenceSettings runTimer { get { return runSession; } set { runSession = value; } }
 		private Semaphore mutex { get { return instanceCounter; } set { instanceCounter = value; } }
 
-		internal BookmarkDesigner AllocateOptions
-		{
-			get { return EvaluationData; }
-		}
-
 		internal bool SortComponent()
 		{
 			return EnsureSignatureChecked();
-		}
-
-		internal bool Validate()
-		{
-			return EnsureSignatureChecked();
-		}
-
-		internal bool IsDeactivated()
-		{
-			return DeployDeployment();
-		}
-
-		internal bool IsLocalTimeValid()
-		{
-			return BatchBuildPage();
-		}
-
-		internal static bool get_SplitSolution()
-		{
-			return IsPrimaryDictionary();
-		}
-
-		internal static bool get_ExtractFile()
-		{
-			return IsSecondaryDictionary();
-		}
-
-		internal static bool get_ReplaceNetwork()
-		{
-			return IsTertiaryDictionary();
-		}
-
-		internal static bool AddDomain(string path)
-		{
-			return VerifySignatureAndTimestamp(path);
 		}
 
 		internal virtual AssemblyStream BatchBuildProcess()

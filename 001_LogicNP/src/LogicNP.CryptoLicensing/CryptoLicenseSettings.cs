@@ -11,11 +11,6 @@ namespace LogicNP.CryptoLicensing
 	/// </summary>
 	public partial class CryptoLicense
 	{
-		private byte[] publicKeyToken
-		{
-			get { return keyBytes; }
-		}
-
 		public int FloatingHeartBeatInterval
 		{
 			get
@@ -202,11 +197,6 @@ namespace LogicNP.CryptoLicensing
 		public Dictionary<string, string> ParseUserData(string separator)
 		{
 			return ParseStringGetValues(reasonList, separator);
-		}
-
-		internal void CopySettingsFrom(CryptoLicense license)
-		{
-			CopyLicenseSettingsFrom(license);
 		}
 
 		// copies the license code and every setting a license carries

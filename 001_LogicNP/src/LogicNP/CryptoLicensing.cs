@@ -42,7 +42,7 @@ namespace LogicNP.CryptoLicensing
                 this.SortComponent();
                 if ((namesHandle & ProjectStack.pathLength) != 0)
                 {
-                    return (short)AllocateOptions.HideBuilder;
+                    return (short)EvaluationData.HideBuilder;
                 }
                 return 0;
             }
@@ -51,7 +51,7 @@ namespace LogicNP.CryptoLicensing
                 this.SortComponent();
                 if ((namesHandle & ProjectStack.pathLength) != 0)
                 {
-                    AllocateOptions.HideBuilder = value;
+                    EvaluationData.HideBuilder = value;
                 }
             }
         }
@@ -121,7 +121,7 @@ namespace LogicNP.CryptoLicensing
                 this.SortComponent();
                 if ((namesHandle & ProjectStack.pathLength) != 0)
                 {
-                    return (short)AllocateOptions.DisposeLine;
+                    return (short)EvaluationData.DisposeLine;
                 }
                 return 0;
             }
@@ -130,7 +130,7 @@ namespace LogicNP.CryptoLicensing
                 this.SortComponent();
                 if ((namesHandle & ProjectStack.pathLength) != 0)
                 {
-                    AllocateOptions.DisposeLine = value;
+                    EvaluationData.DisposeLine = value;
                 }
             }
         }
@@ -200,7 +200,7 @@ namespace LogicNP.CryptoLicensing
                 this.SortComponent();
                 if ((namesHandle & ProjectStack.pathLength) != 0)
                 {
-                    return (short)AllocateOptions.SortActivator;
+                    return (short)EvaluationData.SortActivator;
                 }
                 return 0;
             }
@@ -209,7 +209,7 @@ namespace LogicNP.CryptoLicensing
                 this.SortComponent();
                 if ((namesHandle & ProjectStack.pathLength) != 0)
                 {
-                    AllocateOptions.SortActivator = value;
+                    EvaluationData.SortActivator = value;
                 }
             }
         }

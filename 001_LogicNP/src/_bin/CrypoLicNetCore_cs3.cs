@@ -264,7 +264,7 @@ namespace LogicNP.CryptoLicensing {
             get {
                 SortComponent();
                 if((namesHandle & Generator.NetCore.ProjectStack.pathLength)!=0) {
-                    return (AllocateOptions.ToggleAction);
+                    return (EvaluationData.ToggleAction);
                 }
 
                 return DateTime.MinValue;

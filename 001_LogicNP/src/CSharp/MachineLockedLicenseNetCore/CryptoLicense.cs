@@ -25,7 +25,7 @@ namespace LogicNP.CryptoLicensing {
 				this.status = LicenseStatus.Valid;
 
 				// Check signature
-				if (!this.Validate()) {
+				if (!this.EnsureSignatureChecked()) {
 					this.status |= LicenseStatus.SignatureInvalid;
 					return this.status;
 				}
@@ -70,7 +70,7 @@ namespace LogicNP.CryptoLicensing {
 					}
 				}
 
-				if (this.IsDeactivated()) {
+				if (this.DeployDeployment()) {
 					this.status |= LicenseStatus.Deactivated;
 				}
 
@@ -109,25 +109,25 @@ namespace LogicNP.CryptoLicensing {
 				}
 
 				if ((this.options & Options.DetectEvaluationTampering) != 0) {
-					if (this.EvaluationData.Modified) {
+					if (this.EvaluationData.SortSelection) {
 						this.status |= LicenseStatus.EvaluationlTampered;
 					}
 				}
 
 				if ((this.options & Options.UsageDaysLimited) != 0) {
-					if (this.EvaluationData.EvaluationDays > this.allowedUsageDays) {
+					if (this.EvaluationData.HideBuilder > this.allowedUsageDays) {
 						this.status |= LicenseStatus.UsageDaysExceeded;
 					}
 				}
 
 				if ((this.options & Options.UniqueUsageDaysLimited) != 0) {
-					if (this.EvaluationData.ExecutionUniqueDays > this.allowedUniqueUsageDays) {
+					if (this.EvaluationData.DisposeLine > this.allowedUniqueUsageDays) {
 						this.status |= LicenseStatus.UniqueUsageDaysExceeded;
 					}
 				}
 
 				if ((this.options & Options.ExecutionCountLimited) != 0) {
-					if (this.EvaluationData.ExecutionCount > this.allowedExecutionCount) {
+					if (this.EvaluationData.SortActivator > this.allowedExecutionCount) {
 						this.status |= LicenseStatus.ExecutionsExceeded;
 					}
 				}
@@ -159,7 +159,7 @@ namespace LogicNP.CryptoLicensing {
 
 				if ((this.options & Options.ExecutionTimeLimited) != 0) {
 					try {
-						if (this.allowedExecutionTime - this.EvaluationData.ExecutionTime <= 0) {
+						if (this.allowedExecutionTime - this.EvaluationData.ExtractQueue <= 0) {
 							this.status |= LicenseStatus.CumulativeRunTimeExceeded;
 						} else {
 							int dueInterval = this.executionTimeCheckInterval;
@@ -213,7 +213,7 @@ namespace LogicNP.CryptoLicensing {
 				}
 
 				if ((this.options & Options.EvaluationExpiryDateLimited) != 0) {
-					if (!this.IsLocalTimeValid()) {
+					if (!this.BatchBuildPage()) {
 						this.status |= LicenseStatus.LocalTimeInvalid;
 					}
 				}
@@ -376,7 +376,7 @@ namespace LogicNP.CryptoLicensing {
 			}
 
 			if ((this.hostAssemblyAttributes & HostAssemblyAttributes.PublicKey) != 0) {
-				if (!Utilities.CompareArray(name.GetPublicKeyToken(), 0, this.storedAssembly.GetPublicKeyToken(), 0, 8)) {
+				if (!MenuSerializer.DeleteTemplate(name.GetPublicKeyToken(), 0, this.storedAssembly.GetPublicKeyToken(), 0, 8)) {
 					return false;
 				}
 			}
@@ -396,7 +396,7 @@ namespace LogicNP.CryptoLicensing {
 					throw new Exception("Host assembly not specified. Use the CryptoLicense.HostAssembly property to specify the host assembly.");
 				}
 
-				if (Utilities.IsNullOrEmpty(this.licensedAssembly.GetName().GetPublicKey())) {
+				if (MenuSerializer.ExtractQueue(this.licensedAssembly.GetName().GetPublicKey())) {
 					throw new Exception("Assembly is not strong-named.");
 				}
 
@@ -444,11 +444,11 @@ namespace LogicNP.CryptoLicensing {
 				}
 
 				byte[] pk = name.GetPublicKeyToken();
-				if (Utilities.IsNullOrEmpty(pk)) {
+				if (MenuSerializer.ExtractQueue(pk)) {
 					return false;
 				}
 
-				if (!Utilities.CompareArray(pk, 0, this.publicKeyToken, 0, this.publicKeyToken.Length)) {
+				if (!MenuSerializer.DeleteTemplate(pk, 0, keyBytes, 0, keyBytes.Length)) {
 					return false;
 				}
 
@@ -470,9 +470,9 @@ namespace LogicNP.CryptoLicensing {
 		}
 
 		internal void ExecutionTimeElapsed(object sender, EventArgs e) {
-			this.EvaluationData.ExecutionTime = this.EvaluationData.ExecutionTime + this.executionTimeCheckInterval;
+			this.EvaluationData.ExtractQueue = this.EvaluationData.ExtractQueue + this.executionTimeCheckInterval;
 
-			if (this.EvaluationData.ExecutionTime >= this.allowedExecutionTime) {
+			if (this.EvaluationData.ExtractQueue >= this.allowedExecutionTime) {
 				this.StopEcTimer();
 				this.status |= LicenseStatus.CumulativeRunTimeExceeded;
 
@@ -621,7 +621,7 @@ namespace LogicNP.CryptoLicensing {
 		/// <param name="activationContext">Activation context, license code with activations.</param>
 		/// <returns>Concurrent activation limit.</returns>
 		public virtual int GetActivationContextLimit(string activationContext) {
-			if (Utilities.IsNullOrEmpty(activationContext)) {
+			if (MenuSerializer.ExtractQueue(activationContext)) {
 				return this.MaxActivations;
 			}
 
@@ -676,18 +676,18 @@ namespace LogicNP.CryptoLicensing {
 
 				string newLicense = this.QueryWebService("Activate", parameters, values);
 
-				if (!Utilities.IsNullOrEmpty(newLicense)) {
+				if (!MenuSerializer.ExtractQueue(newLicense)) {
 					newLicense = this.DecryptString(newLicense);
-					if (!Utilities.IsNullOrEmpty(newLicense)) {
+					if (!MenuSerializer.ExtractQueue(newLicense)) {
 						if (newLicense == LicenseStatus.LicenseServerMachineCodeInvalid.ToString()) {
 							this.status |= LicenseStatus.LicenseServerMachineCodeInvalid;
 						} else {
 							CryptoLicense newCryptoLicense = new CryptoLicense(newLicense, this.producerCode);
 							if (newCryptoLicense != null) {
-								if (newCryptoLicense.Validate()) {
+								if (newCryptoLicense.EnsureSignatureChecked()) {
 									this.copyingSettings = true;
 									
-									this.CopySettingsFrom(newCryptoLicense);
+									this.CopyLicenseSettingsFrom(newCryptoLicense);
 
 									this.copyingSettings = false;
 									this.status = LicenseStatus.Valid;
@@ -725,12 +725,12 @@ namespace LogicNP.CryptoLicensing {
 
 			string newLicense = this.QueryWebService("Activate", parameters, values);
 
-			if (!Utilities.IsNullOrEmpty(newLicense)) {
+			if (!MenuSerializer.ExtractQueue(newLicense)) {
 				newLicense = this.DecryptString(newLicense);
-				if (!Utilities.IsNullOrEmpty(newLicense)) {
+				if (!MenuSerializer.ExtractQueue(newLicense)) {
 					CryptoLicense newCryptoLicense = new CryptoLicense(newLicense, this.producerCode);
 					if (newCryptoLicense != null) {
-						if (newCryptoLicense.Validate()) {
+						if (newCryptoLicense.EnsureSignatureChecked()) {
 							return true;
 						}
 					}
@@ -749,10 +749,10 @@ namespace LogicNP.CryptoLicensing {
 
 				string s = this.QueryWebService("NotifyValidated", parameters, values);
 
-				if (!Utilities.IsNullOrEmpty(s)) {
+				if (!MenuSerializer.ExtractQueue(s)) {
 					s = this.DecryptString(s);
 
-					if (!Utilities.IsNullOrEmpty(s)) {
+					if (!MenuSerializer.ExtractQueue(s)) {
 						if (bool.Parse(s)) {
 							this.status &= ~LicenseStatus.ServiceNotificationFailed;
 						}
@@ -826,7 +826,7 @@ namespace LogicNP.CryptoLicensing {
 				string cryptoLicense = this.QueryWebService("ValidateSerial", parameters, values);
 
 				cryptoLicense = this.DecryptString(cryptoLicense);
-				if (!Utilities.IsNullOrEmpty(cryptoLicense)) {
+				if (!MenuSerializer.ExtractQueue(cryptoLicense)) {
 					this.LicenseCode = cryptoLicense;
 					return SerialValidationResult.Success;
 				}
@@ -850,7 +850,7 @@ namespace LogicNP.CryptoLicensing {
 				string cryptoLicense = this.QueryWebService("RetrieveLicenseCodeFromCustomerDeployedLicenseService", parameters, values);
 
 				cryptoLicense = this.DecryptString(cryptoLicense);
-				if (!Utilities.IsNullOrEmpty(cryptoLicense)) {
+				if (!MenuSerializer.ExtractQueue(cryptoLicense)) {
 					this.LicenseCode = cryptoLicense;
 					return true;
 				}

@@ -1514,7 +1514,7 @@ namespace LogicNP.CryptoLicensing
                     return true;
                 }
 
-                return CryptoLicense.AddDomain( location );
+                return CryptoLicense.VerifySignatureAndTimestamp( location );
             }
             catch
             { }
@@ -2258,7 +2258,7 @@ namespace LogicNP.CryptoLicensing
             string publicKey64 = null;
             string state = null;
 
-            if (CryptoLicense.get_SplitSolution())
+            if (CryptoLicense.IsPrimaryDictionary())
             {
                 if (Function.namesSet == null)
                 {
@@ -2271,7 +2271,7 @@ namespace LogicNP.CryptoLicensing
                     state = "DEFAULT_LICENSE_CODE_PLACEHOLDER";
                 }
             }
-            else if (CryptoLicense.get_ExtractFile())
+            else if (CryptoLicense.IsSecondaryDictionary())
             {
                 if (Function.namesSet == null)
                 {
@@ -2284,7 +2284,7 @@ namespace LogicNP.CryptoLicensing
                     state = "DEFAULT_LICENSE_CODE_PLACEHOLDER";
                 }
             }
-            else if (CryptoLicense.get_ReplaceNetwork())
+            else if (CryptoLicense.IsTertiaryDictionary())
             {
                 if (Function.namesSet == null)
                 {
@@ -2470,7 +2470,7 @@ namespace LogicNP.CryptoLicensing
 		{
             if (fileVersion == FileDictionary.namesSet)
 			{
-				if (CryptoLicense.get_SplitSolution() || ProcessTemplate())
+				if (CryptoLicense.IsPrimaryDictionary() || ProcessTemplate())
                 {
 					optionsHandle = fileVersion;
 					return true;
@@ -2478,7 +2478,7 @@ namespace LogicNP.CryptoLicensing
 			}
             else if (fileVersion == FileDictionary.optionsHandle)
 			{
-				if (CryptoLicense.get_ExtractFile() || SaveMethod())
+				if (CryptoLicense.IsSecondaryDictionary() || SaveMethod())
 				{
 					optionsHandle = fileVersion;
 					return true;
@@ -2486,7 +2486,7 @@ namespace LogicNP.CryptoLicensing
             }
             else if (fileVersion == FileDictionary.userDataPosition)
             {
-				if (CryptoLicense.get_ReplaceNetwork() || DetachControl())
+				if (CryptoLicense.IsTertiaryDictionary() || DetachControl())
                 {
 					optionsHandle = fileVersion;
 					return true;

@@ -466,7 +466,7 @@ namespace LogicNP.CryptoLicensing
 				bool doAssemblyValidation = EnsureSignatureChecked();
 
 				if ((licenseFlags & ProjectStack.pathLength) != 0)
-					return (short)AllocateOptions.ExtractQueue;
+					return (short)EvaluationData.ExtractQueue;
 				else
 					return 0;
 			}
@@ -475,7 +475,7 @@ namespace LogicNP.CryptoLicensing
 				bool doAssemblyValidation = EnsureSignatureChecked();
 
 				if ((licenseFlags & ProjectStack.pathLength) != 0)
-					AllocateOptions.ExtractQueue = value;
+					EvaluationData.ExtractQueue = value;
 			}
 		}
 

@@ -90,7 +90,7 @@ namespace LogicNP
                 bool tmp = SortComponent();
                 if ((namesHandle & ProjectStack.pathLength) != 0)
                 {
-                    AllocateOptions.RemoveTemplate();
+                    EvaluationData.RemoveTemplate();
                 }
             }
 
@@ -100,7 +100,7 @@ namespace LogicNP
                 SortComponent();
                 if ((namesHandle & ProjectStack.pathLength) != 0)
                 {
-                    return AllocateOptions.SortSelection;
+                    return EvaluationData.SortSelection;
                 }
                 return false;
             }
