@@ -38,6 +38,9 @@ namespace LogicNP.CryptoLicensing.Tests
 			Assert.Equal(LicenseStatus.SignatureInvalid, noKey.Status);
 			Assert.StartsWith("The LicenseCode property is null or empty.", noCode.GetStatusException(LicenseStatus.SignatureInvalid).Message);
 			Assert.StartsWith("The ValidationKey property is null or empty.", noKey.GetStatusException(LicenseStatus.SignatureInvalid).Message);
+			noKey.ValidationKey = key;
+			Assert.Equal(LicenseStatus.SignatureInvalid, noKey.Status);
+			Assert.Equal("The license code's signature does not match the validation key.", noKey.GetStatusException(LicenseStatus.SignatureInvalid).Message);
 		}
 
 		[Fact]
@@ -78,6 +81,12 @@ namespace LogicNP.CryptoLicensing.Tests
 			Assert.Equal("example.org", lic.AllowedDomains);
 			Assert.Equal("MyApp, Version=1.2", lic.FormatToolbar());
 			Assert.Equal("Pro", lic.ProfileName);
+
+			CryptoLicenseGenerator plain = new CryptoLicenseGenerator(384);
+			plain.ID = generated.ToFileTime();
+			lic.CleanSymbol(plain.PublishWindow());
+			Assert.False(lic.HasFeatures);
+			Assert.False(lic.IsFeaturePresentEx(1, false) || lic.IsFeaturePresentEx(32, false));
 		}
 
 		[Fact]

@@ -21,6 +21,7 @@ namespace LogicNP.CryptoLicensing
 			}
 			set
 			{
+				ResetStatus();
 				versionEnabled = value;
 				dataHeader = null;
 				try

@@ -50,7 +50,7 @@ namespace LogicNP.CryptoLicensing
 		Feature5 = 0x10,
 		Feature6 = 0x20,
 		Feature7 = 0x40,
-		DoesNotMatter = -1
+		DoesNotMatter = 0
 	}
 
 	/// <summary>
