@@ -41,11 +41,18 @@ namespace LogicNP.CryptoLicensing
 
 		private void CryptoLicensingHeartBeatThreadRoutine()
 		{
+			DateTime due = outputHandle;
 			while (true)
 			{
-				TimeSpan wait = timerInstance > 0 ? TimeSpan.FromMinutes(timerInstance) : outputHandle - DateTime.Now;
-				if (wait < TimeSpan.Zero) wait = TimeSpan.Zero;
-				if (heartBeatTerminated.WaitOne(wait, false)) return;
+				if (timerInstance > 0) due = DateTime.Now.AddMinutes(timerInstance);
+				// WaitOne takes at most Int32.MaxValue milliseconds (about 24.8 days): a longer wait is made in pieces
+				TimeSpan wait;
+				do
+				{
+					wait = due - DateTime.Now;
+					if (heartBeatTerminated.WaitOne((int)Math.Min(Math.Max(wait.TotalMilliseconds, 0), int.MaxValue), false)) return;
+				}
+				while (wait.TotalMilliseconds > int.MaxValue);
 
 				FloatingHeartBeatResult result;
 				try
@@ -60,6 +67,8 @@ namespace LogicNP.CryptoLicensing
 				floatingHeartBeatResult = result;
 				OnFloatingHeartBeat(result);
 				if (result != FloatingHeartBeatResult.Valid) return;
+				// the service renews the activation, not the lease end: the next renewal is one lease period on
+				due = DateTime.Now + FloatingLeasePeriod;
 			}
 		}
 
