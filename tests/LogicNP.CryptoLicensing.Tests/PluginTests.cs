@@ -154,6 +154,7 @@ namespace LogicNP.CryptoLicensing.Tests
 			gen.SetUserDataPlugin(fields);
 			gen.InitUserData();
 			Assert.Equal("Name=Alice#Company=ACME", gen.UserData);
+			Assert.Equal("ACME", gen.FreeNode("Company"));
 			gen.UserData = "kept";
 			gen.InitUserData();
 			Assert.Equal("kept", gen.UserData);
@@ -213,7 +214,9 @@ namespace LogicNP.CryptoLicensing.Tests
 				Assert.Equal("Customer=Bob", fields.GetUserData());
 				gen.SetActiveProfile(gen.Profiles[0].Name);
 				Assert.Equal(string.Empty, editor.optionsHandle.Rows[0].Cells[1].Value);
+				editor.optionsHandle.Rows[0].Cells[1].Value = "Carol";
 			}
+			Assert.Equal("Customer=Carol", fields.GetUserData());
 		}
 	}
 }

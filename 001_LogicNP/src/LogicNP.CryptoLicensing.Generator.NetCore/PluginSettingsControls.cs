@@ -95,6 +95,13 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 				writeRows();
 			}
 		}
+
+		// the grid clears its rows when it is disposed: those are not the user's, the plugin keeps its own
+		protected override void Dispose(bool disposing)
+		{
+			loading = true;
+			base.Dispose(disposing);
+		}
 	}
 
 	/// <summary>

@@ -155,6 +155,7 @@ namespace LogicNP.CryptoLicensing
 
             propStoreCollection.Add(new ActivityService(String.Empty, "GenerateFilePlugin", this));
 			int PropertiesPluginIndex = propStoreCollection.Add( new ActivityService(String.Empty, "PropertiesPlugin", this));
+			generatorCount = ((ActivityService)propStoreCollection[PropertiesPluginIndex]).get_PublishDirectory() as PropertiesPlugin;
 			propStoreCollection.Add(new ActivityService(String.Empty, "ExternalProgramsPlugin", this));
 			int MachineCodePluginIndex = propStoreCollection.Add(new ActivityService(String.Empty, "LocalMachineCodePlugin", this));
             firstId = ((ActivityService)propStoreCollection[propStoreCollection.Count - 1]).get_PublishDirectory() as MenuConverter;
