@@ -209,6 +209,7 @@ namespace LogicNP.CryptoLicensing.Tests
 				form.Controls.Add(editor);
 				form.Show();
 				Application.DoEvents();
+				Assert.Equal("Customer=Alice", fields.GetUserData());
 				Assert.Equal("Alice", editor.optionsHandle.Rows[0].Cells[1].Value);
 				editor.optionsHandle.Rows[0].Cells[1].Value = "Bob";
 				Assert.Equal("Customer=Bob", fields.GetUserData());

@@ -90,17 +90,12 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 		protected override void OnRowsRemoved(DataGridViewRowsRemovedEventArgs e)
 		{
 			base.OnRowsRemoved(e);
-			if (!loading)
+			// a user deletes a row above the new row; the grid's own removals (of its new row when it binds, of all
+			// rows when it is disposed) leave no row after the removed ones and are not written back
+			if (!loading && e.RowIndex < Rows.Count)
 			{
 				writeRows();
 			}
-		}
-
-		// the grid clears its rows when it is disposed: those are not the user's, the plugin keeps its own
-		protected override void Dispose(bool disposing)
-		{
-			loading = true;
-			base.Dispose(disposing);
 		}
 	}
 
