@@ -61,8 +61,20 @@ namespace LogicNP.CryptoLicensing.Tests
 		}
 
 		[Fact]
-		public void MissingFileAndNoArguments_AreReported()
+		public void MissingFileInvalidAssemblyAndNoArguments_AreReported()
 		{
+			string junk = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".dll");
+			File.WriteAllText(junk, "not an assembly");
+			try
+			{
+				string output = RunRegApi("-i \"" + junk + "\"");
+				Assert.Contains("Registration of API failed!", output);
+				Assert.DoesNotContain("Registration of API done.", output);
+			}
+			finally
+			{
+				File.Delete(junk);
+			}
 			Assert.Contains("ERROR : File not found", RunRegApi("-i \"" + Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".dll") + "\""));
 			Assert.Contains("ERROR : No files specified in command line", RunRegApi(""));
 		}

@@ -32,15 +32,18 @@ namespace RegAPI
       psi.UseShellExecute = false;
       psi.RedirectStandardOutput = true;
 
-      Process p = Process.Start(psi);
+      using (Process p = Process.Start(psi))
+      {
+        p.StandardOutput.ReadToEnd();
 
-      p.WaitForExit();
+        p.WaitForExit();
 
-      Application.DoEvents();
+        Application.DoEvents();
 
-      Cursor.Current = Cursors.WaitCursor;
+        Cursor.Current = Cursors.WaitCursor;
 
-      return p.ExitCode;
+        return p.ExitCode;
+      }
     }
 
     /// <summary>
@@ -79,7 +82,11 @@ namespace RegAPI
             {
               arguments += " /u";
             }
-            RunProcess(regasmPath, arguments);
+            int exitCode = RunProcess(regasmPath, arguments);
+            if (exitCode != 0)
+            {
+              throw new Exception(regasmPath + " exited with code " + exitCode);
+            }
           }
         }
 
