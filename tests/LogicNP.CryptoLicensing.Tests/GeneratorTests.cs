@@ -183,7 +183,7 @@ namespace LogicNP.CryptoLicensing.Tests
 			gen.SetUserDataPlugin(fields);
 			Assert.Equal("Demo " + DateTime.Now.Year + " Professional 30 Alice %key% %licensecode%",
 				gen.ReplacePlaceholders("%projectname% %date:yyyy% %featurename:2% %maxusagedays% %df:Customer% %key% %licensecode%"));
-			Assert.Equal("Yes True %featurename:0%", gen.ReplacePlaceholders("%detectdaterollback:yn% %detectdaterollback% %featurename:0%"));
+			Assert.Equal("Yes True []", gen.ReplacePlaceholders("%detectdaterollback:yn% %detectdaterollback% [%featurename:0%]"));
 			Assert.Equal("100% of Demo, 50%", gen.ReplacePlaceholders("100% of %projectname%, 50%"));
 			gen.lastFont = new string[] { "L0", "L1" };
 			Assert.Equal("L0,0\r\nL1,1\r\n", gen.ReplacePlaceholders("%list:licensecode,index%"));

@@ -145,6 +145,31 @@ namespace LogicNP.CryptoLicensing.Tests
 		}
 
 		[Fact]
+		public void SaveToFileWritesTheTemplateAndReportsAMissingOne()
+		{
+			CryptoLicenseGenerator gen = new CryptoLicenseGenerator(384);
+			gen.Name = "Demo";
+			ToolbarLayout file = Plugin<ToolbarLayout>(gen, "Save To File");
+			string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			try
+			{
+				File.WriteAllText(Path.Combine(folder, "template.txt"), "%projectname%");
+				file.parentUrl = Path.Combine(folder, "template.txt");
+				file.logAvailable = Path.Combine(folder, "out.txt");
+				file.keywordsInitialized = MemoryCollection.optionsHandle;
+				file.OnAfterGenerate();
+				Assert.Equal("Demo", File.ReadAllText(file.logAvailable));
+				file.parentUrl = Path.Combine(folder, "missing.txt");
+				Assert.Throws<FileNotFoundException>(() => file.OnAfterGenerate());
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+
+		[Fact]
 		public void DataFieldsMakeTheUserData()
 		{
 			CryptoLicenseGenerator gen = new CryptoLicenseGenerator(384);

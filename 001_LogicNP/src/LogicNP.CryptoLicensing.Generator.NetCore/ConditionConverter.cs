@@ -76,10 +76,12 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
                     try
                     {
                         var arguments = Generator.ReplacePlaceholders(conditionConverter.optionsHandle);
-                        var process = Process.Start(new ProcessStartInfo(conditionConverter.namesSet, arguments)
+                        using (var process = Process.Start(new ProcessStartInfo(conditionConverter.namesSet, arguments)
                         {
                             UseShellExecute = conditionConverter.userDataPosition
-                        });
+                        }))
+                        {
+                        }
                     }
                     catch { }
                 }

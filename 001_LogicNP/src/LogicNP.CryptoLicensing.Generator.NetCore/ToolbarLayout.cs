@@ -72,44 +72,40 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
                 return;
             }
 
-            try
-            {
-                var templateFile = Generator.ReplacePlaceholders(parentUrl);
+            var templateFile = Generator.ReplacePlaceholders(parentUrl);
 
-                if (keywordsInitialized == MemoryCollection.optionsHandle)
+            if (keywordsInitialized == MemoryCollection.optionsHandle)
+            {
+                using (StreamReader streamReader = File.OpenText(templateFile))
                 {
-                    using (StreamReader streamReader = File.OpenText(templateFile))
+                    string fileContent = streamReader.ReadToEnd();
+                    fileContent = Generator.ReplacePlaceholders(fileContent);
+
+                    using (StreamWriter writer = new StreamWriter(Generator.ReplacePlaceholders(logAvailable), fontCollection == DeviceLayout.optionsHandle))
                     {
-                        string fileContent = streamReader.ReadToEnd();
-                        fileContent = Generator.ReplacePlaceholders(fileContent);
+                        writer.Write(fileContent);
+                    }
+                }
+            }
+
+            if (keywordsInitialized == MemoryCollection.namesSet)
+            {
+                using (StreamReader streamReader = File.OpenText(templateFile))
+                {
+                    string fileContent = streamReader.ReadToEnd();
+
+                    for (int n = 0; n < Generator.CodesToGenerate; ++n)
+                    {
+                        Generator.previousReason = n;
+                        var updatedContent = Generator.ReplacePlaceholders(fileContent);
 
                         using (StreamWriter writer = new StreamWriter(Generator.ReplacePlaceholders(logAvailable), fontCollection == DeviceLayout.optionsHandle))
                         {
-                            writer.Write(fileContent);
-                        }
-                    }
-                }
-
-                if (keywordsInitialized == MemoryCollection.namesSet)
-                {
-                    using (StreamReader streamReader = File.OpenText(templateFile))
-                    {
-                        string fileContent = streamReader.ReadToEnd();
-
-                        for (int n = 0; n < Generator.CodesToGenerate; ++n)
-                        {
-                            Generator.previousReason = n;
-                            var updatedContent = Generator.ReplacePlaceholders(fileContent);
-
-                            using (StreamWriter writer = new StreamWriter(Generator.ReplacePlaceholders(logAvailable), fontCollection == DeviceLayout.optionsHandle))
-                            {
-                                writer.Write(updatedContent);
-                            }
+                            writer.Write(updatedContent);
                         }
                     }
                 }
             }
-            catch { }
         }
 
         #endregion

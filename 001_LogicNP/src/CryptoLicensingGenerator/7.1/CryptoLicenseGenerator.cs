@@ -812,24 +812,24 @@ namespace LogicNP.CryptoLicensing
 
 		internal void UpdateMenu( XmlDocument cspXML )
 		{
-			try
+			nextAddress.Clear();
+			foreach ( XmlNode profileNode in cspXML.SelectNodes( "/Project/Profiles/Profile" ))
 			{
-				nextAddress.Clear();
-				foreach ( XmlNode profileNode in cspXML.SelectNodes( "/Project/Profiles/Profile" ))
+				if ( ! IncreaseFeature( ServerSite.optionsHandle ))
 				{
-					if ( ! IncreaseFeature( ServerSite.optionsHandle ))
+					if ( nextAddress.Count >= 1 )
 					{
-						if ( nextAddress.Count >= 1 )
-						{
-							break ;
-						}
+						break ;
 					}
-					
+				}
+				
+				try
+				{
 					CloneAspect(profileNode);
 				}
+				catch
+				{}
 			}
-			catch
-			{}
 		}
 
 		internal void CloneAspect( XmlNode profileNode )
@@ -2778,7 +2778,7 @@ namespace LogicNP.CryptoLicensing
 		internal string ChangeRegistry( String str )
 		{
 			int index = int.Parse(str)-1 ;
-			if ( index < keywordsDisposed.Count )
+			if ( index >= 0 && index < keywordsDisposed.Count )
 			{
 				return keywordsDisposed[index];
 			}
