@@ -10,12 +10,12 @@ namespace LogicNP.CryptoLicensing.Tests
 	// issue 10: RegAPI run as a process, with the Regasm stand-in installed in the runtime directory
 	public class RegApiTests
 	{
-		static readonly string Dll = Path.Combine(TestSetup.Root, "001_LogicNP", "bin", "Debug", "net48", "LogicNP.CryptoLicensing.dll");
+		static readonly string Dll = Path.Combine(TestSetup.Root, "LogicNP.CryptoLicensing", "bin", "Debug", "net48", "LogicNP.CryptoLicensing.dll");
 		static readonly string[] Clsids = { @"CLSID\{D5C6A29A-0399-46AD-880C-33F3A8A5B19F}", @"CLSID\{502CCBD9-11E3-4073-9009-FEC981D8F925}" };
 
 		static string RunRegApi(string arguments)
 		{
-			ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(TestSetup.Root, "003_RegAPI", "bin", "Debug", "net48", "RegAPI.exe") + "\" " + arguments);
+			ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Path.Combine(TestSetup.Root, "RegAPI", "bin", "Debug", "net48", "RegAPI.exe") + "\" " + arguments);
 			psi.UseShellExecute = false;
 			psi.RedirectStandardOutput = true;
 			using (Process p = Process.Start(psi))
