@@ -8,7 +8,7 @@ using Xunit;
 
 namespace LogicNP.CryptoLicensing.Tests
 {
-	// issue 3: one CryptoLicense (J1 status, J2 settings, J5 machine code, J6 user data) and the rules they rest on
+	// one CryptoLicense (status, settings, machine code, user data) and the rules they rest on
 	public class CryptoLicenseTests
 	{
 		private static readonly string key = new CryptoLicenseGenerator(384).GetValidationKey();

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace LogicNP.CryptoLicensing.Tests
 {
-	// issue 7: the licence generator's projects, keys, profiles, features and placeholders; Generate behind its licence check
+	// the licence generator's projects, keys, profiles, features and placeholders; Generate behind its licence check
 	public class GeneratorTests
 	{
 		private static CryptoLicenseGenerator NewProject()

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace LogicNP.CryptoLicensing.Tests
 {
-	// issue 4: keys, signatures, serials and the project file, through the generator and CryptoLicense
+	// keys, signatures, serials and the project file, through the generator and CryptoLicense
 	public class KeyAndProjectTests
 	{
 		[Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace LogicNP.CryptoLicensing.Tests
 {
-	// issue 9: the licence-management table, against MariaDB (stand-in for SQL Server) through ODBC
+	// the licence-management table, against MariaDB (stand-in for SQL Server) through ODBC
 	public class LicenseDatabaseTests
 	{
 		const string ConnString = "Driver={MariaDB Unicode};Server=127.0.0.1;Port=3306;Database=cryptolicensing_test;User=cltest;Password=cltest;";

@@ -54,7 +54,7 @@ namespace LogicNP.CryptoLicensing.Tests
 		}
 	}
 
-	// issue 6: every licence-service call reaches the service and reads its refusal
+	// every licence-service call reaches the service and reads its refusal
 	public class LicenseServiceTests : IClassFixture<LicenseServiceFixture>
 	{
 		private LicenseServiceFixture service;

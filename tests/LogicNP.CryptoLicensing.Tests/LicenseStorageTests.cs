@@ -8,7 +8,7 @@ using Xunit;
 
 namespace LogicNP.CryptoLicensing.Tests
 {
-	// issue 5: licence storage, evaluation record, custom info, deactivation records, LicenseProvider
+	// licence storage, evaluation record, custom info, deactivation records, LicenseProvider
 	public class LicenseStorageTests
 	{
 		[LicenseProvider(typeof(CryptoLicenseProvider))]

@@ -12,7 +12,7 @@ using Action = LogicNP.CryptoLicensing.Generator.NetCore.Action;
 
 namespace LogicNP.CryptoLicensing.Tests
 {
-	// issue 8: the plugin registry, the registered plugins and their settings through the project file, a settings UI
+	// the plugin registry, the registered plugins and their settings through the project file, a settings UI
 	public class PluginTests
 	{
 		private static readonly string[] names = { "Basic", "Simple Text", "Save To File", "Data Fields", "Run External Programs",

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace LogicNP.CryptoLicensing.Tests
 {
-	// issue 10: RegAPI run as a process, with the Regasm stand-in installed in the runtime directory
+	// RegAPI run as a process, with the Regasm stand-in installed in the runtime directory
 	public class RegApiTests
 	{
 		static readonly string Dll = Path.Combine(TestSetup.Root, "LogicNP.CryptoLicensing", "bin", "Debug", "net48", "LogicNP.CryptoLicensing.dll");
