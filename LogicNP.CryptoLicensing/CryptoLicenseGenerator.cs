@@ -786,9 +786,9 @@ namespace LogicNP.CryptoLicensing
             
             if (captionCache < 3.6f)
 			{
-                if (firstTimer.handlerSet != null)
+                if (firstTimer.ConnectionString != null)
                 {
-                    if (firstTimer.handlerSet.ToLower().Contains("provider="))
+                    if (firstTimer.ConnectionString.ToLower().Contains("provider="))
                     {
                         addressCount = AttachAction("Access"); 
                     }
@@ -1248,19 +1248,19 @@ namespace LogicNP.CryptoLicensing
 
         private void EditWindow(XmlNode licmgmt)
         {
-            XmlAttribute handlerSet = MenuSerializer.SplitClient(licmgmt, "ConnString", firstTimer.handlerSet);
+            XmlAttribute handlerSet = MenuSerializer.SplitClient(licmgmt, "ConnString", firstTimer.ConnectionString);
             XmlAttribute windowList = MenuSerializer.SplitClient(licmgmt, "AddToDatabase", firstTimer.AddToDatabase);
-            XmlAttribute userDataPosition = MenuSerializer.SplitClient(licmgmt, "TableNamePrefix", firstTimer.userDataPosition);
-            XmlAttribute optionsHandle = MenuSerializer.SplitClient(licmgmt, "TableNameSuffix", firstTimer.optionsHandle);
+            XmlAttribute userDataPosition = MenuSerializer.SplitClient(licmgmt, "TableNamePrefix", firstTimer.TableNamePrefix);
+            XmlAttribute optionsHandle = MenuSerializer.SplitClient(licmgmt, "TableNameSuffix", firstTimer.TableNameSuffix);
 
         }
 
         private void ReduceView(XmlNode licmgmt)
         {
             firstTimer = new LicenseManagement(this);
-            firstTimer.userDataPosition = MenuSerializer.PublishComponent(licmgmt, "TableNamePrefix", firstTimer.userDataPosition);
-            firstTimer.optionsHandle = MenuSerializer.PublishComponent(licmgmt, "TableNameSuffix", (captionCache <= 3.3f) ? "License" : "LicenseManagement");
-            firstTimer.ConnectionString = MenuSerializer.PublishComponent(licmgmt, "ConnString", firstTimer.handlerSet);
+            firstTimer.TableNamePrefix = MenuSerializer.PublishComponent(licmgmt, "TableNamePrefix", firstTimer.TableNamePrefix);
+            firstTimer.TableNameSuffix = MenuSerializer.PublishComponent(licmgmt, "TableNameSuffix", (captionCache <= 3.3f) ? "License" : "LicenseManagement");
+            firstTimer.ConnectionString = MenuSerializer.PublishComponent(licmgmt, "ConnString", firstTimer.ConnectionString);
             firstTimer.AddToDatabase = MenuSerializer.PublishComponent(licmgmt, "AddToDatabase", firstTimer.AddToDatabase);
         }
         
@@ -1828,7 +1828,7 @@ namespace LogicNP.CryptoLicensing
 					catch{}
 				}
 
-				firstTimer.RemoveResource();
+				firstTimer.AddGeneratedLicensesToDatabase();
 				return lastFont[0] ;
 			}
 			finally

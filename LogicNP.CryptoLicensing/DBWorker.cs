@@ -7,7 +7,7 @@ namespace LogicNP.CryptoLicensing
     [EditorBrowsable(EditorBrowsableState.Never)]
     public abstract class DBWorker
     {
-        internal bool namesSet;
+        internal bool createClusteredIndices;
 
         protected DBWorker()
         {
@@ -31,11 +31,11 @@ namespace LogicNP.CryptoLicensing
         {
             get
             {
-                return this.namesSet;
+                return this.createClusteredIndices;
             }
             set
             {
-                this.namesSet = value;
+                this.createClusteredIndices = value;
             }
         }
 

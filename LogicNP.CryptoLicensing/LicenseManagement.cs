@@ -10,12 +10,12 @@ namespace LogicNP.CryptoLicensing
         private bool m_dbInitialized = false;
         private bool m_dbInitOK;
         internal Exception m_lastException;
-        internal String m_dataSource;
+        internal String m_insertSql;
         internal String m_connectionString;
         internal Dictionary<String, Generator.NetCore.ToolboxSettings> m_licenseMgmtFields
             = new Dictionary<String, Generator.NetCore.ToolboxSettings>();
         internal string m_tableName = "LicenseManagement";
-        internal String m_userTable = String.Empty;
+        internal String m_tableNamePrefix = String.Empty;
         internal bool m_enableStore = true;
         internal CryptoLicenseGenerator m_controller;
 
@@ -32,7 +32,7 @@ namespace LogicNP.CryptoLicensing
                 using (DbCommand dbCommand = dbConn.CreateCommand())
                 {
                     String sql = "select count(*) from {0}";
-                    sql = String.Format(sql, m_userTable + this.m_tableName);
+                    sql = String.Format(sql, m_tableNamePrefix + this.m_tableName);
                     dbCommand.CommandText = sql;
                     int tableCount = Convert.ToInt32(dbCommand.ExecuteScalar());
                     return true;
@@ -50,7 +50,7 @@ namespace LogicNP.CryptoLicensing
                     using (DbCommand dbCommand = dbConn.CreateCommand())
                     {
                         String sql = "select count(*) from {0}";
-                        sql = String.Format(sql, m_userTable + this.m_tableName);
+                        sql = String.Format(sql, m_tableNamePrefix + this.m_tableName);
                         dbCommand.CommandText = sql;
                         int tableCount = Convert.ToInt32(dbCommand.ExecuteScalar());
                         return true;
@@ -88,7 +88,7 @@ namespace LogicNP.CryptoLicensing
 
         public void InitializeDatabase()
         {
-            DetachTable();
+            ResetDBState();
             if (String.IsNullOrEmpty(m_connectionString))
             {
                 throw new Exception("Connection string not specified.");
@@ -158,7 +158,7 @@ namespace LogicNP.CryptoLicensing
                 using (DbCommand dbCommand = dbConn.CreateCommand())
                 {
                     String sql = "SELECT * from {0} WHERE 1=0";
-                    sql = String.Format(sql, m_userTable + this.m_tableName);
+                    sql = String.Format(sql, m_tableNamePrefix + this.m_tableName);
                     dbCommand.CommandText = sql;
                     DbDataReader reader = dbCommand.ExecuteReader();
                     for (int j = 0; j < reader.FieldCount; j++)
@@ -218,7 +218,7 @@ namespace LogicNP.CryptoLicensing
                 using (DbCommand dbCommand = dbConn.CreateCommand())
                 {
                     String sql = "SELECT * from {0} WHERE 1=0";
-                    sql = String.Format(sql, m_userTable + this.m_tableName);
+                    sql = String.Format(sql, m_tableNamePrefix + this.m_tableName);
                     dbCommand.CommandText = sql;
                     DbDataReader reader = dbCommand.ExecuteReader();
                     for (int j = 0; j < reader.FieldCount; j++)
@@ -253,10 +253,10 @@ namespace LogicNP.CryptoLicensing
                 {
                     dbCommand.CommandType = System.Data.CommandType.Text;
                     dbCommand.CommandText = String.Format("Create table {0} (LS_ID {1} NOT NULL)"
-                        , m_userTable + this.m_tableName, dbWorker.GetLongVarcharTypeDefinition(20));
+                        , m_tableNamePrefix + this.m_tableName, dbWorker.GetLongVarcharTypeDefinition(20));
                     int rowCount = dbCommand.ExecuteNonQuery();
 
-                    dbWorker.CreateClusteredIndex(dbConn, m_userTable + this.m_tableName, "LS_ID");
+                    dbWorker.CreateClusteredIndex(dbConn, m_tableNamePrefix + this.m_tableName, "LS_ID");
                 }
             }
             AddLicenseMgmtField(new Generator.NetCore.ToolboxSettings("LicenseCode", Generator.NetCore.ToolboxScope.LS));
@@ -276,13 +276,13 @@ namespace LogicNP.CryptoLicensing
                 using (DbCommand dbCommand = dbConn.CreateCommand())
                 {
                     dbCommand.CommandType = System.Data.CommandType.Text;
-                    dbCommand.CommandText = String.Format("ALTER TABLE {0} ADD {1} {2}", m_userTable + this.m_tableName
+                    dbCommand.CommandText = String.Format("ALTER TABLE {0} ADD {1} {2}", m_tableNamePrefix + this.m_tableName
                         , field.name, field.EnableServer(m_controller, dbWorker));
                     int rowCount = dbCommand.ExecuteNonQuery();
                 }
             }
             SetLicenseMgmtField(field);
-            m_dataSource = null;
+            m_insertSql = null;
         }
 
         internal void RemoveLicenseMgmtField(Generator.NetCore.ToolboxSettings field)
@@ -294,12 +294,12 @@ namespace LogicNP.CryptoLicensing
                 using (DbCommand dbCommand = dbConn.CreateCommand())
                 {
                     dbCommand.CommandType = System.Data.CommandType.Text;
-                    dbCommand.CommandText = dbWorker.GetColumnDropSQL(m_userTable + this.m_tableName, field.name);
+                    dbCommand.CommandText = dbWorker.GetColumnDropSQL(m_tableNamePrefix + this.m_tableName, field.name);
                     int rowCount = dbCommand.ExecuteNonQuery();
                 }
             }
             bool ok = m_licenseMgmtFields.Remove(field.name.ToLower());
-            m_dataSource = null;
+            m_insertSql = null;
         }
 
         public bool AddToDatabase
@@ -324,13 +324,13 @@ namespace LogicNP.CryptoLicensing
             }
         }
 
-        internal void DetachTable()
+        internal void ResetDBState()
         {
             m_dbInitialized = false;
-            m_dataSource = null;
+            m_insertSql = null;
         }
 
-        internal void AttachTable()
+        internal void AddGeneratedLicensesToDatabase()
         {
             try
             {
@@ -364,11 +364,11 @@ namespace LogicNP.CryptoLicensing
                         using (DbCommand dbCommand = dbConn.CreateCommand())
                         {
 
-                            if (String.IsNullOrEmpty(m_dataSource))
+                            if (String.IsNullOrEmpty(m_insertSql))
                             {
-                                m_dataSource = GenerateInsertSql();
+                                m_insertSql = GenerateInsertSql();
                             }
-                            dbCommand.CommandText = m_dataSource;
+                            dbCommand.CommandText = m_insertSql;
 
                             foreach (Generator.NetCore.ToolboxSettings field in m_licenseMgmtFields.Values)
                             {
@@ -397,7 +397,7 @@ namespace LogicNP.CryptoLicensing
         {
             StringBuilder sb = new StringBuilder();
             sb.Append("INSERT INTO ");
-            sb.Append(m_userTable + this.m_tableName);
+            sb.Append(m_tableNamePrefix + this.m_tableName);
             sb.Append(" (");
             foreach (Generator.NetCore.ToolboxSettings field in m_licenseMgmtFields.Values)
             {
@@ -427,31 +427,19 @@ namespace LogicNP.CryptoLicensing
             }
         }
 
-        internal string handlerSet
+        internal string TableNamePrefix
         {
             get
             {
-                return m_connectionString;
+                return m_tableNamePrefix;
             }
             set
             {
-                m_connectionString = value;
+                m_tableNamePrefix = value;
             }
         }
 
-        internal string userDataPosition
-        {
-            get
-            {
-                return m_userTable;
-            }
-            set
-            {
-                m_userTable = value;
-            }
-        }
-
-        internal string optionsHandle
+        internal string TableNameSuffix
         {
             get
             {
@@ -461,11 +449,6 @@ namespace LogicNP.CryptoLicensing
             {
                 m_tableName = value;
             }
-        }
-
-        internal void RemoveResource()
-        {
-            AttachTable();
         }
 
         internal void VerifyConnectionString()

@@ -72,7 +72,7 @@ namespace LogicNP.CryptoLicensing.Tests
 			try
 			{
 				CryptoLicenseGenerator gen = new CryptoLicenseGenerator(384);
-				gen.LicenseManagement.userDataPosition = "cltest_";
+				gen.LicenseManagement.TableNamePrefix = "cltest_";
 				gen.LicenseManagement.ConnectionString = ConnString;
 				Assert.True(gen.SaveProject(project));
 
@@ -110,7 +110,7 @@ namespace LogicNP.CryptoLicensing.Tests
 				CryptoLicenseGenerator gen = new CryptoLicenseGenerator(384);
 				LicenseManagement mgmt = gen.LicenseManagement;
 				mgmt.ConnectionString = ConnString;
-				mgmt.optionsHandle = "cltest_fields";
+				mgmt.TableNameSuffix = "cltest_fields";
 				mgmt.UpdateLicenseMgmtFields();
 				Assert.Equal(new[] { "ls_id", "ls_licensecode", "datafield_name", "licfeature_3" }, mgmt.m_licenseMgmtFields.Keys);
 				Assert.Equal(3, mgmt.m_licenseMgmtFields["licfeature_3"].featureId);

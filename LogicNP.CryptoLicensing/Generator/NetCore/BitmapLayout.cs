@@ -11,7 +11,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
         public override DBWorker GetDBWorker()
         {
-            return new FormResolver();
+            return new AccessDBWorker();
         }
 
         public override string GetName()

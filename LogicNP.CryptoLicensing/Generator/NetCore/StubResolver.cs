@@ -11,7 +11,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
         public override DBWorker GetDBWorker()
         {
-            return new PluginLoader();
+            return new SqlServerDBWorker();
         }
 
         public override string GetName()

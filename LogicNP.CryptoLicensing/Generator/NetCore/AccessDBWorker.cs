@@ -6,11 +6,11 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
     using System.Data.Common;
     using System.Data.OleDb;
 
-    internal sealed class FormResolver : DBWorker
+    internal sealed class AccessDBWorker : DBWorker
     {
         private bool useOADate;
 
-        public FormResolver()
+        public AccessDBWorker()
         {
         }
 

@@ -5,9 +5,9 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
     using System.Data.Common;
     using System.Data.Odbc;
 
-    internal sealed class PluginLoader : DBWorker
+    internal sealed class SqlServerDBWorker : DBWorker
     {
-        public PluginLoader()
+        public SqlServerDBWorker()
         {
         }
 
@@ -27,7 +27,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
         public override void CreateClusteredIndex(DbConnection conn, string tableName, string columnNames)
         {
-            if (this.namesSet)
+            if (this.createClusteredIndices)
             {
                 using (DbCommand command = conn.CreateCommand())
                 {
