@@ -104,7 +104,7 @@ namespace LogicNP.CryptoLicensing
 		internal string[] keywordsInstance = null;
 		internal CryptoLicenseGeneratorUserDataPlugin firstNode  = null;
 		internal CryptoLicenseGeneratorSettingsPlugin containerID = null;
-		internal MenuConverter firstId = null;
+		internal MachineCodePlugin firstId = null;
 		internal CryptoLicenseGeneratorDBWorkerPlugin addressCount = null;
 
 		private EditorEditor keywordsEnabled = new EditorEditor();
@@ -147,29 +147,29 @@ namespace LogicNP.CryptoLicensing
 				throw new Exception( "Cannot create key" );
 			}
 
-            propStoreCollection.Add(new ActivityService(String.Empty, "BasicSettingsPlugin", this));
-            containerID = ((ActivityService)propStoreCollection[propStoreCollection.Count - 1]).get_PublishDirectory() as CryptoLicenseGeneratorSettingsPlugin;
+            propStoreCollection.Add(new PluginInfo(String.Empty, "BasicSettingsPlugin", this));
+            containerID = ((PluginInfo)propStoreCollection[propStoreCollection.Count - 1]).GetPlugin() as CryptoLicenseGeneratorSettingsPlugin;
 
-            propStoreCollection.Add(new ActivityService(String.Empty, "BasicUserDataPlugin", this));
-            firstNode = ((ActivityService)propStoreCollection[propStoreCollection.Count - 1]).get_PublishDirectory() as CryptoLicenseGeneratorUserDataPlugin;
+            propStoreCollection.Add(new PluginInfo(String.Empty, "BasicUserDataPlugin", this));
+            firstNode = ((PluginInfo)propStoreCollection[propStoreCollection.Count - 1]).GetPlugin() as CryptoLicenseGeneratorUserDataPlugin;
 
-            propStoreCollection.Add(new ActivityService(String.Empty, "GenerateFilePlugin", this));
-			int PropertiesPluginIndex = propStoreCollection.Add( new ActivityService(String.Empty, "PropertiesPlugin", this));
-			generatorCount = ((ActivityService)propStoreCollection[PropertiesPluginIndex]).get_PublishDirectory() as PropertiesPlugin;
-			propStoreCollection.Add(new ActivityService(String.Empty, "ExternalProgramsPlugin", this));
-			int MachineCodePluginIndex = propStoreCollection.Add(new ActivityService(String.Empty, "LocalMachineCodePlugin", this));
-            firstId = ((ActivityService)propStoreCollection[propStoreCollection.Count - 1]).get_PublishDirectory() as MenuConverter;
+            propStoreCollection.Add(new PluginInfo(String.Empty, "GenerateFilePlugin", this));
+			int PropertiesPluginIndex = propStoreCollection.Add( new PluginInfo(String.Empty, "PropertiesPlugin", this));
+			generatorCount = ((PluginInfo)propStoreCollection[PropertiesPluginIndex]).GetPlugin() as PropertiesPlugin;
+			propStoreCollection.Add(new PluginInfo(String.Empty, "ExternalProgramsPlugin", this));
+			int MachineCodePluginIndex = propStoreCollection.Add(new PluginInfo(String.Empty, "LocalMachineCodePlugin", this));
+            firstId = ((PluginInfo)propStoreCollection[propStoreCollection.Count - 1]).GetPlugin() as MachineCodePlugin;
 
-			propStoreCollection.Add(new ActivityService(String.Empty, "ExplicitMachineCodePlugin", this));
-			int TestModeMachineCodePluginIndex = propStoreCollection.Add(new ActivityService(String.Empty, "TestModeMachineCodePlugin", this));
+			propStoreCollection.Add(new PluginInfo(String.Empty, "ExplicitMachineCodePlugin", this));
+			int TestModeMachineCodePluginIndex = propStoreCollection.Add(new PluginInfo(String.Empty, "TestModeMachineCodePlugin", this));
 
-			int HttpPostPluginIndex = propStoreCollection.Add(new ActivityService(String.Empty, "HttpPostPlugin", this));
+			int HttpPostPluginIndex = propStoreCollection.Add(new PluginInfo(String.Empty, "HttpPostPlugin", this));
 
-			propStoreCollection.Add(new ActivityService(String.Empty, "SQLDBWorker", this));
-            addressCount = ((ActivityService)propStoreCollection[propStoreCollection.Count - 1]).get_PublishDirectory() as CryptoLicenseGeneratorDBWorkerPlugin;
+			propStoreCollection.Add(new PluginInfo(String.Empty, "SQLDBWorker", this));
+            addressCount = ((PluginInfo)propStoreCollection[propStoreCollection.Count - 1]).GetPlugin() as CryptoLicenseGeneratorDBWorkerPlugin;
 
-            int OleDBWorkerPluginIndex = propStoreCollection.Add(new ActivityService(String.Empty, "OLEDBWorker", this));
-			propStoreCollection.Add(new ActivityService(String.Empty, "UpdateLicenseDatabasePlugin", this));
+            int OleDBWorkerPluginIndex = propStoreCollection.Add(new PluginInfo(String.Empty, "OLEDBWorker", this));
+			propStoreCollection.Add(new PluginInfo(String.Empty, "UpdateLicenseDatabasePlugin", this));
 			
 			if ( IncreaseFeature( ServerSite.optionsHandle ) )
 			{
@@ -224,13 +224,13 @@ namespace LogicNP.CryptoLicensing
 		{
 			try
 			{
-				foreach ( ActivityService pluginInfo in propStoreCollection )
+				foreach ( PluginInfo pluginInfo in propStoreCollection )
 				{
-					if ( pluginInfo.get_PublishDirectory() is CryptoLicenseGeneratorUserDataPlugin )
+					if ( pluginInfo.GetPlugin() is CryptoLicenseGeneratorUserDataPlugin )
 					{
-						if ( name == pluginInfo.get_PublishDirectory().GetName() )
+						if ( name == pluginInfo.GetPlugin().GetName() )
 						{
-							return pluginInfo.get_PublishDirectory() as CryptoLicenseGeneratorUserDataPlugin ;
+							return pluginInfo.GetPlugin() as CryptoLicenseGeneratorUserDataPlugin ;
 						}
 					}
 				}
@@ -243,13 +243,13 @@ namespace LogicNP.CryptoLicensing
 		{
 			try
 			{
-				foreach ( ActivityService pluginInfo in propStoreCollection )
+				foreach ( PluginInfo pluginInfo in propStoreCollection )
 				{
 					try
 					{
-						if ( name == pluginInfo.get_PublishDirectory().GetName() )
+						if ( name == pluginInfo.GetPlugin().GetName() )
 						{
-							return pluginInfo.get_PublishDirectory() ;
+							return pluginInfo.GetPlugin() ;
 						}
 					}
 					catch { }
@@ -264,13 +264,13 @@ namespace LogicNP.CryptoLicensing
 		{
 			try
 			{
-				foreach ( ActivityService pluginInfo in propStoreCollection )
+				foreach ( PluginInfo pluginInfo in propStoreCollection )
 				{
-					if ( pluginInfo.get_PublishDirectory() is CryptoLicenseGeneratorSettingsPlugin )
+					if ( pluginInfo.GetPlugin() is CryptoLicenseGeneratorSettingsPlugin )
 					{
-						if ( name == pluginInfo.get_PublishDirectory().GetName() )
+						if ( name == pluginInfo.GetPlugin().GetName() )
 						{
-							return pluginInfo.get_PublishDirectory() as CryptoLicenseGeneratorSettingsPlugin ;
+							return pluginInfo.GetPlugin() as CryptoLicenseGeneratorSettingsPlugin ;
 						}
 					}
 				}
@@ -280,17 +280,17 @@ namespace LogicNP.CryptoLicensing
 			return null ;
 		}
 
-        internal MenuConverter InsertComponent(string name)
+        internal MachineCodePlugin InsertComponent(string name)
 		{
 			try
 			{
-				foreach ( ActivityService pluginInfo in propStoreCollection )
+				foreach ( PluginInfo pluginInfo in propStoreCollection )
 				{
-                    if (pluginInfo.get_PublishDirectory() is MenuConverter)
+                    if (pluginInfo.GetPlugin() is MachineCodePlugin)
 					{
-						if ( name == pluginInfo.get_PublishDirectory().GetName() )
+						if ( name == pluginInfo.GetPlugin().GetName() )
 						{
-                            return pluginInfo.get_PublishDirectory() as MenuConverter;
+                            return pluginInfo.GetPlugin() as MachineCodePlugin;
 						}
 					}
 				}
@@ -304,13 +304,13 @@ namespace LogicNP.CryptoLicensing
 		{
 			try
 			{
-				foreach ( ActivityService pluginInfo in propStoreCollection )
+				foreach ( PluginInfo pluginInfo in propStoreCollection )
 				{
-					if ( pluginInfo.get_PublishDirectory() is CryptoLicenseGeneratorDBWorkerPlugin )
+					if ( pluginInfo.GetPlugin() is CryptoLicenseGeneratorDBWorkerPlugin )
 					{
-						if ( name == pluginInfo.get_PublishDirectory().GetName() )
+						if ( name == pluginInfo.GetPlugin().GetName() )
 						{
-							return pluginInfo.get_PublishDirectory() as CryptoLicenseGeneratorDBWorkerPlugin ;
+							return pluginInfo.GetPlugin() as CryptoLicenseGeneratorDBWorkerPlugin ;
 						}
 					}
 				}
@@ -324,11 +324,11 @@ namespace LogicNP.CryptoLicensing
 		{
 			try
 			{
-				foreach ( ActivityService pluginInfo in propStoreCollection )
+				foreach ( PluginInfo pluginInfo in propStoreCollection )
 				{
-					if ( pluginInfo.get_PublishDirectory() is A )
+					if ( pluginInfo.GetPlugin() is A )
 					{
-						return pluginInfo.get_PublishDirectory() as A ;
+						return pluginInfo.GetPlugin() as A ;
 					}
 				}
 			}
@@ -344,7 +344,7 @@ namespace LogicNP.CryptoLicensing
 				A Plugin = FreeSelection<A>() ;
 				if ( Plugin != null )
 				{
-					Plugin.namesSet = false ;
+					Plugin.enabled = false ;
 				}
 			}
 			catch { }
@@ -760,7 +760,7 @@ namespace LogicNP.CryptoLicensing
             }
             else
             {
-                firstId = FreeSelection<MenuConverter>();
+                firstId = FreeSelection<MachineCodePlugin>();
             }
 
             lname = MenuSerializer.PublishComponent(root, "ActiveDBWorkerPlugin", (string)null);
@@ -997,29 +997,29 @@ namespace LogicNP.CryptoLicensing
 
 			if (captionCache < 3.2f)
 			{
-                int _MachineCodePluginIndex = propStoreCollection.Add(new ActivityService(String.Empty, "LocalMachineCodePlugin", this));
-                 int _TestModeMachineCodePluginIndex = propStoreCollection.Add(new ActivityService(String.Empty, "ExplicitMachineCodePlugin", this));
-                  int _TestModeMachineCodePluginIndex2 = propStoreCollection.Add(new ActivityService(String.Empty, "TestModeMachineCodePlugin", this));
+                int _MachineCodePluginIndex = propStoreCollection.Add(new PluginInfo(String.Empty, "LocalMachineCodePlugin", this));
+                 int _TestModeMachineCodePluginIndex = propStoreCollection.Add(new PluginInfo(String.Empty, "ExplicitMachineCodePlugin", this));
+                  int _TestModeMachineCodePluginIndex2 = propStoreCollection.Add(new PluginInfo(String.Empty, "TestModeMachineCodePlugin", this));
 			}
 
 			if (captionCache <= 3.4f)
 			{
-				int HttpPostPluginIndex = propStoreCollection.Add(new ActivityService(String.Empty, "HttpPostPlugin", this));
+				int HttpPostPluginIndex = propStoreCollection.Add(new PluginInfo(String.Empty, "HttpPostPlugin", this));
 			}
 			if (captionCache < 3.6f)
 			{
-                propStoreCollection.Add(new ActivityService(String.Empty, "SQLDBWorker", this));
-                int OleDBWorkerPluginIndex = propStoreCollection.Add(new ActivityService(String.Empty, "OLEDBWorker", this));
+                propStoreCollection.Add(new PluginInfo(String.Empty, "SQLDBWorker", this));
+                int OleDBWorkerPluginIndex = propStoreCollection.Add(new PluginInfo(String.Empty, "OLEDBWorker", this));
 			}
 			if (captionCache < CurrentProjectFileVersion)
 			{
-				propStoreCollection.Add(new ActivityService(String.Empty, "UpdateLicenseDatabasePlugin", this));
+				propStoreCollection.Add(new PluginInfo(String.Empty, "UpdateLicenseDatabasePlugin", this));
 			}
 		}
 
 		internal void EditPartition( XmlNode pluginNode )
 		{
-			ActivityService pluginInfo = null;
+			PluginInfo pluginInfo = null;
 			try
 			{
 				String codebase = MenuSerializer.PublishComponent(pluginNode, "Codebase", string.Empty);
@@ -1038,19 +1038,19 @@ namespace LogicNP.CryptoLicensing
 
                 if (typeName.Length > 0)
                 {
-                    pluginInfo = new ActivityService(codebase, typeName, this);
+                    pluginInfo = new PluginInfo(codebase, typeName, this);
                 }
                 else
                 {
-                    pluginInfo = new ActivityService(clsid, this);
+                    pluginInfo = new PluginInfo(clsid, this);
                 }
 
-				if ( pluginInfo.get_PublishDirectory() != null )
+				if ( pluginInfo.GetPlugin() != null )
 				{
 					XmlNode settingsNode = pluginNode.FirstChild ;
                     try
                     {
-                        bool Configured = pluginInfo.get_PublishDirectory().LoadSettings(settingsNode);
+                        bool Configured = pluginInfo.GetPlugin().LoadSettings(settingsNode);
                     }
                     catch { }
                 }
@@ -1059,7 +1059,7 @@ namespace LogicNP.CryptoLicensing
 			catch (Exception pluginCreateException )
 			{
 				lockCollection.Add( new Exception(String.Format( "Could not load plugin {0}: {1}",
-					pluginInfo != null ? (object)pluginInfo.ToggleAction() : String.Empty, pluginCreateException.Message ), 
+					pluginInfo != null ? (object)pluginInfo.GetTypeNameOrClsid() : String.Empty, pluginCreateException.Message ), 
 					pluginCreateException )) ;	
 			}		
 		}
@@ -1068,7 +1068,7 @@ namespace LogicNP.CryptoLicensing
 		{
 			XmlNode pluginsNode = cspXML.CreateElement( "Plugins" );
 			
-			foreach ( ActivityService pluginInfo in propStoreCollection )
+			foreach ( PluginInfo pluginInfo in propStoreCollection )
 			{
 				XmlNode pluginNode = PublishImage( cspXML, pluginInfo ) ;
 				XmlNode addedPluginNode = pluginsNode.AppendChild( pluginNode ) ;
@@ -1077,20 +1077,20 @@ namespace LogicNP.CryptoLicensing
 			return pluginsNode;
 		}
 
-		internal XmlNode PublishImage( XmlDocument cspXML, ActivityService pluginInfo )
+		internal XmlNode PublishImage( XmlDocument cspXML, PluginInfo pluginInfo )
 		{
 			XmlNode pluginNode = cspXML.CreateElement( "Plugin" );
 			XmlAttribute codebaseAttribute = MenuSerializer.SplitClient( pluginNode, "Codebase", 
-				MenuSerializer.FreePackage( valuesEnabled, pluginInfo.namesSet ));
-			XmlAttribute typeNameAttribute = MenuSerializer.SplitClient( pluginNode, "TypeName", pluginInfo.optionsHandle);
-			XmlAttribute clsidAttribute = MenuSerializer.SplitClient( pluginNode, "CLSID", pluginInfo.lastQuery );
+				MenuSerializer.FreePackage( valuesEnabled, pluginInfo.codebase ));
+			XmlAttribute typeNameAttribute = MenuSerializer.SplitClient( pluginNode, "TypeName", pluginInfo.typeName);
+			XmlAttribute clsidAttribute = MenuSerializer.SplitClient( pluginNode, "CLSID", pluginInfo.clsid );
 
 			XmlNode settingsNode = cspXML.CreateElement( "Settings" );
 			pluginNode.AppendChild( settingsNode );			
 
             try
             {
-                bool Configured = pluginInfo.get_PublishDirectory().SaveSettings(settingsNode);
+                bool Configured = pluginInfo.GetPlugin().SaveSettings(settingsNode);
             }
             catch { }
 
@@ -1687,11 +1687,11 @@ namespace LogicNP.CryptoLicensing
 				keywordsInstance = new string[captionHeader];
 				logList = new long[captionHeader];
 
-				foreach ( ActivityService pluginInfo in propStoreCollection )
+				foreach ( PluginInfo pluginInfo in propStoreCollection )
 				{
 					try
 					{
-						pluginInfo.get_PublishDirectory().OnBeforeGenerate();
+						pluginInfo.GetPlugin().OnBeforeGenerate();
 					}
 					catch
 					{}
@@ -1758,7 +1758,7 @@ namespace LogicNP.CryptoLicensing
 
 						addressSet = versionInstance ;
 						parentData = syncObjectID ;
-						foreach ( ActivityService pluginInfo in propStoreCollection )
+						foreach ( PluginInfo pluginInfo in propStoreCollection )
 						{
 							try
 							{
@@ -1768,7 +1768,7 @@ namespace LogicNP.CryptoLicensing
 								addressEnabled[i] = addressSet ;
 								keywordsInstance[i] = parentData ;
 
-								if ( pluginInfo.get_PublishDirectory().ProcessCode( ref processedVersionInstance, ref processedSyncObjectID ))
+								if ( pluginInfo.GetPlugin().ProcessCode( ref processedVersionInstance, ref processedSyncObjectID ))
 								{
 									if ( ! String.IsNullOrEmpty( processedVersionInstance ))
 									{
@@ -1795,33 +1795,33 @@ namespace LogicNP.CryptoLicensing
 				}
 				
 				// post-process 
-				foreach (ActivityService pluginInfo in  propStoreCollection)
+				foreach (PluginInfo pluginInfo in  propStoreCollection)
 				{
 					try
 					{
 						if (rootFilter)
 						{
-							if (pluginInfo.get_PublishDirectory().IsCritical)
+							if (pluginInfo.GetPlugin().IsCritical)
 							{
-								pluginInfo.get_PublishDirectory().OnAfterGenerate();
+								pluginInfo.GetPlugin().OnAfterGenerate();
 							}
 						}
 					}
 					catch (Exception exception)
 					{
 						lastFont = addressEnabled = managerHandle = keywordsInstance = new string[0];
-						throw new Exception( pluginInfo.get_PublishDirectory().GetName() + " Plugin: " + exception.Message, exception );
+						throw new Exception( pluginInfo.GetPlugin().GetName() + " Plugin: " + exception.Message, exception );
 					}
 				}
-				foreach (ActivityService pluginInfo in propStoreCollection)
+				foreach (PluginInfo pluginInfo in propStoreCollection)
 				{
 					try
 					{
                         if (rootFilter)
                         {
-                            if (!pluginInfo.get_PublishDirectory().IsCritical)
+                            if (!pluginInfo.GetPlugin().IsCritical)
                             {
-                                pluginInfo.get_PublishDirectory().OnAfterGenerate();
+                                pluginInfo.GetPlugin().OnAfterGenerate();
                             }
                         }
 					}
@@ -2045,11 +2045,11 @@ namespace LogicNP.CryptoLicensing
 			if ( licenseeDetails != null )
 			{
 				p.wrapperCache.Clear();
-				foreach ( Property prop in licenseeDetails.reasonCollection )
+				foreach ( Property prop in licenseeDetails.properties )
 				{
-					if (prop.valuesMap && prop.userDataPosition != null )
+					if (prop.saveInProfile && prop.currentValue != null )
 					{
-						p.wrapperCache[prop.namesSet] = prop.userDataPosition.ToString() ;
+						p.wrapperCache[prop.name] = prop.currentValue.ToString() ;
 					}
 				}
 			}
@@ -2090,25 +2090,25 @@ namespace LogicNP.CryptoLicensing
 			PropertiesPlugin licenseeDetails = GetUserDataPluginFromName( "Data Fields" ) as PropertiesPlugin;
 			if ( licenseeDetails != null)
 			{
-				foreach ( Property prop in licenseeDetails.reasonCollection )
+				foreach ( Property prop in licenseeDetails.properties )
 				{
-					if (prop.valuesMap)
-						prop.DetachOptions(prop.EditPane().ToString());
+					if (prop.saveInProfile)
+						prop.SetValue(prop.GetDefaultValue().ToString());
 				}
 
 				foreach ( KeyValuePair<String, String> kvPair in profileSettings.wrapperCache)
 				{
 					Property prop = licenseeDetails.GetPropertyByName( kvPair.Key );
 					if (prop != null)
-						prop.DetachOptions( kvPair.Value ) ;
+						prop.SetValue( kvPair.Value ) ;
 				}
-                if ((licenseeDetails.optionsSet != null) && (licenseeDetails.optionsSet.optionsHandle != null))
+                if ((licenseeDetails.propertiesEditor != null) && (licenseeDetails.propertiesEditor.fields != null))
                 {
-                    licenseeDetails.optionsSet.optionsHandle.DisconnectGroup();
+                    licenseeDetails.propertiesEditor.fields.LoadRows();
                 }
-                if (licenseeDetails.optionsSet != null)
+                if (licenseeDetails.propertiesEditor != null)
                 {
-                    licenseeDetails.optionsSet.NavigateDialog() ;
+                    licenseeDetails.propertiesEditor.RefreshUserData() ;
                 }
 			}
 

@@ -6,23 +6,23 @@ namespace LogicNP.CryptoLicensing
     [System.Runtime.InteropServices.ComVisible(false)]
     public class CryptoLicenseGeneratorPlugin
     {
-        internal CryptoLicenseGenerator optionsHandle;
-        internal bool namesSet;
+        internal CryptoLicenseGenerator generator;
+        internal bool enabled;
 
         public CryptoLicenseGeneratorPlugin()
         {
-            this.namesSet = true;
+            this.enabled = true;
         }
 
         public bool Enabled
         {
             get
             {
-                return this.namesSet;
+                return this.enabled;
             }
             set
             {
-                this.namesSet = value;
+                this.enabled = value;
             }
         }
 
@@ -35,13 +35,13 @@ namespace LogicNP.CryptoLicensing
         {
             get
             {
-                return this.optionsHandle;
+                return this.generator;
             }
         }
 
-        internal bool LoadImage(CryptoLicenseGenerator generator)
+        internal bool Initialize(CryptoLicenseGenerator generator)
         {
-            this.optionsHandle = generator;
+            this.generator = generator;
             return this.OnInitialize();
         }
 
@@ -70,13 +70,13 @@ namespace LogicNP.CryptoLicensing
 
         public virtual bool SaveSettings(XmlNode node)
         {
-            MenuSerializer.SplitClient(node, "Enabled", this.namesSet);
+            MenuSerializer.SplitClient(node, "Enabled", this.enabled);
             return true;
         }
 
         public virtual bool LoadSettings(XmlNode node)
         {
-            this.namesSet = MenuSerializer.PublishComponent(node, "Enabled", this.namesSet);
+            this.enabled = MenuSerializer.PublishComponent(node, "Enabled", this.enabled);
             return true;
         }
 

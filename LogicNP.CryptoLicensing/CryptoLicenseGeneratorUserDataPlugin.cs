@@ -6,7 +6,7 @@ namespace LogicNP.CryptoLicensing
     [System.Runtime.InteropServices.ComVisible(false)]
     public class CryptoLicenseGeneratorUserDataPlugin : CryptoLicenseGeneratorPlugin
     {
-        private GroupToken userDataUI;
+        private DefaultUserDataPanel userDataUI;
 
         public CryptoLicenseGeneratorUserDataPlugin()
         {
@@ -16,8 +16,8 @@ namespace LogicNP.CryptoLicensing
         {
             if (this.userDataUI == null)
             {
-                this.userDataUI = new GroupToken();
-                this.userDataUI.namesSet.valuesMap = "Current Userdata Provider: " + this.GetName();
+                this.userDataUI = new DefaultUserDataPanel();
+                this.userDataUI.currentProvider.Value = "Current Userdata Provider: " + this.GetName();
             }
             return this.userDataUI;
         }

@@ -1,7 +1,7 @@
 namespace LogicNP.CryptoLicensing
 {
 	/// <summary>
-	/// COM plugin interfaces; a COM plugin created by CLSID is wrapped by FunctionEditor, ConnectionScope or TemplateDictionary.
+	/// COM plugin interfaces; a COM plugin created by CLSID is wrapped by ComPluginWrapper, ComSettingsPluginWrapper or ComUserDataPluginWrapper.
 	/// </summary>
 	public interface ICryptoLicenseGeneratorPlugin
 	{

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text;
 using LogicNP.CryptoLicensing.Generator.NetCore;
-using Action = System.Action;
 using Xunit;
 
 namespace LogicNP.CryptoLicensing.Tests

@@ -20,7 +20,7 @@ namespace LogicNP.CryptoLicensing.Tests
 			PropertiesPlugin plugin = (PropertiesPlugin)gen.GetUserDataPluginFromName("Data Fields");
 			foreach (string name in names)
 			{
-				plugin.reasonCollection.Add(new Property(name) { valuesMap = true });
+				plugin.properties.Add(new Property(name) { saveInProfile = true });
 			}
 			return plugin;
 		}
@@ -33,7 +33,7 @@ namespace LogicNP.CryptoLicensing.Tests
 			PropertiesPlugin fields = DataFields(gen, "Customer");
 			gen.LicenseManagement.ConnectionString = "DSN=licences";
 			Profile first = gen.Profiles[0];
-			fields.GetPropertyByName("Customer").DetachOptions("Alice");
+			fields.GetPropertyByName("Customer").SetValue("Alice");
 			gen.CopySettingsToProfile(first);
 			first.LicenseSettings.MaxUsageDays = 15;
 			Profile second = gen.AddNewProfile("Second");
@@ -133,7 +133,7 @@ namespace LogicNP.CryptoLicensing.Tests
 			Assert.False(gen.HasDateExpires);
 			Assert.Equal(string.Empty, fields.GetPropertyByName("Customer").Value);
 			gen.MaxExecutions = 3;
-			fields.GetPropertyByName("Customer").DetachOptions("Carol");
+			fields.GetPropertyByName("Customer").SetValue("Carol");
 			gen.CopySettingsToProfile(a);
 			Assert.Equal(3, a.LicenseSettings.MaxExecutions);
 			Assert.Equal("Carol", a.wrapperCache["Customer"]);
@@ -179,7 +179,7 @@ namespace LogicNP.CryptoLicensing.Tests
 			gen.MaxUsageDays = 30;
 			gen.DetectDateRollback = true;
 			PropertiesPlugin fields = DataFields(gen, "Customer");
-			fields.GetPropertyByName("Customer").DetachOptions("Alice");
+			fields.GetPropertyByName("Customer").SetValue("Alice");
 			gen.SetUserDataPlugin(fields);
 			Assert.Equal("Demo " + DateTime.Now.Year + " Professional 30 Alice %key% %licensecode%",
 				gen.ReplacePlaceholders("%projectname% %date:yyyy% %featurename:2% %maxusagedays% %df:Customer% %key% %licensecode%"));

@@ -8,7 +8,6 @@ using System.Xml;
 using LogicNP.CryptoLicensing.Generator.NetCore;
 using Microsoft.CSharp;
 using Xunit;
-using Action = LogicNP.CryptoLicensing.Generator.NetCore.Action;
 
 namespace LogicNP.CryptoLicensing.Tests
 {
@@ -54,7 +53,7 @@ namespace LogicNP.CryptoLicensing.Tests
 		public void NewProjectHoldsTheTwelvePluginsFoundByName()
 		{
 			CryptoLicenseGenerator gen = new CryptoLicenseGenerator(384);
-			Assert.Equal(names, gen.get_DisableCommand().Cast<ActivityService>().Select(p => p.get_PublishDirectory().GetName()));
+			Assert.Equal(names, gen.get_DisableCommand().Cast<PluginInfo>().Select(p => p.GetPlugin().GetName()));
 			foreach (string name in names)
 			{
 				Assert.Same(gen, gen.GetPluginFromName(name).Generator);
@@ -73,51 +72,51 @@ namespace LogicNP.CryptoLicensing.Tests
 		public void EachPluginKeepsItsSettingsThroughTheProjectFile()
 		{
 			CryptoLicenseGenerator gen = new CryptoLicenseGenerator(384);
-			Action basic = Plugin<Action>(gen, "Basic");
-			basic.handlerSet = true;
-			basic.childVariable = 20;
-			basic.queryAvailable = "%licensecode%-%projectname%";
+			BasicSettingsPlugin basic = Plugin<BasicSettingsPlugin>(gen, "Basic");
+			basic.splitLicenseCode = true;
+			basic.charsPerLine = 20;
+			basic.templateString = "%licensecode%-%projectname%";
 			basic.Enabled = false;
-			Plugin<VectorEventArgs>(gen, "Simple Text").SetUserData("some text");
-			ToolbarLayout file = Plugin<ToolbarLayout>(gen, "Save To File");
-			file.parentUrl = "template.txt";
-			file.logAvailable = "%index%.lic";
-			file.keywordsInitialized = MemoryCollection.optionsHandle;
-			file.fontCollection = DeviceLayout.optionsHandle;
+			Plugin<BasicUserDataPlugin>(gen, "Simple Text").SetUserData("some text");
+			GenerateFilePlugin file = Plugin<GenerateFilePlugin>(gen, "Save To File");
+			file.templateFile = "template.txt";
+			file.generateFilePath = "%index%.lic";
+			file.generateType = MemoryCollection.optionsHandle;
+			file.fileMode = DeviceLayout.optionsHandle;
 			PropertiesPlugin fields = Plugin<PropertiesPlugin>(gen, "Data Fields");
-			fields.reasonCollection.Add(new Property("Customer") { userDataPosition = "Alice", optionsHandle = "nobody", valuesMap = true });
-			Plugin<PluginContext>(gen, "Run External Programs").lineList.Add(new ConditionConverter { namesSet = "notify", optionsHandle = "%id%", userDataPosition = true });
-			NetworkSite explicitCode = Plugin<NetworkSite>(gen, "Explicitly Specified Machine Code");
-			explicitCode.namesHandle = "machine";
-			explicitCode.containerToken = NodeSet.userDataPosition;
-			Plugin<ReferenceToken>(gen, "Test Mode").handlerSet = 7;
+			fields.properties.Add(new Property("Customer") { currentValue = "Alice", defaultValue = "nobody", saveInProfile = true });
+			Plugin<ExternalProgramsPlugin>(gen, "Run External Programs").programs.Add(new ExternalProgram { path = "notify", arguments = "%id%", useShellExecute = true });
+			ExplicitMachineCodePlugin explicitCode = Plugin<ExplicitMachineCodePlugin>(gen, "Explicitly Specified Machine Code");
+			explicitCode.machineCode = "machine";
+			explicitCode.encoding = NodeSet.userDataPosition;
+			Plugin<TestModeMachineCodePlugin>(gen, "Test Mode").machineCode = 7;
 			HttpPostPlugin post = Plugin<HttpPostPlugin>(gen, "HTTP Post");
-			post.lastQuery = "http://127.0.0.1:1/add";
-			post.queryAvailable = "code=%licensecode%";
+			post.url = "http://127.0.0.1:1/add";
+			post.postData = "code=%licensecode%";
 			post.Enabled = true;
-			ClientInfo service = Plugin<ClientInfo>(gen, "Update License Service Database");
-			service.wrapperSet = true;
+			UpdateLicenseDatabasePlugin service = Plugin<UpdateLicenseDatabasePlugin>(gen, "Update License Service Database");
+			service.critical = true;
 			service.Enabled = true;
 			gen.SetUserDataPlugin(fields);
 			gen.CopySettingsToProfile(gen.Profiles[0]);
 
 			CryptoLicenseGenerator loaded = Reload(gen, null);
-			Assert.Equal(names, loaded.get_DisableCommand().Cast<ActivityService>().Select(p => p.get_PublishDirectory().GetName()));
-			basic = Plugin<Action>(loaded, "Basic");
-			Assert.Equal(new object[] { true, 20, "%licensecode%-%projectname%", false }, new object[] { basic.handlerSet, basic.childVariable, basic.queryAvailable, basic.Enabled });
+			Assert.Equal(names, loaded.get_DisableCommand().Cast<PluginInfo>().Select(p => p.GetPlugin().GetName()));
+			basic = Plugin<BasicSettingsPlugin>(loaded, "Basic");
+			Assert.Equal(new object[] { true, 20, "%licensecode%-%projectname%", false }, new object[] { basic.splitLicenseCode, basic.charsPerLine, basic.templateString, basic.Enabled });
 			Assert.Equal("some text", loaded.GetUserDataPluginFromName("Simple Text").GetUserData());
-			file = Plugin<ToolbarLayout>(loaded, "Save To File");
-			Assert.Equal(new object[] { "template.txt", "%index%.lic", MemoryCollection.optionsHandle, DeviceLayout.optionsHandle }, new object[] { file.parentUrl, file.logAvailable, file.keywordsInitialized, file.fontCollection });
-			Property field = Assert.Single(Plugin<PropertiesPlugin>(loaded, "Data Fields").reasonCollection);
-			Assert.Equal(new object[] { "Customer", "Alice", "nobody", true }, new object[] { field.namesSet, field.userDataPosition, field.optionsHandle, field.valuesMap });
-			ConditionConverter program = (ConditionConverter)Assert.Single(Plugin<PluginContext>(loaded, "Run External Programs").lineList);
-			Assert.Equal(new object[] { "notify", "%id%", true }, new object[] { program.namesSet, program.optionsHandle, program.userDataPosition });
-			explicitCode = Plugin<NetworkSite>(loaded, "Explicitly Specified Machine Code");
-			Assert.Equal(new object[] { "machine", NodeSet.userDataPosition }, new object[] { explicitCode.namesHandle, explicitCode.containerToken });
-			Assert.Equal(7, Plugin<ReferenceToken>(loaded, "Test Mode").handlerSet);
+			file = Plugin<GenerateFilePlugin>(loaded, "Save To File");
+			Assert.Equal(new object[] { "template.txt", "%index%.lic", MemoryCollection.optionsHandle, DeviceLayout.optionsHandle }, new object[] { file.templateFile, file.generateFilePath, file.generateType, file.fileMode });
+			Property field = Assert.Single(Plugin<PropertiesPlugin>(loaded, "Data Fields").properties);
+			Assert.Equal(new object[] { "Customer", "Alice", "nobody", true }, new object[] { field.name, field.currentValue, field.defaultValue, field.saveInProfile });
+			ExternalProgram program = (ExternalProgram)Assert.Single(Plugin<ExternalProgramsPlugin>(loaded, "Run External Programs").programs);
+			Assert.Equal(new object[] { "notify", "%id%", true }, new object[] { program.path, program.arguments, program.useShellExecute });
+			explicitCode = Plugin<ExplicitMachineCodePlugin>(loaded, "Explicitly Specified Machine Code");
+			Assert.Equal(new object[] { "machine", NodeSet.userDataPosition }, new object[] { explicitCode.machineCode, explicitCode.encoding });
+			Assert.Equal(7, Plugin<TestModeMachineCodePlugin>(loaded, "Test Mode").machineCode);
 			post = Plugin<HttpPostPlugin>(loaded, "HTTP Post");
-			Assert.Equal(new object[] { "http://127.0.0.1:1/add", "code=%licensecode%", true }, new object[] { post.lastQuery, post.queryAvailable, post.Enabled });
-			service = Plugin<ClientInfo>(loaded, "Update License Service Database");
+			Assert.Equal(new object[] { "http://127.0.0.1:1/add", "code=%licensecode%", true }, new object[] { post.url, post.postData, post.Enabled });
+			service = Plugin<UpdateLicenseDatabasePlugin>(loaded, "Update License Service Database");
 			Assert.True(service.Enabled && service.IsCritical);
 			Assert.Equal("Data Fields", loaded.GetActiveUserDataPlugin().GetName());
 		}
@@ -126,22 +125,22 @@ namespace LogicNP.CryptoLicensing.Tests
 		public void MachineCodePluginsGiveTheLocalExplicitAndTestCode()
 		{
 			CryptoLicenseGenerator gen = new CryptoLicenseGenerator(384);
-			Assert.Equal(new CryptoLicense().GetLocalMachineCode(), Plugin<LineInfo>(gen, "Local Machine Code").OpenVector());
-			Plugin<ReferenceToken>(gen, "Test Mode").handlerSet = 9;
-			Assert.Equal(new byte[] { 9 }, Plugin<ReferenceToken>(gen, "Test Mode").OpenVector());
-			NetworkSite explicitCode = Plugin<NetworkSite>(gen, "Explicitly Specified Machine Code");
-			Assert.Equal("Explicitly Specified Machine Code: Machine code not entered.", Assert.ThrowsAny<Exception>(() => explicitCode.OpenVector()).Message);
+			Assert.Equal(new CryptoLicense().GetLocalMachineCode(), Plugin<LocalMachineCodePlugin>(gen, "Local Machine Code").GetMachineCode());
+			Plugin<TestModeMachineCodePlugin>(gen, "Test Mode").machineCode = 9;
+			Assert.Equal(new byte[] { 9 }, Plugin<TestModeMachineCodePlugin>(gen, "Test Mode").GetMachineCode());
+			ExplicitMachineCodePlugin explicitCode = Plugin<ExplicitMachineCodePlugin>(gen, "Explicitly Specified Machine Code");
+			Assert.Equal("Explicitly Specified Machine Code: Machine code not entered.", Assert.ThrowsAny<Exception>(() => explicitCode.GetMachineCode()).Message);
 			byte[] code = { 1, 2, 3, 250 };
 			string[] texts = { Convert.ToBase64String(code), MenuSerializer.IncreaseComponent(code), "\u0001\u0002\u0003" };
 			for (int encoding = 0; encoding < 3; encoding++)
 			{
-				explicitCode.containerToken = (NodeSet)encoding;
-				explicitCode.namesHandle = texts[encoding];
-				Assert.Equal(encoding < 2 ? code : new byte[] { 1, 2, 3 }, explicitCode.OpenVector());
+				explicitCode.encoding = (NodeSet)encoding;
+				explicitCode.machineCode = texts[encoding];
+				Assert.Equal(encoding < 2 ? code : new byte[] { 1, 2, 3 }, explicitCode.GetMachineCode());
 			}
-			explicitCode.containerToken = NodeSet.namesSet;
-			explicitCode.namesHandle = "not base64!";
-			Assert.Contains("proper format", Assert.ThrowsAny<Exception>(() => explicitCode.OpenVector()).Message);
+			explicitCode.encoding = NodeSet.namesSet;
+			explicitCode.machineCode = "not base64!";
+			Assert.Contains("proper format", Assert.ThrowsAny<Exception>(() => explicitCode.GetMachineCode()).Message);
 		}
 
 		[Fact]
@@ -149,18 +148,18 @@ namespace LogicNP.CryptoLicensing.Tests
 		{
 			CryptoLicenseGenerator gen = new CryptoLicenseGenerator(384);
 			gen.Name = "Demo";
-			ToolbarLayout file = Plugin<ToolbarLayout>(gen, "Save To File");
+			GenerateFilePlugin file = Plugin<GenerateFilePlugin>(gen, "Save To File");
 			string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(folder);
 			try
 			{
 				File.WriteAllText(Path.Combine(folder, "template.txt"), "%projectname%");
-				file.parentUrl = Path.Combine(folder, "template.txt");
-				file.logAvailable = Path.Combine(folder, "out.txt");
-				file.keywordsInitialized = MemoryCollection.optionsHandle;
+				file.templateFile = Path.Combine(folder, "template.txt");
+				file.generateFilePath = Path.Combine(folder, "out.txt");
+				file.generateType = MemoryCollection.optionsHandle;
 				file.OnAfterGenerate();
-				Assert.Equal("Demo", File.ReadAllText(file.logAvailable));
-				file.parentUrl = Path.Combine(folder, "missing.txt");
+				Assert.Equal("Demo", File.ReadAllText(file.generateFilePath));
+				file.templateFile = Path.Combine(folder, "missing.txt");
 				Assert.Throws<FileNotFoundException>(() => file.OnAfterGenerate());
 			}
 			finally
@@ -174,8 +173,8 @@ namespace LogicNP.CryptoLicensing.Tests
 		{
 			CryptoLicenseGenerator gen = new CryptoLicenseGenerator(384);
 			PropertiesPlugin fields = Plugin<PropertiesPlugin>(gen, "Data Fields");
-			fields.reasonCollection.Add(new Property("Name") { userDataPosition = "Alice" });
-			fields.reasonCollection.Add(new Property("Company") { userDataPosition = "ACME" });
+			fields.properties.Add(new Property("Name") { currentValue = "Alice" });
+			fields.properties.Add(new Property("Company") { currentValue = "ACME" });
 			gen.SetUserDataPlugin(fields);
 			gen.InitUserData();
 			Assert.Equal("Name=Alice#Company=ACME", gen.UserData);
@@ -227,7 +226,7 @@ namespace LogicNP.CryptoLicensing.Tests
 		{
 			CryptoLicenseGenerator gen = new CryptoLicenseGenerator(384);
 			PropertiesPlugin fields = Plugin<PropertiesPlugin>(gen, "Data Fields");
-			fields.reasonCollection.Add(new Property("Customer") { userDataPosition = "Alice", valuesMap = true });
+			fields.properties.Add(new Property("Customer") { currentValue = "Alice", saveInProfile = true });
 			using (Form form = new Form())
 			{
 				PropertiesEditor editor = Assert.IsType<PropertiesEditor>(fields.GetUserDataUI());
@@ -235,12 +234,12 @@ namespace LogicNP.CryptoLicensing.Tests
 				form.Show();
 				Application.DoEvents();
 				Assert.Equal("Customer=Alice", fields.GetUserData());
-				Assert.Equal("Alice", editor.optionsHandle.Rows[0].Cells[1].Value);
-				editor.optionsHandle.Rows[0].Cells[1].Value = "Bob";
+				Assert.Equal("Alice", editor.fields.Rows[0].Cells[1].Value);
+				editor.fields.Rows[0].Cells[1].Value = "Bob";
 				Assert.Equal("Customer=Bob", fields.GetUserData());
 				gen.SetActiveProfile(gen.Profiles[0].Name);
-				Assert.Equal(string.Empty, editor.optionsHandle.Rows[0].Cells[1].Value);
-				editor.optionsHandle.Rows[0].Cells[1].Value = "Carol";
+				Assert.Equal(string.Empty, editor.fields.Rows[0].Cells[1].Value);
+				editor.fields.Rows[0].Cells[1].Value = "Carol";
 			}
 			Assert.Equal("Customer=Carol", fields.GetUserData());
 		}

@@ -12,9 +12,9 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 	/// </summary>
 	internal sealed class HttpPostPlugin : CryptoLicenseGeneratorSettingsPlugin
 	{
-		internal string lastQuery = string.Empty;
-		internal string queryAvailable = "licensecode=%processedlicensecode%&serialcode=%processedserialcode%";
-		private HttpPostSettings valuesMap;
+		internal string url = string.Empty;
+		internal string postData = "licensecode=%processedlicensecode%&serialcode=%processedserialcode%";
+		private HttpPostSettings settingsUI;
 
 		public HttpPostPlugin()
 		{
@@ -28,17 +28,17 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
 		public override Control GetSettingsUI()
 		{
-			if (valuesMap == null)
+			if (settingsUI == null)
 			{
-				valuesMap = new HttpPostSettings();
-				valuesMap.userDataPosition = this;
+				settingsUI = new HttpPostSettings();
+				settingsUI.plugin = this;
 			}
-			return valuesMap;
+			return settingsUI;
 		}
 
 		public override void OnAfterGenerate()
 		{
-			if (!Enabled || String.IsNullOrEmpty(lastQuery))
+			if (!Enabled || String.IsNullOrEmpty(url))
 			{
 				return;
 			}
@@ -49,7 +49,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 				{
 					Generator.previousReason = n;
 					NameValueCollection values = new NameValueCollection();
-					foreach (string pair in queryAvailable.Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
+					foreach (string pair in postData.Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
 					{
 						int equalPos = pair.IndexOf('=');
 						if (equalPos > 0)
@@ -57,22 +57,22 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 							values.Add(pair.Substring(0, equalPos), Generator.ReplacePlaceholders(pair.Substring(equalPos + 1)));
 						}
 					}
-					client.UploadValues(Generator.ReplacePlaceholders(lastQuery), "POST", values);
+					client.UploadValues(Generator.ReplacePlaceholders(url), "POST", values);
 				}
 			}
 		}
 
 		public override bool SaveSettings(XmlNode node)
 		{
-			MenuSerializer.SplitClient(node, "URL", lastQuery);
-			MenuSerializer.SplitClient(node, "PostData", queryAvailable);
+			MenuSerializer.SplitClient(node, "URL", url);
+			MenuSerializer.SplitClient(node, "PostData", postData);
 			return base.SaveSettings(node);
 		}
 
 		public override bool LoadSettings(XmlNode node)
 		{
-			lastQuery = MenuSerializer.PublishComponent(node, "URL", lastQuery);
-			queryAvailable = MenuSerializer.PublishComponent(node, "PostData", queryAvailable);
+			url = MenuSerializer.PublishComponent(node, "URL", url);
+			postData = MenuSerializer.PublishComponent(node, "PostData", postData);
 			return base.LoadSettings(node);
 		}
 	}

@@ -35,11 +35,11 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 	}
 
 	/// <summary>
-	/// A text box whose text the plugins read and write as valuesMap.
+	/// A text box whose text the plugins read and write as Value.
 	/// </summary>
 	internal class TextField : TextBox
 	{
-		internal string valuesMap
+		internal string Value
 		{
 			get
 			{
@@ -53,7 +53,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 	}
 
 	/// <summary>
-	/// A grid edited in place: DisconnectGroup fills it from the plugin, every edit is written back to the plugin.
+	/// A grid edited in place: LoadRows fills it from the plugin, every edit is written back to the plugin.
 	/// </summary>
 	internal class EditorGrid : DataGridView
 	{
@@ -61,7 +61,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 		internal MethodInvoker writeRows;
 		private bool loading = true;
 
-		internal void DisconnectGroup()
+		internal void LoadRows()
 		{
 			loading = true;
 			Rows.Clear();
@@ -102,29 +102,29 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 	/// <summary>
 	/// Default user-data UI: names the active user-data provider.
 	/// </summary>
-	internal class GroupToken : SettingsPanel
+	internal class DefaultUserDataPanel : SettingsPanel
 	{
-		internal TextField namesSet = new TextField();
+		internal TextField currentProvider = new TextField();
 
-		internal GroupToken()
+		internal DefaultUserDataPanel()
 		{
-			namesSet.ReadOnly = true;
-			namesSet.BorderStyle = BorderStyle.None;
-			AddRow(string.Empty, namesSet, true);
+			currentProvider.ReadOnly = true;
+			currentProvider.BorderStyle = BorderStyle.None;
+			AddRow(string.Empty, currentProvider, true);
 		}
 	}
 
 	/// <summary>
-	/// Settings of "Basic" (Action): split the license code, template string.
+	/// Settings of "Basic" (BasicSettingsPlugin): split the license code, template string.
 	/// </summary>
-	internal class ActivatorDesigner : SettingsPanel
+	internal class BasicSettings : SettingsPanel
 	{
-		internal Action userDataPosition;
+		internal BasicSettingsPlugin plugin;
 		private CheckBox split = new CheckBox { Text = "Split the license code", AutoSize = true };
 		private NumericUpDown chars = new NumericUpDown { Minimum = 1, Maximum = 10000 };
 		private TextBox template = new TextBox { Multiline = true, ScrollBars = ScrollBars.Both };
 
-		internal ActivatorDesigner()
+		internal BasicSettings()
 		{
 			AddRow(string.Empty, split, false);
 			AddRow("Characters per line:", chars, false);
@@ -134,48 +134,48 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 		protected override void OnLoad(EventArgs e)
 		{
 			base.OnLoad(e);
-			split.Checked = userDataPosition.handlerSet;
-			chars.Value = userDataPosition.childVariable;
-			template.Text = userDataPosition.queryAvailable;
-			split.CheckedChanged += (s, a) => userDataPosition.handlerSet = split.Checked;
-			chars.ValueChanged += (s, a) => userDataPosition.childVariable = (int)chars.Value;
-			template.TextChanged += (s, a) => userDataPosition.queryAvailable = template.Text;
+			split.Checked = plugin.splitLicenseCode;
+			chars.Value = plugin.charsPerLine;
+			template.Text = plugin.templateString;
+			split.CheckedChanged += (s, a) => plugin.splitLicenseCode = split.Checked;
+			chars.ValueChanged += (s, a) => plugin.charsPerLine = (int)chars.Value;
+			template.TextChanged += (s, a) => plugin.templateString = template.Text;
 		}
 	}
 
 	/// <summary>
-	/// User-data UI of "Simple Text" (VectorEventArgs): the text.
+	/// User-data UI of "Simple Text" (BasicUserDataPlugin): the text.
 	/// </summary>
-	internal class TreeNodeList : SettingsPanel
+	internal class BasicUserDataEditor : SettingsPanel
 	{
-		internal VectorEventArgs userDataPosition;
-		internal TextField dataHeader = new TextField { Multiline = true, ScrollBars = ScrollBars.Both };
+		internal BasicUserDataPlugin plugin;
+		internal TextField userData = new TextField { Multiline = true, ScrollBars = ScrollBars.Both };
 
-		internal TreeNodeList()
+		internal BasicUserDataEditor()
 		{
-			AddRow("User data:", dataHeader, true);
+			AddRow("User data:", userData, true);
 		}
 
 		protected override void OnLoad(EventArgs e)
 		{
 			base.OnLoad(e);
-			dataHeader.valuesMap = userDataPosition.windowList;
-			dataHeader.TextChanged += (s, a) => userDataPosition.windowList = dataHeader.valuesMap;
+			userData.Value = plugin.text;
+			userData.TextChanged += (s, a) => plugin.text = userData.Value;
 		}
 	}
 
 	/// <summary>
-	/// Settings of "Save To File" (ToolbarLayout): template file, one file per code or one for all, file path, overwrite or append.
+	/// Settings of "Save To File" (GenerateFilePlugin): template file, one file per code or one for all, file path, overwrite or append.
 	/// </summary>
-	internal class ContextSet : SettingsPanel
+	internal class GenerateFileSettings : SettingsPanel
 	{
-		internal ToolbarLayout userDataPosition;
+		internal GenerateFilePlugin plugin;
 		private TextBox templateFile = new TextBox();
 		private ComboBox generateType = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
 		private TextBox filePath = new TextBox();
 		private ComboBox fileMode = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
 
-		internal ContextSet()
+		internal GenerateFileSettings()
 		{
 			generateType.Items.AddRange(new object[] { "Each code to a separate file", "All codes to a single file" });
 			fileMode.Items.AddRange(new object[] { "Overwrite", "Append" });
@@ -188,49 +188,49 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 		protected override void OnLoad(EventArgs e)
 		{
 			base.OnLoad(e);
-			templateFile.Text = userDataPosition.parentUrl;
-			generateType.SelectedIndex = (int)userDataPosition.keywordsInitialized;
-			filePath.Text = userDataPosition.logAvailable;
-			fileMode.SelectedIndex = (int)userDataPosition.fontCollection;
-			templateFile.TextChanged += (s, a) => userDataPosition.parentUrl = templateFile.Text;
-			generateType.SelectedIndexChanged += (s, a) => userDataPosition.keywordsInitialized = (MemoryCollection)generateType.SelectedIndex;
-			filePath.TextChanged += (s, a) => userDataPosition.logAvailable = filePath.Text;
-			fileMode.SelectedIndexChanged += (s, a) => userDataPosition.fontCollection = (DeviceLayout)fileMode.SelectedIndex;
+			templateFile.Text = plugin.templateFile;
+			generateType.SelectedIndex = (int)plugin.generateType;
+			filePath.Text = plugin.generateFilePath;
+			fileMode.SelectedIndex = (int)plugin.fileMode;
+			templateFile.TextChanged += (s, a) => plugin.templateFile = templateFile.Text;
+			generateType.SelectedIndexChanged += (s, a) => plugin.generateType = (MemoryCollection)generateType.SelectedIndex;
+			filePath.TextChanged += (s, a) => plugin.generateFilePath = filePath.Text;
+			fileMode.SelectedIndexChanged += (s, a) => plugin.fileMode = (DeviceLayout)fileMode.SelectedIndex;
 		}
 	}
 
 	/// <summary>
-	/// Settings of "Run External Programs" (PluginContext): path, arguments and shell execution of each program.
+	/// Settings of "Run External Programs" (ExternalProgramsPlugin): path, arguments and shell execution of each program.
 	/// </summary>
-	internal class TreeNodeStack : SettingsPanel
+	internal class ExternalProgramsSettings : SettingsPanel
 	{
-		internal PluginContext userDataPosition;
+		internal ExternalProgramsPlugin plugin;
 		private EditorGrid programs = new EditorGrid();
 
-		internal TreeNodeStack()
+		internal ExternalProgramsSettings()
 		{
 			programs.Columns.Add("Path", "Path");
 			programs.Columns.Add("Arguments", "Arguments");
 			programs.Columns.Add(new DataGridViewCheckBoxColumn { HeaderText = "Use Shell Execute" });
 			programs.readRows = delegate
 			{
-				foreach (ConditionConverter program in userDataPosition.lineList)
+				foreach (ExternalProgram program in plugin.programs)
 				{
-					programs.Rows.Add(program.namesSet, program.optionsHandle, program.userDataPosition);
+					programs.Rows.Add(program.path, program.arguments, program.useShellExecute);
 				}
 			};
 			programs.writeRows = delegate
 			{
-				userDataPosition.lineList.Clear();
+				plugin.programs.Clear();
 				foreach (DataGridViewRow row in programs.Rows)
 				{
 					if (!row.IsNewRow)
 					{
-						ConditionConverter program = new ConditionConverter();
-						program.namesSet = Convert.ToString(row.Cells[0].Value);
-						program.optionsHandle = Convert.ToString(row.Cells[1].Value);
-						program.userDataPosition = Convert.ToBoolean(row.Cells[2].Value);
-						userDataPosition.lineList.Add(program);
+						ExternalProgram program = new ExternalProgram();
+						program.path = Convert.ToString(row.Cells[0].Value);
+						program.arguments = Convert.ToString(row.Cells[1].Value);
+						program.useShellExecute = Convert.ToBoolean(row.Cells[2].Value);
+						plugin.programs.Add(program);
 					}
 				}
 			};
@@ -240,20 +240,20 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 		protected override void OnLoad(EventArgs e)
 		{
 			base.OnLoad(e);
-			programs.DisconnectGroup();
+			programs.LoadRows();
 		}
 	}
 
 	/// <summary>
-	/// Settings of "Update License Service Database" (ClientInfo): enabled, critical.
+	/// Settings of "Update License Service Database" (UpdateLicenseDatabasePlugin): enabled, critical.
 	/// </summary>
-	internal class GroupOptions : SettingsPanel
+	internal class UpdateLicenseDatabaseSettings : SettingsPanel
 	{
-		internal ClientInfo userDataPosition;
+		internal UpdateLicenseDatabasePlugin plugin;
 		private CheckBox enabled = new CheckBox { Text = "Add generated licenses to the license service database", AutoSize = true };
 		private CheckBox critical = new CheckBox { Text = "Critical: fail the generation if this fails", AutoSize = true };
 
-		internal GroupOptions()
+		internal UpdateLicenseDatabaseSettings()
 		{
 			AddRow(string.Empty, enabled, false);
 			AddRow(string.Empty, critical, false);
@@ -262,10 +262,10 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 		protected override void OnLoad(EventArgs e)
 		{
 			base.OnLoad(e);
-			enabled.Checked = userDataPosition.Enabled;
-			critical.Checked = userDataPosition.wrapperSet;
-			enabled.CheckedChanged += (s, a) => userDataPosition.Enabled = enabled.Checked;
-			critical.CheckedChanged += (s, a) => userDataPosition.wrapperSet = critical.Checked;
+			enabled.Checked = plugin.Enabled;
+			critical.Checked = plugin.critical;
+			enabled.CheckedChanged += (s, a) => plugin.Enabled = enabled.Checked;
+			critical.CheckedChanged += (s, a) => plugin.critical = critical.Checked;
 		}
 	}
 
@@ -274,7 +274,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 	/// </summary>
 	internal class HttpPostSettings : SettingsPanel
 	{
-		internal HttpPostPlugin userDataPosition;
+		internal HttpPostPlugin plugin;
 		private CheckBox enabled = new CheckBox { Text = "Post each generated code", AutoSize = true };
 		private TextBox url = new TextBox();
 		private TextBox postData = new TextBox();
@@ -289,24 +289,24 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 		protected override void OnLoad(EventArgs e)
 		{
 			base.OnLoad(e);
-			enabled.Checked = userDataPosition.Enabled;
-			url.Text = userDataPosition.lastQuery;
-			postData.Text = userDataPosition.queryAvailable;
-			enabled.CheckedChanged += (s, a) => userDataPosition.Enabled = enabled.Checked;
-			url.TextChanged += (s, a) => userDataPosition.lastQuery = url.Text;
-			postData.TextChanged += (s, a) => userDataPosition.queryAvailable = postData.Text;
+			enabled.Checked = plugin.Enabled;
+			url.Text = plugin.url;
+			postData.Text = plugin.postData;
+			enabled.CheckedChanged += (s, a) => plugin.Enabled = enabled.Checked;
+			url.TextChanged += (s, a) => plugin.url = url.Text;
+			postData.TextChanged += (s, a) => plugin.postData = postData.Text;
 		}
 	}
 
 	/// <summary>
-	/// UI of "Local Machine Code" (LineInfo): shows the machine code of this machine.
+	/// UI of "Local Machine Code" (LocalMachineCodePlugin): shows the machine code of this machine.
 	/// </summary>
-	internal class AssemblyEventArgs : SettingsPanel
+	internal class LocalMachineCodeView : SettingsPanel
 	{
-		internal LineInfo m_cryptoSupport;
+		internal LocalMachineCodePlugin plugin;
 		private TextField machineCode = new TextField { ReadOnly = true };
 
-		internal AssemblyEventArgs()
+		internal LocalMachineCodeView()
 		{
 			AddRow("Machine code:", machineCode, false);
 		}
@@ -314,20 +314,20 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 		protected override void OnLoad(EventArgs e)
 		{
 			base.OnLoad(e);
-			machineCode.valuesMap = Convert.ToBase64String(m_cryptoSupport.OpenVector());
+			machineCode.Value = Convert.ToBase64String(plugin.GetMachineCode());
 		}
 	}
 
 	/// <summary>
-	/// UI of "Explicitly Specified Machine Code" (NetworkSite): the machine code and its encoding.
+	/// UI of "Explicitly Specified Machine Code" (ExplicitMachineCodePlugin): the machine code and its encoding.
 	/// </summary>
-	internal class ResourceHelper : SettingsPanel
+	internal class ExplicitMachineCodeSettings : SettingsPanel
 	{
-		internal NetworkSite userDataPosition;
+		internal ExplicitMachineCodePlugin plugin;
 		private TextField machineCode = new TextField();
 		private ComboBox encoding = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
 
-		internal ResourceHelper()
+		internal ExplicitMachineCodeSettings()
 		{
 			encoding.Items.AddRange(new object[] { "Base64", "Base32", "Text (UTF-8)" });
 			AddRow("Machine code:", machineCode, false);
@@ -337,22 +337,22 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 		protected override void OnLoad(EventArgs e)
 		{
 			base.OnLoad(e);
-			machineCode.valuesMap = userDataPosition.namesHandle;
-			encoding.SelectedIndex = (int)userDataPosition.containerToken;
-			machineCode.TextChanged += (s, a) => userDataPosition.namesHandle = machineCode.valuesMap;
-			encoding.SelectedIndexChanged += (s, a) => userDataPosition.containerToken = (NodeSet)encoding.SelectedIndex;
+			machineCode.Value = plugin.machineCode;
+			encoding.SelectedIndex = (int)plugin.encoding;
+			machineCode.TextChanged += (s, a) => plugin.machineCode = machineCode.Value;
+			encoding.SelectedIndexChanged += (s, a) => plugin.encoding = (NodeSet)encoding.SelectedIndex;
 		}
 	}
 
 	/// <summary>
-	/// UI of "Test Mode" (ReferenceToken): the one-byte test machine code.
+	/// UI of "Test Mode" (TestModeMachineCodePlugin): the one-byte test machine code.
 	/// </summary>
-	internal class FunctionResolver : SettingsPanel
+	internal class TestModeMachineCodeSettings : SettingsPanel
 	{
-		internal ReferenceToken userDataPosition;
+		internal TestModeMachineCodePlugin plugin;
 		private NumericUpDown machineCode = new NumericUpDown { Minimum = 0, Maximum = 255 };
 
-		internal FunctionResolver()
+		internal TestModeMachineCodeSettings()
 		{
 			AddRow("Test machine code:", machineCode, false);
 		}
@@ -360,8 +360,8 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 		protected override void OnLoad(EventArgs e)
 		{
 			base.OnLoad(e);
-			machineCode.Value = userDataPosition.handlerSet;
-			machineCode.ValueChanged += (s, a) => userDataPosition.handlerSet = (byte)machineCode.Value;
+			machineCode.Value = plugin.machineCode;
+			machineCode.ValueChanged += (s, a) => plugin.machineCode = (byte)machineCode.Value;
 		}
 	}
 
@@ -370,62 +370,62 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 	/// </summary>
 	internal class PropertiesEditor : SettingsPanel
 	{
-		internal PropertiesPlugin userDataPosition;
-		internal EditorGrid optionsHandle = new EditorGrid();
+		internal PropertiesPlugin plugin;
+		internal EditorGrid fields = new EditorGrid();
 		private TextField userData = new TextField { ReadOnly = true };
 
 		internal PropertiesEditor()
 		{
-			optionsHandle.Columns.Add("Name", "Name");
-			optionsHandle.Columns.Add("Value", "Value");
-			optionsHandle.Columns.Add("DefaultValue", "Default Value");
-			optionsHandle.Columns.Add(new DataGridViewCheckBoxColumn { HeaderText = "Save In Profile" });
-			optionsHandle.readRows = delegate
+			fields.Columns.Add("Name", "Name");
+			fields.Columns.Add("Value", "Value");
+			fields.Columns.Add("DefaultValue", "Default Value");
+			fields.Columns.Add(new DataGridViewCheckBoxColumn { HeaderText = "Save In Profile" });
+			fields.readRows = delegate
 			{
-				foreach (Property prop in userDataPosition.reasonCollection)
+				foreach (Property prop in plugin.properties)
 				{
-					optionsHandle.Rows.Add(prop.namesSet, prop.userDataPosition, prop.optionsHandle, prop.valuesMap);
+					fields.Rows.Add(prop.name, prop.currentValue, prop.defaultValue, prop.saveInProfile);
 				}
 			};
-			optionsHandle.writeRows = delegate
+			fields.writeRows = delegate
 			{
-				userDataPosition.reasonCollection.Clear();
-				foreach (DataGridViewRow row in optionsHandle.Rows)
+				plugin.properties.Clear();
+				foreach (DataGridViewRow row in fields.Rows)
 				{
 					if (!row.IsNewRow && !String.IsNullOrEmpty(Convert.ToString(row.Cells[0].Value)))
 					{
 						Property prop = new Property(Convert.ToString(row.Cells[0].Value));
-						prop.userDataPosition = Convert.ToString(row.Cells[1].Value);
-						prop.optionsHandle = Convert.ToString(row.Cells[2].Value);
-						prop.valuesMap = Convert.ToBoolean(row.Cells[3].Value);
-						userDataPosition.reasonCollection.Add(prop);
+						prop.currentValue = Convert.ToString(row.Cells[1].Value);
+						prop.defaultValue = Convert.ToString(row.Cells[2].Value);
+						prop.saveInProfile = Convert.ToBoolean(row.Cells[3].Value);
+						plugin.properties.Add(prop);
 					}
 				}
-				NavigateDialog();
+				RefreshUserData();
 			};
-			AddRow("Data fields:", optionsHandle, true);
+			AddRow("Data fields:", fields, true);
 			AddRow("User data:", userData, false);
 		}
 
 		protected override void OnLoad(EventArgs e)
 		{
 			base.OnLoad(e);
-			optionsHandle.DisconnectGroup();
-			NavigateDialog();
+			fields.LoadRows();
+			RefreshUserData();
 		}
 
-		internal void NavigateDialog()
+		internal void RefreshUserData()
 		{
-			userData.valuesMap = userDataPosition.GetUserData();
+			userData.Value = plugin.GetUserData();
 		}
 	}
 
 	/// <summary>
 	/// Hosts the native settings window (HWND) of a COM plugin.
 	/// </summary>
-	internal class ReferenceAttribute : Control
+	internal class NativeWindowHost : Control
 	{
-		private nint valuesMap;
+		private nint childWindow;
 
 		[DllImport("user32.dll")]
 		private static extern nint SetParent(nint child, nint parent);
@@ -433,16 +433,16 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 		[DllImport("user32.dll")]
 		private static extern bool MoveWindow(nint hwnd, int x, int y, int width, int height, bool repaint);
 
-		internal ReferenceAttribute(nint hwnd)
+		internal NativeWindowHost(nint hwnd)
 		{
-			valuesMap = hwnd;
+			childWindow = hwnd;
 		}
 
 		protected override void OnHandleCreated(EventArgs e)
 		{
 			base.OnHandleCreated(e);
-			SetParent(valuesMap, Handle);
-			MoveWindow(valuesMap, 0, 0, Width, Height, true);
+			SetParent(childWindow, Handle);
+			MoveWindow(childWindow, 0, 0, Width, Height, true);
 		}
 
 		protected override void OnResize(EventArgs e)
@@ -450,7 +450,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 			base.OnResize(e);
 			if (IsHandleCreated)
 			{
-				MoveWindow(valuesMap, 0, 0, Width, Height, true);
+				MoveWindow(childWindow, 0, 0, Width, Height, true);
 			}
 		}
 	}

@@ -11,8 +11,8 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 	/// </summary>
 	internal sealed class PropertiesPlugin : CryptoLicenseGeneratorUserDataPlugin
 	{
-		internal List<Property> reasonCollection = new List<Property>();
-		internal PropertiesEditor optionsSet;
+		internal List<Property> properties = new List<Property>();
+		internal PropertiesEditor propertiesEditor;
 
 		public PropertiesPlugin()
 		{
@@ -25,12 +25,12 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
 		internal Property GetPropertyByName(string name)
 		{
-			return reasonCollection.Find(prop => prop.namesSet == name);
+			return properties.Find(prop => prop.name == name);
 		}
 
 		internal Property GetPropertyByNameIgnoreWhitespace(string name)
 		{
-			return reasonCollection.Find(prop => RemoveWhitespace(prop.namesSet) == RemoveWhitespace(name));
+			return properties.Find(prop => RemoveWhitespace(prop.name) == RemoveWhitespace(name));
 		}
 
 		private static string RemoveWhitespace(string str)
@@ -48,24 +48,24 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
 		public override Control GetUserDataUI()
 		{
-			if (optionsSet == null)
+			if (propertiesEditor == null)
 			{
-				optionsSet = new PropertiesEditor();
-				optionsSet.userDataPosition = this;
+				propertiesEditor = new PropertiesEditor();
+				propertiesEditor.plugin = this;
 			}
-			return optionsSet;
+			return propertiesEditor;
 		}
 
 		public override string GetUserData()
 		{
 			StringBuilder sb = new StringBuilder();
-			foreach (Property prop in reasonCollection)
+			foreach (Property prop in properties)
 			{
 				if (sb.Length > 0)
 				{
 					sb.Append('#');
 				}
-				sb.Append(prop.namesSet).Append('=').Append(prop.userDataPosition);
+				sb.Append(prop.name).Append('=').Append(prop.currentValue);
 			}
 			return sb.ToString();
 		}
@@ -77,39 +77,39 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 				Property prop = GetPropertyByName(kvPair.Key);
 				if (prop != null)
 				{
-					prop.DetachOptions(kvPair.Value);
+					prop.SetValue(kvPair.Value);
 				}
 			}
-			if (optionsSet != null)
+			if (propertiesEditor != null)
 			{
-				optionsSet.optionsHandle.DisconnectGroup();
-				optionsSet.NavigateDialog();
+				propertiesEditor.fields.LoadRows();
+				propertiesEditor.RefreshUserData();
 			}
 		}
 
 		public override bool SaveSettings(XmlNode node)
 		{
-			foreach (Property prop in reasonCollection)
+			foreach (Property prop in properties)
 			{
 				XmlNode propNode = node.AppendChild(node.OwnerDocument.CreateElement("Property"));
-				MenuSerializer.SplitClient(propNode, "Name", prop.namesSet);
-				MenuSerializer.SplitClient(propNode, "Value", prop.userDataPosition);
-				MenuSerializer.SplitClient(propNode, "DefaultValue", prop.optionsHandle);
-				MenuSerializer.SplitClient(propNode, "SaveInProfile", prop.valuesMap);
+				MenuSerializer.SplitClient(propNode, "Name", prop.name);
+				MenuSerializer.SplitClient(propNode, "Value", prop.currentValue);
+				MenuSerializer.SplitClient(propNode, "DefaultValue", prop.defaultValue);
+				MenuSerializer.SplitClient(propNode, "SaveInProfile", prop.saveInProfile);
 			}
 			return base.SaveSettings(node);
 		}
 
 		public override bool LoadSettings(XmlNode node)
 		{
-			reasonCollection.Clear();
+			properties.Clear();
 			foreach (XmlNode propNode in node.SelectNodes("Property"))
 			{
 				Property prop = new Property(MenuSerializer.PublishComponent(propNode, "Name", string.Empty));
-				prop.userDataPosition = MenuSerializer.PublishComponent(propNode, "Value", string.Empty);
-				prop.optionsHandle = MenuSerializer.PublishComponent(propNode, "DefaultValue", string.Empty);
-				prop.valuesMap = MenuSerializer.PublishComponent(propNode, "SaveInProfile", false);
-				reasonCollection.Add(prop);
+				prop.currentValue = MenuSerializer.PublishComponent(propNode, "Value", string.Empty);
+				prop.defaultValue = MenuSerializer.PublishComponent(propNode, "DefaultValue", string.Empty);
+				prop.saveInProfile = MenuSerializer.PublishComponent(propNode, "SaveInProfile", false);
+				properties.Add(prop);
 			}
 			return base.LoadSettings(node);
 		}
@@ -120,32 +120,32 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 	/// </summary>
 	internal sealed class Property
 	{
-		internal string namesSet;
-		internal string optionsHandle = string.Empty;
-		internal string userDataPosition = string.Empty;
-		internal bool valuesMap;
+		internal string name;
+		internal string defaultValue = string.Empty;
+		internal string currentValue = string.Empty;
+		internal bool saveInProfile;
 
 		internal Property(string name)
 		{
-			namesSet = name;
+			this.name = name;
 		}
 
 		internal object Value
 		{
 			get
 			{
-				return userDataPosition;
+				return currentValue;
 			}
 		}
 
-		internal void DetachOptions(string value)
+		internal void SetValue(string value)
 		{
-			userDataPosition = value;
+			currentValue = value;
 		}
 
-		internal object EditPane()
+		internal object GetDefaultValue()
 		{
-			return optionsHandle;
+			return defaultValue;
 		}
 	}
 }

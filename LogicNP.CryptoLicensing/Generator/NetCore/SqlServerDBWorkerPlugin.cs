@@ -3,20 +3,20 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
     using LogicNP.CryptoLicensing;
 
     [System.Runtime.InteropServices.ComVisible(false)]
-    internal sealed class BitmapLayout : CryptoLicenseGeneratorDBWorkerPlugin
+    internal sealed class SqlServerDBWorkerPlugin : CryptoLicenseGeneratorDBWorkerPlugin
     {
-        public BitmapLayout()
+        public SqlServerDBWorkerPlugin()
         {
         }
 
         public override DBWorker GetDBWorker()
         {
-            return new AccessDBWorker();
+            return new SqlServerDBWorker();
         }
 
         public override string GetName()
         {
-            return "Access";
+            return "SQL Server";
         }
     }
 }

@@ -4,34 +4,34 @@ using System.Windows.Forms;
 
 namespace LogicNP.CryptoLicensing.Generator.NetCore
 {
-    internal sealed class NetworkSite : MenuConverter
+    internal sealed class ExplicitMachineCodePlugin : MachineCodePlugin
     {
-        internal ResourceHelper wrapperCache;
-        internal NodeSet containerToken;
-        internal string namesHandle = string.Empty;
+        internal ExplicitMachineCodeSettings settingsUI;
+        internal NodeSet encoding;
+        internal string machineCode = string.Empty;
 
-        public NetworkSite()
+        public ExplicitMachineCodePlugin()
         {
 
         }
 
-        public override Control ExtractContext()
+        public override Control GetSettingsUI()
         {
-            if (wrapperCache == null)
+            if (settingsUI == null)
             {
-                wrapperCache = new ResourceHelper();
-                wrapperCache.userDataPosition = this;
+                settingsUI = new ExplicitMachineCodeSettings();
+                settingsUI.plugin = this;
             }
 
-            return wrapperCache;
+            return settingsUI;
         }
 
         /// <summary>
         /// The returned data is the raw machine code
         /// </summary>
-        public override byte[] OpenVector()
+        public override byte[] GetMachineCode()
         {
-            string input = namesHandle;
+            string input = machineCode;
 
             if (input == string.Empty)
             {
@@ -42,15 +42,15 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
             try
             {
-                if (containerToken == NodeSet.namesSet)
+                if (encoding == NodeSet.namesSet)
                 {
                     result = Convert.FromBase64String(input);
                 }
-                else if (containerToken == NodeSet.optionsHandle)
+                else if (encoding == NodeSet.optionsHandle)
                 {
                     result = MenuSerializer.OpenVector(input);
                 }
-                else if (containerToken == NodeSet.userDataPosition)
+                else if (encoding == NodeSet.userDataPosition)
                 {
                     result = Encoding.UTF8.GetBytes(input);
                 }
@@ -73,15 +73,15 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
         public override bool SaveSettings(System.Xml.XmlNode node)
         {
-            MenuSerializer.SplitClient(node, "MachineCode", namesHandle);
-            MenuSerializer.SplitClient(node, "Encoding", (int)containerToken);
+            MenuSerializer.SplitClient(node, "MachineCode", machineCode);
+            MenuSerializer.SplitClient(node, "Encoding", (int)encoding);
             return base.SaveSettings(node);
         }
 
         public override bool LoadSettings(System.Xml.XmlNode node)
         {
-            namesHandle = MenuSerializer.PublishComponent(node, "MachineCode", namesHandle);
-            containerToken = (NodeSet)MenuSerializer.PublishComponent(node, "Encoding", (int)containerToken);
+            machineCode = MenuSerializer.PublishComponent(node, "MachineCode", machineCode);
+            encoding = (NodeSet)MenuSerializer.PublishComponent(node, "Encoding", (int)encoding);
             return base.LoadSettings(node);
         }
     }

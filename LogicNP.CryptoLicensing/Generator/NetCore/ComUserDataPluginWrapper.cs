@@ -4,13 +4,13 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
     using System.Windows.Forms;
     using System.Xml;
 
-    internal sealed class ConnectionScope : CryptoLicenseGeneratorSettingsPlugin
+    internal sealed class ComUserDataPluginWrapper : CryptoLicenseGeneratorUserDataPlugin
     {
-        private ICryptoLicenseGeneratorSettingsPlugin innerPlugin;
-        private bool settingsUIRequested;
-        private Control settingsUI;
+        private ICryptoLicenseGeneratorUserDataPlugin innerPlugin;
+        private bool userDataUIRequested;
+        private Control userDataUI;
 
-        internal ConnectionScope(ICryptoLicenseGeneratorSettingsPlugin plugin)
+        internal ComUserDataPluginWrapper(ICryptoLicenseGeneratorUserDataPlugin plugin)
         {
             this.innerPlugin = plugin;
         }
@@ -109,24 +109,48 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
             return base.LoadSettings(node);
         }
 
-        public override Control GetSettingsUI()
+        public override string GetUserData()
         {
-            if (!this.settingsUIRequested)
+            try
             {
-                this.settingsUIRequested = true;
-                int seconds = this.innerPlugin.GetSettingsUI();
-                int num = seconds;
+                return this.innerPlugin.GetUserData();
+            }
+            catch
+            {
+            }
+            return base.GetUserData();
+        }
+
+        public override void SetUserData(string userData)
+        {
+            try
+            {
+                this.innerPlugin.SetUserData(userData);
+            }
+            catch
+            {
+            }
+        }
+
+        public override Control GetUserDataUI()
+        {
+            if (!this.userDataUIRequested)
+            {
+                this.userDataUIRequested = true;
+                int windowHandle = this.innerPlugin.GetUserDataUI();
+                int num = windowHandle;
                 if (num != 0)
                 {
-                    this.settingsUI = new ReferenceAttribute((nint)num);
-                    return this.settingsUI;
+                    this.userDataUI = new NativeWindowHost((nint)num);
+                    return this.userDataUI;
                 }
             }
-            if (this.settingsUI != null)
+            if (this.userDataUI != null)
             {
-                return this.settingsUI;
+                return this.userDataUI;
             }
-            return base.GetSettingsUI();
+            Control userDataUI = base.GetUserDataUI();
+            return userDataUI;
         }
     }
 }

@@ -4,15 +4,15 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
     using System.Xml;
     using System.Text;
 
-    internal sealed class ClientInfo : CryptoLicenseGeneratorSettingsPlugin
+    internal sealed class UpdateLicenseDatabasePlugin : CryptoLicenseGeneratorSettingsPlugin
     {
-        private GroupOptions valuesMap;
-        internal Boolean wrapperSet;
+        private UpdateLicenseDatabaseSettings settingsUI;
+        internal Boolean critical;
 
-        public ClientInfo()
+        public UpdateLicenseDatabasePlugin()
         {
 
-            namesSet = false;
+            enabled = false;
 
         }
 
@@ -26,20 +26,20 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
         public override System.Windows.Forms.Control GetSettingsUI()
         {
             
-            if (valuesMap == null)
+            if (settingsUI == null)
             {
-                valuesMap = new GroupOptions();
-                valuesMap.userDataPosition = this;
+                settingsUI = new UpdateLicenseDatabaseSettings();
+                settingsUI.plugin = this;
             }
 
-            return (valuesMap);
+            return (settingsUI);
 
         }
 
         public override Boolean SaveSettings(XmlNode node)
         {
 
-            XmlAttribute xmlAttributePlugin = MenuSerializer.SplitClient(node, "Critical", wrapperSet);
+            XmlAttribute xmlAttributePlugin = MenuSerializer.SplitClient(node, "Critical", critical);
 
             return (base.SaveSettings(node));
 
@@ -48,7 +48,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
         public override Boolean LoadSettings(XmlNode node)
         {
 
-            this.wrapperSet = MenuSerializer.PublishComponent(node, "Critical", this.wrapperSet);
+            this.critical = MenuSerializer.PublishComponent(node, "Critical", this.critical);
 
             return (base.LoadSettings(node));
 
@@ -57,23 +57,23 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
         public override void OnAfterGenerate()
         {
 
-            if ((namesSet == false) || (String.IsNullOrEmpty(optionsHandle.lastQuery) == true))
+            if ((enabled == false) || (String.IsNullOrEmpty(generator.lastQuery) == true))
                 return;
 
             StringBuilder sb = new StringBuilder();
 
-            foreach (String licenseCode in optionsHandle.LicenseCodes)
+            foreach (String licenseCode in generator.LicenseCodes)
             {
                 if (sb.Length > 0)
                     sb.Append('#');
                 sb.Append(licenseCode);
             }
 
-            CryptoLicense license = optionsHandle.OrderPciture();
-            license.ValidationKey = optionsHandle.GetValidationKey();
-            license.LicenseServiceURL = optionsHandle.lastQuery;
-            license.LicenseServiceSettingsFilePath = optionsHandle.LicenseServiceSettingsFilePath;
-            license.ServiceParamEncryptionMode = optionsHandle.ServiceParamEncryptionMode;
+            CryptoLicense license = generator.OrderPciture();
+            license.ValidationKey = generator.GetValidationKey();
+            license.LicenseServiceURL = generator.lastQuery;
+            license.LicenseServiceSettingsFilePath = generator.LicenseServiceSettingsFilePath;
+            license.ServiceParamEncryptionMode = generator.ServiceParamEncryptionMode;
 
             String[] paramNames = new String[2] { "licenseCodes", "settingsFilePath" };
             String[] paramValues = new String[2] { license.EncryptString(sb.ToString()), license.reason };
@@ -84,7 +84,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
         public override Boolean IsCritical
         {
-            get { return (wrapperSet); }
+            get { return (critical); }
         }
 
     }

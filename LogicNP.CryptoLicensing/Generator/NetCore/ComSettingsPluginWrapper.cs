@@ -4,13 +4,13 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
     using System.Windows.Forms;
     using System.Xml;
 
-    internal sealed class TemplateDictionary : CryptoLicenseGeneratorUserDataPlugin
+    internal sealed class ComSettingsPluginWrapper : CryptoLicenseGeneratorSettingsPlugin
     {
-        private ICryptoLicenseGeneratorUserDataPlugin innerPlugin;
-        private bool userDataUIRequested;
-        private Control userDataUI;
+        private ICryptoLicenseGeneratorSettingsPlugin innerPlugin;
+        private bool settingsUIRequested;
+        private Control settingsUI;
 
-        internal TemplateDictionary(ICryptoLicenseGeneratorUserDataPlugin plugin)
+        internal ComSettingsPluginWrapper(ICryptoLicenseGeneratorSettingsPlugin plugin)
         {
             this.innerPlugin = plugin;
         }
@@ -109,48 +109,24 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
             return base.LoadSettings(node);
         }
 
-        public override string GetUserData()
+        public override Control GetSettingsUI()
         {
-            try
+            if (!this.settingsUIRequested)
             {
-                return this.innerPlugin.GetUserData();
-            }
-            catch
-            {
-            }
-            return base.GetUserData();
-        }
-
-        public override void SetUserData(string userData)
-        {
-            try
-            {
-                this.innerPlugin.SetUserData(userData);
-            }
-            catch
-            {
-            }
-        }
-
-        public override Control GetUserDataUI()
-        {
-            if (!this.userDataUIRequested)
-            {
-                this.userDataUIRequested = true;
-                int seconds = this.innerPlugin.GetUserDataUI();
-                int num = seconds;
+                this.settingsUIRequested = true;
+                int windowHandle = this.innerPlugin.GetSettingsUI();
+                int num = windowHandle;
                 if (num != 0)
                 {
-                    this.userDataUI = new ReferenceAttribute((nint)num);
-                    return this.userDataUI;
+                    this.settingsUI = new NativeWindowHost((nint)num);
+                    return this.settingsUI;
                 }
             }
-            if (this.userDataUI != null)
+            if (this.settingsUI != null)
             {
-                return this.userDataUI;
+                return this.settingsUI;
             }
-            Control userDataUI = base.GetUserDataUI();
-            return userDataUI;
+            return base.GetSettingsUI();
         }
     }
 }

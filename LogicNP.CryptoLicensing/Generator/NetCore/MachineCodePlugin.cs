@@ -4,18 +4,18 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
     using System.Windows.Forms;
 
     [System.Runtime.InteropServices.ComVisible(false)]
-    internal class MenuConverter : CryptoLicenseGeneratorPlugin
+    internal class MachineCodePlugin : CryptoLicenseGeneratorPlugin
     {
-        public MenuConverter()
+        public MachineCodePlugin()
         {
         }
 
-        public virtual Control ExtractContext()
+        public virtual Control GetSettingsUI()
         {
             return null;
         }
 
-        public virtual byte[] OpenVector()
+        public virtual byte[] GetMachineCode()
         {
             return new byte[1];
         }

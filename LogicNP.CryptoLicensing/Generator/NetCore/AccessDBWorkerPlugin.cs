@@ -3,20 +3,20 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
     using LogicNP.CryptoLicensing;
 
     [System.Runtime.InteropServices.ComVisible(false)]
-    internal sealed class StubResolver : CryptoLicenseGeneratorDBWorkerPlugin
+    internal sealed class AccessDBWorkerPlugin : CryptoLicenseGeneratorDBWorkerPlugin
     {
-        public StubResolver()
+        public AccessDBWorkerPlugin()
         {
         }
 
         public override DBWorker GetDBWorker()
         {
-            return new SqlServerDBWorker();
+            return new AccessDBWorker();
         }
 
         public override string GetName()
         {
-            return "SQL Server";
+            return "Access";
         }
     }
 }

@@ -5,16 +5,16 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
     using System.Windows.Forms;
     using System.Xml;
 
-    internal sealed class FunctionEditor : CryptoLicenseGeneratorPlugin
+    internal sealed class ComPluginWrapper : CryptoLicenseGeneratorPlugin
     {
         private ICryptoLicenseGeneratorPlugin innerPlugin;
 
-        internal FunctionEditor(ICryptoLicenseGeneratorPlugin plugin)
+        internal ComPluginWrapper(ICryptoLicenseGeneratorPlugin plugin)
         {
             this.innerPlugin = plugin;
         }
 
-        internal static CryptoLicenseGeneratorPlugin ChangeMethod(Guid id)
+        internal static CryptoLicenseGeneratorPlugin CreateFromClsid(Guid id)
         {
             object instance = MenuSerializer.SearchView(id);
             if (instance != null)
@@ -22,17 +22,17 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
                 ICryptoLicenseGeneratorUserDataPlugin plugin = instance as ICryptoLicenseGeneratorUserDataPlugin;
                 if (plugin != null)
                 {
-                    return new TemplateDictionary(plugin);
+                    return new ComUserDataPluginWrapper(plugin);
                 }
                 ICryptoLicenseGeneratorSettingsPlugin plugin2 = instance as ICryptoLicenseGeneratorSettingsPlugin;
                 if (plugin2 != null)
                 {
-                    return new ConnectionScope(plugin2);
+                    return new ComSettingsPluginWrapper(plugin2);
                 }
                 ICryptoLicenseGeneratorPlugin plugin3 = instance as ICryptoLicenseGeneratorPlugin;
                 if (plugin3 != null)
                 {
-                    return new FunctionEditor(plugin3);
+                    return new ComPluginWrapper(plugin3);
                 }
             }
             return null;

@@ -4,12 +4,12 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
     using System.Windows.Forms;
     using System.Xml;
 
-    internal sealed class VectorEventArgs : CryptoLicenseGeneratorUserDataPlugin
+    internal sealed class BasicUserDataPlugin : CryptoLicenseGeneratorUserDataPlugin
     {
-        private TreeNodeList userDataUI;
-        internal string windowList;
+        private BasicUserDataEditor userDataUI;
+        internal string text;
 
-        public VectorEventArgs()
+        public BasicUserDataPlugin()
         {
         }
 
@@ -22,35 +22,35 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
         {
             if (this.userDataUI == null)
             {
-                this.userDataUI = new TreeNodeList();
-                this.userDataUI.userDataPosition = this;
+                this.userDataUI = new BasicUserDataEditor();
+                this.userDataUI.plugin = this;
             }
             return this.userDataUI;
         }
 
         public override string GetUserData()
         {
-            return this.windowList;
+            return this.text;
         }
 
         public override void SetUserData(string userData)
         {
-            this.windowList = userData;
+            this.text = userData;
             if (this.userDataUI != null)
             {
-                this.userDataUI.dataHeader.valuesMap = userData;
+                this.userDataUI.userData.Value = userData;
             }
         }
 
         public override bool SaveSettings(XmlNode node)
         {
-            MenuSerializer.SplitClient(node, "Text", this.windowList);
+            MenuSerializer.SplitClient(node, "Text", this.text);
             return base.SaveSettings(node);
         }
 
         public override bool LoadSettings(XmlNode node)
         {
-            this.windowList = MenuSerializer.PublishComponent(node, "Text", this.windowList);
+            this.text = MenuSerializer.PublishComponent(node, "Text", this.text);
             return base.LoadSettings(node);
         }
     }

@@ -1,0 +1,134 @@
+using System.Diagnostics;
+using System.Windows.Forms;
+using System.Xml;
+
+namespace LogicNP.CryptoLicensing.Generator.NetCore
+{
+    internal sealed class ExternalProgram
+    {
+        #region Public members
+
+        internal string path = string.Empty;
+        internal string arguments = string.Empty;
+        internal bool useShellExecute;
+
+        #endregion
+
+        #region Constructors
+
+        public ExternalProgram()
+        {
+        }
+
+        #endregion
+
+        #region Internal properties
+
+        internal string Path { get { return path; } }
+
+        internal string Arguments { get { return arguments; } }
+
+        internal bool UseShellExecute { get { return useShellExecute; } }
+
+        #endregion
+
+        public override string ToString()
+        {
+            return path;
+        }
+    }
+
+
+    internal sealed class ExternalProgramsPlugin : CryptoLicenseGeneratorSettingsPlugin
+    {
+        internal System.Collections.ArrayList programs = new System.Collections.ArrayList();
+
+        public ExternalProgramsPlugin()
+        {
+        }
+
+        internal System.Collections.ArrayList Programs { get { return programs; } }
+
+        public override string GetName()
+        {
+            return "Run External Programs";
+        }
+
+        private ExternalProgramsSettings settingsUI;
+
+        public override Control GetSettingsUI()
+        {
+            if (settingsUI == null)
+            {
+                settingsUI = new ExternalProgramsSettings();
+                settingsUI.plugin = this;
+            }
+
+            return settingsUI;
+        }
+
+        public override void OnAfterGenerate()
+        {
+            try
+            {
+                foreach (ExternalProgram program in programs)
+                {
+                    try
+                    {
+                        var arguments = Generator.ReplacePlaceholders(program.arguments);
+                        using (var process = Process.Start(new ProcessStartInfo(program.path, arguments)
+                        {
+                            UseShellExecute = program.useShellExecute
+                        }))
+                        {
+                        }
+                    }
+                    catch { }
+                }
+            }
+            catch { }
+        }
+
+        private void SavePrograms(XmlNode node)
+        {
+            foreach (ExternalProgram program in programs)
+            {
+                XmlNode programNode = node.OwnerDocument.CreateElement("Program");
+
+                XmlAttribute pathAttr = MenuSerializer.SplitClient(programNode, "Path", program.path);
+
+                XmlAttribute argumentsAttr = MenuSerializer.SplitClient(programNode, "Arguments", program.arguments);
+
+                XmlAttribute useShellExecuteAttr = MenuSerializer.SplitClient(programNode, "UseShellExecute", program.useShellExecute);
+
+                XmlNode n = node.AppendChild(programNode);
+            }
+        }
+
+        public override bool SaveSettings(XmlNode node)
+        {
+            SavePrograms(node);
+            return base.SaveSettings(node);
+        }
+
+        private void LoadPrograms(XmlNode node)
+        {
+            foreach (XmlNode programNode in node.SelectNodes("Program"))
+            {
+                ExternalProgram program = new ExternalProgram();
+
+                program.path = MenuSerializer.PublishComponent(programNode, "Path", program.path);
+                program.arguments = MenuSerializer.PublishComponent(programNode, "Arguments", program.arguments);
+                program.useShellExecute = MenuSerializer.PublishComponent(programNode, "UseShellExecute", program.useShellExecute);
+                int c = programs.Add(program);
+            }
+        }
+
+        public override bool LoadSettings(XmlNode node)
+        {
+            programs.Clear();
+            LoadPrograms(node);
+            return base.LoadSettings(node);
+        }
+    }
+}
