@@ -107,7 +107,7 @@ namespace LogicNP.CryptoLicensing
 		internal MachineCodePlugin firstId = null;
 		internal CryptoLicenseGeneratorDBWorkerPlugin addressCount = null;
 
-		private EditorEditor keywordsEnabled = new EditorEditor();
+		private StringReplacements keywordsEnabled = new StringReplacements();
 
 		internal LicenseManagement firstTimer ;
 
@@ -365,7 +365,7 @@ namespace LogicNP.CryptoLicensing
 				}
 			}
 
-            return ((MenuItemSite)AssemblyConverter.IncreaseResource(keyStrength).get_CopyToolbox()).ToggleAction();
+            return ((RSAKeyPair)RSAKeyGenerator.Create(keyStrength).GenerateKey()).GetBytes();
 		}
 
 		internal RSAKey CreateKey(int keyStrength, String name)
@@ -442,12 +442,12 @@ namespace LogicNP.CryptoLicensing
 			
 			XmlDocument cspXML = new XmlDocument() ;
 			cspXML.XmlResolver = null;
-			PartitionService stream = null;
+			EncryptedProjectFileStream stream = null;
 			bool OK = false;
 
 			try
 			{
-				stream = new PartitionService(filepath, FileMode.Open, FileAccess.Read, FileShare.Read);
+				stream = new EncryptedProjectFileStream(filepath, FileMode.Open, FileAccess.Read, FileShare.Read);
 				
 				// load csplic xml file
 				cspXML.Load( stream );
@@ -484,12 +484,12 @@ namespace LogicNP.CryptoLicensing
 			
 			XmlDocument cspXML = new XmlDocument() ;
 			cspXML.XmlResolver = null;
-			BookmarkDictionary readStream = null;
+			EncryptedProjectStream readStream = null;
 			bool OK = false;
 
 			try
 			{
-				readStream = new BookmarkDictionary(stream);
+				readStream = new EncryptedProjectStream(stream);
 				
 				// load csplic xml file
 				cspXML.Load( readStream );
@@ -573,14 +573,14 @@ namespace LogicNP.CryptoLicensing
 
 		private bool EnableSelection(FileDictionary fileVersion, byte[] key0, byte[] key)
 		{
-            byte[] modulus1 = BuilderStream.DisconnectGroup(new byte[][] { ToggleProject(fileVersion), key0 }, 32771u);
+            byte[] modulus1 = BuilderStream.DisconnectGroup(new byte[][] { ToggleProject(fileVersion), key0 }, ProcessList.CALG_MD5);
 			return MenuSerializer.DeleteTemplate( modulus1, 0, key, 0, modulus1.Length );
 		}
 
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public RSAKey LoadKeyFromNode( XmlNode keyNode )
 		{
-			byte[] key = Convert.FromBase64String(MenuSerializer.PublishComponent(keyNode, "Value", string.Empty));
+			byte[] key = Convert.FromBase64String(MenuSerializer.ReadAttribute(keyNode, "Value", string.Empty));
 			dataHeader = new byte[key.Length - 16] ;
 			Buffer.BlockCopy( key, 16, dataHeader, 0, key.Length - 16 ) ;
 
@@ -617,7 +617,7 @@ namespace LogicNP.CryptoLicensing
 
 			RSAKey newKey = new RSAKey();
 			newKey.namesSet = dataHeader;
-			String name = MenuSerializer.PublishComponent(keyNode, "Name", string.Empty);
+			String name = MenuSerializer.ReadAttribute(keyNode, "Name", string.Empty);
 			if (String.IsNullOrEmpty(name))
 			{
 				name = propStoreList+" key";
@@ -660,8 +660,8 @@ namespace LogicNP.CryptoLicensing
 			{
 				throw new Exception( "Corrupted license project file!" );
 			}
-			propStoreList = MenuSerializer.PublishComponent(root, "Name", propStoreList);
-			captionCache = MenuSerializer.PublishComponent(root, "ProjectFileVersion", captionCache);
+			propStoreList = MenuSerializer.ReadAttribute(root, "Name", propStoreList);
+			captionCache = MenuSerializer.ReadAttribute(root, "ProjectFileVersion", captionCache);
 			if (captionCache <= 2.0f)
 			{
 				throw new Exception("ProjectFileVersion: " + captionCache.ToString() + ". This version cannot load projects created with v2.0 or earlier" );
@@ -674,17 +674,17 @@ namespace LogicNP.CryptoLicensing
 				userDataAvailable.optionsHandle.Add(key);
 			}
 
-            previousValues = MenuSerializer.PublishComponent( root, "SerialGroupingCount", 5 );
-			firstKeywords = MenuSerializer.PublishComponent( root, "AddPaddingToSerial", false ) ;
+            previousValues = MenuSerializer.ReadAttribute( root, "SerialGroupingCount", 5 );
+			firstKeywords = MenuSerializer.ReadAttribute( root, "AddPaddingToSerial", false ) ;
 
 			if (! filterList )
 			{
-                previousFont = (ServiceParamEncryptionMode)MenuSerializer.PublishComponent(
+                previousFont = (ServiceParamEncryptionMode)MenuSerializer.ReadAttribute(
                     root, "ServiceParamEncryptionMode", (int)previousFont);
 			}
             
             
-             int key0 = MenuSerializer.PublishComponent(root, "ActiveKeyIndex", ActiveKeyIndex);
+             int key0 = MenuSerializer.ReadAttribute(root, "ActiveKeyIndex", ActiveKeyIndex);
              if (key0 >= userDataAvailable.Count)
              {
                  key0 = 0;
@@ -701,7 +701,7 @@ namespace LogicNP.CryptoLicensing
 			XmlNode featuresNode = cspXML.SelectSingleNode( "/Project/Features" );
 			if ( featuresNode != null )
 			{
-                String s = MenuSerializer.PublishComponent(featuresNode, "Value", string.Empty);
+                String s = MenuSerializer.ReadAttribute(featuresNode, "Value", string.Empty);
 				String[] featureArray = s.Split(',');
 				foreach ( String featureName in featureArray )
 				{
@@ -712,20 +712,20 @@ namespace LogicNP.CryptoLicensing
             XmlNode licenseServiceURLNode = cspXML.SelectSingleNode("/Project/LicenseServiceURL");
             if (licenseServiceURLNode != null)
             {
-                lastQuery = MenuSerializer.PublishComponent(licenseServiceURLNode, "Value", String.Empty);
-                reason = MenuSerializer.PublishComponent(licenseServiceURLNode, "SettingsFilePath", String.Empty);
+                lastQuery = MenuSerializer.ReadAttribute(licenseServiceURLNode, "Value", String.Empty);
+                reason = MenuSerializer.ReadAttribute(licenseServiceURLNode, "SettingsFilePath", String.Empty);
             }
 
             XmlNode hostAssemblyNode = cspXML.SelectSingleNode("/Project/HostAssemblyPath");
             if (hostAssemblyNode != null)
             {
-                queryInitialized = MenuSerializer.PublishComponent(hostAssemblyNode, "Value", String.Empty);
+                queryInitialized = MenuSerializer.ReadAttribute(hostAssemblyNode, "Value", String.Empty);
             }
 
             XmlNode licenseServerFolderPathNode = cspXML.SelectSingleNode("/Project/LicenseServiceFolderPath");
 			if ( licenseServerFolderPathNode != null )
 			{
-				@lock = MenuSerializer.PublishComponent( licenseServerFolderPathNode, "Value", String.Empty );
+				@lock = MenuSerializer.ReadAttribute( licenseServerFolderPathNode, "Value", String.Empty );
 			}
 
 			// Plugins node
@@ -733,7 +733,7 @@ namespace LogicNP.CryptoLicensing
 
             String lname;
 
-            lname = MenuSerializer.PublishComponent(root, "ActiveUserDataPlugin", (string)null);
+            lname = MenuSerializer.ReadAttribute(root, "ActiveUserDataPlugin", (string)null);
             if (! string.IsNullOrEmpty(lname))
             {
                 firstNode = GetUserDataPluginFromName(lname);
@@ -743,7 +743,7 @@ namespace LogicNP.CryptoLicensing
                 firstNode = FreeSelection<CryptoLicenseGeneratorUserDataPlugin>();
             }
 
-            lname = MenuSerializer.PublishComponent(root, "ActivePostProcessorPlugin", (string)null);
+            lname = MenuSerializer.ReadAttribute(root, "ActivePostProcessorPlugin", (string)null);
             if (!string.IsNullOrEmpty(lname))
             {
                 containerID = ClearRegistry(lname);
@@ -753,7 +753,7 @@ namespace LogicNP.CryptoLicensing
                 containerID = FreeSelection<CryptoLicenseGeneratorSettingsPlugin>();
             }
 
-            lname = MenuSerializer.PublishComponent(root, "ActiveMachineCodePlugin", (string)null);
+            lname = MenuSerializer.ReadAttribute(root, "ActiveMachineCodePlugin", (string)null);
             if (!string.IsNullOrEmpty(lname))
             {
                 firstId = InsertComponent(lname);
@@ -763,7 +763,7 @@ namespace LogicNP.CryptoLicensing
                 firstId = FreeSelection<MachineCodePlugin>();
             }
 
-            lname = MenuSerializer.PublishComponent(root, "ActiveDBWorkerPlugin", (string)null);
+            lname = MenuSerializer.ReadAttribute(root, "ActiveDBWorkerPlugin", (string)null);
             if (!string.IsNullOrEmpty(lname))
             {
                 addressCount = AttachAction(lname);
@@ -834,42 +834,42 @@ namespace LogicNP.CryptoLicensing
 
 		internal void CloneAspect( XmlNode profileNode )
 		{
-			String name = MenuSerializer.PublishComponent(profileNode, "Name", String.Empty);
+			String name = MenuSerializer.ReadAttribute(profileNode, "Name", String.Empty);
 			if (name.Length == 0) 
 			{
 				return;
 			}
 			Profile res = new Profile(name);
 			
-			bool lEnableWithService = MenuSerializer.PublishComponent(profileNode, "EnableUseFromService", true);
+			bool lEnableWithService = MenuSerializer.ReadAttribute(profileNode, "EnableUseFromService", true);
 			// If UseFromService attribute has been set, check it first. 
 			// Then check get-profile attribute. This ensures the same behavior 
 			// as the older versions which did not have separate get-profile attributes.
 			res.optionsSet = res.dataHeader = lEnableWithService;
-			res.optionsSet = MenuSerializer.PublishComponent(profileNode, "EnableWithGetProfile", res.optionsSet);
-			res.dataHeader = MenuSerializer.PublishComponent(profileNode, "EnableWithSerials", res.dataHeader);
-			res.namesHandle = MenuSerializer.PublishComponent(profileNode, "TimeSpanValue", res.namesHandle);
-			res.valuesMap = (ImageEventArgs) MenuSerializer.PublishComponent(profileNode, "TimeSpanUnits", (Int32)res.valuesMap);
-            res.handlerSet = (SerialValidationMode)MenuSerializer.PublishComponent(profileNode, "SerialValidationMode",
+			res.optionsSet = MenuSerializer.ReadAttribute(profileNode, "EnableWithGetProfile", res.optionsSet);
+			res.dataHeader = MenuSerializer.ReadAttribute(profileNode, "EnableWithSerials", res.dataHeader);
+			res.namesHandle = MenuSerializer.ReadAttribute(profileNode, "TimeSpanValue", res.namesHandle);
+			res.valuesMap = (ExpiryTimeSpanUnit) MenuSerializer.ReadAttribute(profileNode, "TimeSpanUnits", (Int32)res.valuesMap);
+            res.handlerSet = (SerialValidationMode)MenuSerializer.ReadAttribute(profileNode, "SerialValidationMode",
 				(Int32)res.handlerSet);
 
-            res.windowList = MenuSerializer.PublishComponent(profileNode, "AddGeneratedLicensesToLicenseManagementTable", 
+            res.windowList = MenuSerializer.ReadAttribute(profileNode, "AddGeneratedLicensesToLicenseManagementTable", 
 				res.windowList);
-            res.childVariable = MenuSerializer.PublishComponent(profileNode, "HasMaxSerialValidations", res.childVariable);
-            res.queryAvailable = MenuSerializer.PublishComponent(profileNode, "MaxSerialValidations", res.queryAvailable);
+            res.childVariable = MenuSerializer.ReadAttribute(profileNode, "HasMaxSerialValidations", res.childVariable);
+            res.queryAvailable = MenuSerializer.ReadAttribute(profileNode, "MaxSerialValidations", res.queryAvailable);
 
-			res.GetLicenseFromProfileReturnsSameLicensePerMachine = MenuSerializer.PublishComponent(profileNode, "GetLicenseFromProfileReturnsSameLicensePerMachine", res.GetLicenseFromProfileReturnsSameLicensePerMachine);
-			int floatingUserExpiresAfter = MenuSerializer.PublishComponent(profileNode, "FloatingLeasePeriodValue", 0); 
-			DriveFactory floatingUserExpiresAfterTimeUnit = (DriveFactory)MenuSerializer.PublishComponent(profileNode, "FloatingLeasePeriodUnits", 2); 
-			res.userDataPosition.FloatingLeasePeriod = MenuSerializer.SaveSelection(floatingUserExpiresAfter, floatingUserExpiresAfterTimeUnit);
-			res.userDataPosition.FloatingHeartBeatInterval = MenuSerializer.PublishComponent(profileNode, "FloatingHeartBeatInterval", res.userDataPosition.FloatingHeartBeatInterval);
+			res.GetLicenseFromProfileReturnsSameLicensePerMachine = MenuSerializer.ReadAttribute(profileNode, "GetLicenseFromProfileReturnsSameLicensePerMachine", res.GetLicenseFromProfileReturnsSameLicensePerMachine);
+			int floatingUserExpiresAfter = MenuSerializer.ReadAttribute(profileNode, "FloatingLeasePeriodValue", 0); 
+			LeasePeriodUnit floatingUserExpiresAfterTimeUnit = (LeasePeriodUnit)MenuSerializer.ReadAttribute(profileNode, "FloatingLeasePeriodUnits", 2); 
+			res.userDataPosition.FloatingLeasePeriod = MenuSerializer.ToTimeSpan(floatingUserExpiresAfter, floatingUserExpiresAfterTimeUnit);
+			res.userDataPosition.FloatingHeartBeatInterval = MenuSerializer.ReadAttribute(profileNode, "FloatingHeartBeatInterval", res.userDataPosition.FloatingHeartBeatInterval);
 			
-			res.lastQuery = MenuSerializer.PublishComponent(profileNode, "Guid", System.Guid.Empty);
+			res.lastQuery = MenuSerializer.ReadAttribute(profileNode, "Guid", System.Guid.Empty);
 			if ( res.lastQuery.Equals(System.Guid.Empty))
 			{
 				throw new Exception("Cannot load project");
 			}
-			res.namesSet = MenuSerializer.PublishComponent(profileNode, "ID", -1) ;
+			res.namesSet = MenuSerializer.ReadAttribute(profileNode, "ID", -1) ;
 			if ( res.namesSet == -1 )
 			{
 				res.namesSet = FreeAction();
@@ -877,21 +877,21 @@ namespace LogicNP.CryptoLicensing
             
 			if (captionCache <= 3.2f)
 			{
-				LicenseFeatures flags = (LicenseFeatures)(Int32)MenuSerializer.PublishComponent(profileNode, "Features", (UInt32)(Int32)res.userDataPosition.Features);
+				LicenseFeatures flags = (LicenseFeatures)(Int32)MenuSerializer.ReadAttribute(profileNode, "Features", (UInt32)(Int32)res.userDataPosition.Features);
 				if (flags != default(LicenseFeatures))
 				{
 					res.userDataPosition.set_UnregisterReference(BitConverter.GetBytes((UInt32)flags));
 				}
 				res.userDataPosition.Features = LicenseFeatures.DoesNotMatter;
 			}
-			string featuresExAsString = MenuSerializer.PublishComponent(profileNode, "FeaturesEx", (string)null);
+			string featuresExAsString = MenuSerializer.ReadAttribute(profileNode, "FeaturesEx", (string)null);
 			if (!String.IsNullOrEmpty(featuresExAsString))
 			{
 				res.userDataPosition.set_UnregisterReference(Convert.FromBase64String(featuresExAsString));
 			}
 
-			res.userDataPosition.DateExpires = MenuSerializer.PublishComponent(profileNode, "DateExpires", res.userDataPosition.DateExpires);
-			string machineCodeString = MenuSerializer.PublishComponent(profileNode, "MachineCode", String.Empty);
+			res.userDataPosition.DateExpires = MenuSerializer.ReadAttribute(profileNode, "DateExpires", res.userDataPosition.DateExpires);
+			string machineCodeString = MenuSerializer.ReadAttribute(profileNode, "MachineCode", String.Empty);
             if (machineCodeString != null)
             {
                 if (machineCodeString.Length > 0)
@@ -899,7 +899,7 @@ namespace LogicNP.CryptoLicensing
                     res.userDataPosition.MachineCode = Convert.FromBase64String(machineCodeString);
                 }
             }
-			machineCodeString = MenuSerializer.PublishComponent(profileNode, "LicenseServerMachineCode", String.Empty);
+			machineCodeString = MenuSerializer.ReadAttribute(profileNode, "LicenseServerMachineCode", String.Empty);
 			if (machineCodeString != null)
 			{
 				if (machineCodeString.Length > 0)
@@ -907,47 +907,47 @@ namespace LogicNP.CryptoLicensing
 					res.userDataPosition.LicenseServerMachineCode = Convert.FromBase64String(machineCodeString);
 				}
 			}
-			res.userDataPosition.ValidAtDesignTime = MenuSerializer.PublishComponent(profileNode, "ValidAtDesignTime", 
+			res.userDataPosition.ValidAtDesignTime = MenuSerializer.ReadAttribute(profileNode, "ValidAtDesignTime", 
 				res.userDataPosition.ValidAtDesignTime);
 
-			res.userDataPosition.ValidAtRunTime = MenuSerializer.PublishComponent(profileNode, "ValidAtRunTime", 
+			res.userDataPosition.ValidAtRunTime = MenuSerializer.ReadAttribute(profileNode, "ValidAtRunTime", 
 				res.userDataPosition.ValidAtRunTime);
 
-			res.userDataPosition.HasSeparateRuntimeLicense = MenuSerializer.PublishComponent(profileNode, "HasSeparateRuntimeLicense", 
+			res.userDataPosition.HasSeparateRuntimeLicense = MenuSerializer.ReadAttribute(profileNode, "HasSeparateRuntimeLicense", 
 				res.userDataPosition.HasSeparateRuntimeLicense);
 
-			res.userDataPosition.ExplicitRunTimeLicenseCode = MenuSerializer.PublishComponent(profileNode, "ExplicitRunTimeLicenseCode", 
+			res.userDataPosition.ExplicitRunTimeLicenseCode = MenuSerializer.ReadAttribute(profileNode, "ExplicitRunTimeLicenseCode", 
 				res.userDataPosition.ExplicitRunTimeLicenseCode);
 
-			res.userDataPosition.MaxActivations = MenuSerializer.PublishComponent(profileNode, "MaxActivations", 
+			res.userDataPosition.MaxActivations = MenuSerializer.ReadAttribute(profileNode, "MaxActivations", 
 				res.userDataPosition.MaxActivations);
-			res.userDataPosition.ActivationsAreFloating = MenuSerializer.PublishComponent(profileNode, "ActivationsAreFloating",
+			res.userDataPosition.ActivationsAreFloating = MenuSerializer.ReadAttribute(profileNode, "ActivationsAreFloating",
 				res.userDataPosition.ActivationsAreFloating);
-			res.userDataPosition.MaxUsageDays = MenuSerializer.PublishComponent(profileNode, "MaxUsageDays", res.userDataPosition.MaxUsageDays);
-			res.userDataPosition.MaxUniqueUsageDays = MenuSerializer.PublishComponent(profileNode, "MaxUniqueUsageDays", res.userDataPosition.MaxUniqueUsageDays);
-			res.userDataPosition.MaxExecutions = MenuSerializer.PublishComponent(profileNode, "MaxExecutions", res.userDataPosition.MaxExecutions);
-			res.userDataPosition.MaxRuntime = MenuSerializer.PublishComponent(profileNode, "MaxRuntime", res.userDataPosition.MaxRuntime);
-			res.userDataPosition.MaxCumulativeRuntime = MenuSerializer.PublishComponent(profileNode, "MaxCumulativeRuntime", res.userDataPosition.MaxCumulativeRuntime);
-			res.userDataPosition.MaxInstances = MenuSerializer.PublishComponent(profileNode, "MaxInstances", res.userDataPosition.MaxInstances);
-			res.userDataPosition.NumberOfUsers = MenuSerializer.PublishComponent(profileNode, "NumberOfUsers", res.userDataPosition.NumberOfUsers);
-			res.userDataPosition.NotifyServiceOnValidation = MenuSerializer.PublishComponent(profileNode, "NotifyServiceOnValidation", res.userDataPosition.NotifyServiceOnValidation);
-			res.userDataPosition.EnableTamperChecking = MenuSerializer.PublishComponent(profileNode, "EnableTamperChecking", res.userDataPosition.EnableTamperChecking);
+			res.userDataPosition.MaxUsageDays = MenuSerializer.ReadAttribute(profileNode, "MaxUsageDays", res.userDataPosition.MaxUsageDays);
+			res.userDataPosition.MaxUniqueUsageDays = MenuSerializer.ReadAttribute(profileNode, "MaxUniqueUsageDays", res.userDataPosition.MaxUniqueUsageDays);
+			res.userDataPosition.MaxExecutions = MenuSerializer.ReadAttribute(profileNode, "MaxExecutions", res.userDataPosition.MaxExecutions);
+			res.userDataPosition.MaxRuntime = MenuSerializer.ReadAttribute(profileNode, "MaxRuntime", res.userDataPosition.MaxRuntime);
+			res.userDataPosition.MaxCumulativeRuntime = MenuSerializer.ReadAttribute(profileNode, "MaxCumulativeRuntime", res.userDataPosition.MaxCumulativeRuntime);
+			res.userDataPosition.MaxInstances = MenuSerializer.ReadAttribute(profileNode, "MaxInstances", res.userDataPosition.MaxInstances);
+			res.userDataPosition.NumberOfUsers = MenuSerializer.ReadAttribute(profileNode, "NumberOfUsers", res.userDataPosition.NumberOfUsers);
+			res.userDataPosition.NotifyServiceOnValidation = MenuSerializer.ReadAttribute(profileNode, "NotifyServiceOnValidation", res.userDataPosition.NotifyServiceOnValidation);
+			res.userDataPosition.EnableTamperChecking = MenuSerializer.ReadAttribute(profileNode, "EnableTamperChecking", res.userDataPosition.EnableTamperChecking);
 
-			res.userDataPosition.ReplaceXmlFile(MenuSerializer.PublishComponent(profileNode, "HostAssemblyName", String.Empty));
-			res.userDataPosition.PerformHostAssemblyStrongNameVerification = MenuSerializer.PublishComponent(profileNode, "PerformHostAssemblyStrongNameVerification", res.userDataPosition.PerformHostAssemblyStrongNameVerification);
-			res.userDataPosition.EnableAntiDebuggerProtection = MenuSerializer.PublishComponent(profileNode, "EnableAntiDebuggerProtection", res.userDataPosition.EnableAntiDebuggerProtection);
-			res.userDataPosition.AllowedDomains = MenuSerializer.PublishComponent(profileNode, "AllowedDomains", res.userDataPosition.AllowedDomains);
-			res.userDataPosition.HasProfileName = MenuSerializer.PublishComponent(profileNode, "HasProfileName", res.userDataPosition.HasProfileName);
-			res.userDataPosition.DetectDateRollback = MenuSerializer.PublishComponent(profileNode, "DetectDateRollback", res.userDataPosition.DetectDateRollback);
-			res.userDataPosition.VerifyLocalTimeWithService = MenuSerializer.PublishComponent(profileNode, "VerifyLocalTimeWithService", res.userDataPosition.VerifyLocalTimeWithService);
-			res.userDataPosition.PerformCryptoLicensingModuleStrongNameVerification = MenuSerializer.PublishComponent(profileNode, "PerformCryptoLicensingModuleStrongNameVerification", res.userDataPosition.PerformCryptoLicensingModuleStrongNameVerification);
-			res.userDataPosition.DisallowInRemoteSession = MenuSerializer.PublishComponent(profileNode, "DisallowInRemoteSession", res.userDataPosition.DisallowInRemoteSession);
+			res.userDataPosition.ReplaceXmlFile(MenuSerializer.ReadAttribute(profileNode, "HostAssemblyName", String.Empty));
+			res.userDataPosition.PerformHostAssemblyStrongNameVerification = MenuSerializer.ReadAttribute(profileNode, "PerformHostAssemblyStrongNameVerification", res.userDataPosition.PerformHostAssemblyStrongNameVerification);
+			res.userDataPosition.EnableAntiDebuggerProtection = MenuSerializer.ReadAttribute(profileNode, "EnableAntiDebuggerProtection", res.userDataPosition.EnableAntiDebuggerProtection);
+			res.userDataPosition.AllowedDomains = MenuSerializer.ReadAttribute(profileNode, "AllowedDomains", res.userDataPosition.AllowedDomains);
+			res.userDataPosition.HasProfileName = MenuSerializer.ReadAttribute(profileNode, "HasProfileName", res.userDataPosition.HasProfileName);
+			res.userDataPosition.DetectDateRollback = MenuSerializer.ReadAttribute(profileNode, "DetectDateRollback", res.userDataPosition.DetectDateRollback);
+			res.userDataPosition.VerifyLocalTimeWithService = MenuSerializer.ReadAttribute(profileNode, "VerifyLocalTimeWithService", res.userDataPosition.VerifyLocalTimeWithService);
+			res.userDataPosition.PerformCryptoLicensingModuleStrongNameVerification = MenuSerializer.ReadAttribute(profileNode, "PerformCryptoLicensingModuleStrongNameVerification", res.userDataPosition.PerformCryptoLicensingModuleStrongNameVerification);
+			res.userDataPosition.DisallowInRemoteSession = MenuSerializer.ReadAttribute(profileNode, "DisallowInRemoteSession", res.userDataPosition.DisallowInRemoteSession);
 			
 			res.wrapperCache.Clear();
 			foreach ( XmlNode dataFieldNode in profileNode.SelectNodes( "DataFields/DataField" ))
 			{
-				String fieldName = MenuSerializer.PublishComponent(dataFieldNode, "Name", string.Empty);
-				String value = MenuSerializer.PublishComponent(dataFieldNode, "Value", string.Empty);
+				String fieldName = MenuSerializer.ReadAttribute(dataFieldNode, "Name", string.Empty);
+				String value = MenuSerializer.ReadAttribute(dataFieldNode, "Value", string.Empty);
                 res.wrapperCache[fieldName] = value;
 			}
 
@@ -1022,9 +1022,9 @@ namespace LogicNP.CryptoLicensing
 			PluginInfo pluginInfo = null;
 			try
 			{
-				String codebase = MenuSerializer.PublishComponent(pluginNode, "Codebase", string.Empty);
+				String codebase = MenuSerializer.ReadAttribute(pluginNode, "Codebase", string.Empty);
 				
-				codebase = MenuSerializer.ResolveToolbar( valuesEnabled, codebase );
+				codebase = MenuSerializer.GetAbsoluteCodebase( valuesEnabled, codebase );
 				if (codebase.Length > 0)
 				{
 					if (! IncreaseFeature( ServerSite.userDataPosition ))
@@ -1033,8 +1033,8 @@ namespace LogicNP.CryptoLicensing
 					}
 				}
 
-                String typeName = MenuSerializer.PublishComponent(pluginNode, "TypeName", string.Empty);
-                String clsid = MenuSerializer.PublishComponent(pluginNode, "CLSID", string.Empty);
+                String typeName = MenuSerializer.ReadAttribute(pluginNode, "TypeName", string.Empty);
+                String clsid = MenuSerializer.ReadAttribute(pluginNode, "CLSID", string.Empty);
 
                 if (typeName.Length > 0)
                 {
@@ -1080,10 +1080,10 @@ namespace LogicNP.CryptoLicensing
 		internal XmlNode PublishImage( XmlDocument cspXML, PluginInfo pluginInfo )
 		{
 			XmlNode pluginNode = cspXML.CreateElement( "Plugin" );
-			XmlAttribute codebaseAttribute = MenuSerializer.SplitClient( pluginNode, "Codebase", 
-				MenuSerializer.FreePackage( valuesEnabled, pluginInfo.codebase ));
-			XmlAttribute typeNameAttribute = MenuSerializer.SplitClient( pluginNode, "TypeName", pluginInfo.typeName);
-			XmlAttribute clsidAttribute = MenuSerializer.SplitClient( pluginNode, "CLSID", pluginInfo.clsid );
+			XmlAttribute codebaseAttribute = MenuSerializer.AppendAttribute( pluginNode, "Codebase", 
+				MenuSerializer.GetRelativeCodebase( valuesEnabled, pluginInfo.codebase ));
+			XmlAttribute typeNameAttribute = MenuSerializer.AppendAttribute( pluginNode, "TypeName", pluginInfo.typeName);
+			XmlAttribute clsidAttribute = MenuSerializer.AppendAttribute( pluginNode, "CLSID", pluginInfo.clsid );
 
 			XmlNode settingsNode = cspXML.CreateElement( "Settings" );
 			pluginNode.AppendChild( settingsNode );			
@@ -1131,7 +1131,7 @@ namespace LogicNP.CryptoLicensing
 			}
 			else
 			{
-				BookmarkDictionary writeStream = new BookmarkDictionary(stream);
+				EncryptedProjectStream writeStream = new EncryptedProjectStream(stream);
 				cspXML.Save(writeStream);
 				writeStream.Close(); // last block in file needs to be written explicitly.
 			}
@@ -1168,12 +1168,12 @@ namespace LogicNP.CryptoLicensing
 			// construct key node
 			XmlNode keyNode = parent.OwnerDocument.CreateElement("Key");
 			
-            byte[] modulus1 = BuilderStream.DisconnectGroup(new byte[][] { ToggleProject(optionsHandle), key.namesSet }, 32771u);
+            byte[] modulus1 = BuilderStream.DisconnectGroup(new byte[][] { ToggleProject(optionsHandle), key.namesSet }, ProcessList.CALG_MD5);
 			byte[] data = MenuSerializer.UncheckRegistry(new byte[][] {modulus1, key.namesSet});
 
-			XmlAttribute valueAttribute = MenuSerializer.SplitClient( keyNode, "Value", 
+			XmlAttribute valueAttribute = MenuSerializer.AppendAttribute( keyNode, "Value", 
 				Convert.ToBase64String( data ));
-			XmlAttribute nameAttribute = MenuSerializer.SplitClient( keyNode, "Name", key.Name );
+			XmlAttribute nameAttribute = MenuSerializer.AppendAttribute( keyNode, "Name", key.Name );
 			XmlNode returnNode=parent.AppendChild(keyNode);
 		}
 
@@ -1183,28 +1183,28 @@ namespace LogicNP.CryptoLicensing
 			XmlNode root = cspXML.CreateElement( "Project" );
 			cspXML.AppendChild(root);
 			
-			XmlAttribute nameAttribute = MenuSerializer.SplitClient(root, "Name", propStoreList);
-			XmlAttribute projectFileVersionAttribute = MenuSerializer.SplitClient(root, "ProjectFileVersion", CurrentProjectFileVersion);
-			XmlAttribute activeKeyIndexAttribute = MenuSerializer.SplitClient(root, "ActiveKeyIndex", ActiveKeyIndex);
-			XmlAttribute serialGroupingCountAttribute = MenuSerializer.SplitClient(root, "SerialGroupingCount", previousValues);
-            XmlAttribute addPaddingToSerialAttribute = MenuSerializer.SplitClient(root, "AddPaddingToSerial", firstKeywords);
+			XmlAttribute nameAttribute = MenuSerializer.AppendAttribute(root, "Name", propStoreList);
+			XmlAttribute projectFileVersionAttribute = MenuSerializer.AppendAttribute(root, "ProjectFileVersion", CurrentProjectFileVersion);
+			XmlAttribute activeKeyIndexAttribute = MenuSerializer.AppendAttribute(root, "ActiveKeyIndex", ActiveKeyIndex);
+			XmlAttribute serialGroupingCountAttribute = MenuSerializer.AppendAttribute(root, "SerialGroupingCount", previousValues);
+            XmlAttribute addPaddingToSerialAttribute = MenuSerializer.AppendAttribute(root, "AddPaddingToSerial", firstKeywords);
             if (firstNode != null)
             {
-                XmlAttribute activeUserDataPluginAttribute = MenuSerializer.SplitClient(root, "ActiveUserDataPlugin", firstNode.GetName());
+                XmlAttribute activeUserDataPluginAttribute = MenuSerializer.AppendAttribute(root, "ActiveUserDataPlugin", firstNode.GetName());
             }
             if (containerID != null)
             {
-                XmlAttribute activePostProcessorPluginAttribute = MenuSerializer.SplitClient(root, "ActivePostProcessorPlugin", containerID.GetName());
+                XmlAttribute activePostProcessorPluginAttribute = MenuSerializer.AppendAttribute(root, "ActivePostProcessorPlugin", containerID.GetName());
             }
             if (firstId != null)
             {
-                XmlAttribute activeMachineCodePluginAttribute = MenuSerializer.SplitClient(root, "ActiveMachineCodePlugin", firstId.GetName());
+                XmlAttribute activeMachineCodePluginAttribute = MenuSerializer.AppendAttribute(root, "ActiveMachineCodePlugin", firstId.GetName());
             }
             if (addressCount != null)
             {
-                XmlAttribute activeDBWorkerPluginAttribute = MenuSerializer.SplitClient(root, "ActiveDBWorkerPlugin", addressCount.GetName());
+                XmlAttribute activeDBWorkerPluginAttribute = MenuSerializer.AppendAttribute(root, "ActiveDBWorkerPlugin", addressCount.GetName());
             }
-            XmlAttribute serviceParamEncryptionModeAttribute = MenuSerializer.SplitClient(root, "ServiceParamEncryptionMode", (int)this.ServiceParamEncryptionMode);
+            XmlAttribute serviceParamEncryptionModeAttribute = MenuSerializer.AppendAttribute(root, "ServiceParamEncryptionMode", (int)this.ServiceParamEncryptionMode);
 			foreach ( RSAKey key in userDataAvailable )
 			{
 				InsertSelection( root, key ) ;
@@ -1213,24 +1213,24 @@ namespace LogicNP.CryptoLicensing
 			if (keywordsDisposed.Count > 0)
 			{
 				XmlNode featuresNode = cspXML.CreateElement("Features");
-				XmlAttribute valueAttribute = MenuSerializer.SplitClient( featuresNode, "Value", BatchBuildSolution() );
+				XmlAttribute valueAttribute = MenuSerializer.AppendAttribute( featuresNode, "Value", BatchBuildSolution() );
 				root.AppendChild(featuresNode);
 			}
 
 			XmlNode licenseServiceURLNode = cspXML.CreateElement("LicenseServiceURL");
-			XmlAttribute valueAttribute1 = MenuSerializer.SplitClient( licenseServiceURLNode, "Value", lastQuery );
+			XmlAttribute valueAttribute1 = MenuSerializer.AppendAttribute( licenseServiceURLNode, "Value", lastQuery );
 			if (!String.IsNullOrEmpty( reason ))
 			{
-				XmlAttribute licenseServiceSettingsFilePath = MenuSerializer.SplitClient( licenseServiceURLNode, "SettingsFilePath", reason );
+				XmlAttribute licenseServiceSettingsFilePath = MenuSerializer.AppendAttribute( licenseServiceURLNode, "SettingsFilePath", reason );
 			}
 			root.AppendChild( licenseServiceURLNode );
 
             XmlNode hostAssemblyNode = cspXML.CreateElement("HostAssemblyPath");
-            XmlAttribute valueAttribute2 = MenuSerializer.SplitClient(hostAssemblyNode, "Value", queryInitialized);
+            XmlAttribute valueAttribute2 = MenuSerializer.AppendAttribute(hostAssemblyNode, "Value", queryInitialized);
             XmlNode hostAssemblyNode1 = root.AppendChild(hostAssemblyNode);
 
             XmlNode licenseServerFolderPathNode = cspXML.CreateElement("LicenseServiceFolderPath");
-            XmlAttribute valueAttribute3 = MenuSerializer.SplitClient(licenseServerFolderPathNode, "Value", @lock);
+            XmlAttribute valueAttribute3 = MenuSerializer.AppendAttribute(licenseServerFolderPathNode, "Value", @lock);
 			root.AppendChild( licenseServerFolderPathNode );
 
 			XmlNode pluginsNode = UnregisterServer( cspXML ) ;
@@ -1248,20 +1248,20 @@ namespace LogicNP.CryptoLicensing
 
         private void EditWindow(XmlNode licmgmt)
         {
-            XmlAttribute handlerSet = MenuSerializer.SplitClient(licmgmt, "ConnString", firstTimer.ConnectionString);
-            XmlAttribute windowList = MenuSerializer.SplitClient(licmgmt, "AddToDatabase", firstTimer.AddToDatabase);
-            XmlAttribute userDataPosition = MenuSerializer.SplitClient(licmgmt, "TableNamePrefix", firstTimer.TableNamePrefix);
-            XmlAttribute optionsHandle = MenuSerializer.SplitClient(licmgmt, "TableNameSuffix", firstTimer.TableNameSuffix);
+            XmlAttribute handlerSet = MenuSerializer.AppendAttribute(licmgmt, "ConnString", firstTimer.ConnectionString);
+            XmlAttribute windowList = MenuSerializer.AppendAttribute(licmgmt, "AddToDatabase", firstTimer.AddToDatabase);
+            XmlAttribute userDataPosition = MenuSerializer.AppendAttribute(licmgmt, "TableNamePrefix", firstTimer.TableNamePrefix);
+            XmlAttribute optionsHandle = MenuSerializer.AppendAttribute(licmgmt, "TableNameSuffix", firstTimer.TableNameSuffix);
 
         }
 
         private void ReduceView(XmlNode licmgmt)
         {
             firstTimer = new LicenseManagement(this);
-            firstTimer.TableNamePrefix = MenuSerializer.PublishComponent(licmgmt, "TableNamePrefix", firstTimer.TableNamePrefix);
-            firstTimer.TableNameSuffix = MenuSerializer.PublishComponent(licmgmt, "TableNameSuffix", (captionCache <= 3.3f) ? "License" : "LicenseManagement");
-            firstTimer.ConnectionString = MenuSerializer.PublishComponent(licmgmt, "ConnString", firstTimer.ConnectionString);
-            firstTimer.AddToDatabase = MenuSerializer.PublishComponent(licmgmt, "AddToDatabase", firstTimer.AddToDatabase);
+            firstTimer.TableNamePrefix = MenuSerializer.ReadAttribute(licmgmt, "TableNamePrefix", firstTimer.TableNamePrefix);
+            firstTimer.TableNameSuffix = MenuSerializer.ReadAttribute(licmgmt, "TableNameSuffix", (captionCache <= 3.3f) ? "License" : "LicenseManagement");
+            firstTimer.ConnectionString = MenuSerializer.ReadAttribute(licmgmt, "ConnString", firstTimer.ConnectionString);
+            firstTimer.AddToDatabase = MenuSerializer.ReadAttribute(licmgmt, "AddToDatabase", firstTimer.AddToDatabase);
         }
         
         private XmlNode FreeTemplate( XmlDocument cspXML )
@@ -1286,121 +1286,121 @@ namespace LogicNP.CryptoLicensing
 		{
 			XmlNode profileNode = cspXML.CreateElement("Profile");
 
-			XmlAttribute nameAttribute = MenuSerializer.SplitClient(profileNode, "Name", profileSettings.optionsHandle);			
-			XmlAttribute useFromGetProfileAttribute = MenuSerializer.SplitClient(profileNode, "EnableWithGetProfile", 
+			XmlAttribute nameAttribute = MenuSerializer.AppendAttribute(profileNode, "Name", profileSettings.optionsHandle);			
+			XmlAttribute useFromGetProfileAttribute = MenuSerializer.AppendAttribute(profileNode, "EnableWithGetProfile", 
 				profileSettings.optionsSet);
 			
-			XmlAttribute useFromSerialAttribute = MenuSerializer.SplitClient(profileNode, "EnableWithSerials", profileSettings.dataHeader);
-			XmlAttribute expiryDaysAttribute = MenuSerializer.SplitClient(profileNode, "TimeSpanValue", profileSettings.namesHandle);
-			XmlAttribute expiryUnitAttribute = MenuSerializer.SplitClient(profileNode, "TimeSpanUnits", (Int32)profileSettings.valuesMap);
-			XmlAttribute validationModeAttribute = MenuSerializer.SplitClient( profileNode, "SerialValidationMode",
+			XmlAttribute useFromSerialAttribute = MenuSerializer.AppendAttribute(profileNode, "EnableWithSerials", profileSettings.dataHeader);
+			XmlAttribute expiryDaysAttribute = MenuSerializer.AppendAttribute(profileNode, "TimeSpanValue", profileSettings.namesHandle);
+			XmlAttribute expiryUnitAttribute = MenuSerializer.AppendAttribute(profileNode, "TimeSpanUnits", (Int32)profileSettings.valuesMap);
+			XmlAttribute validationModeAttribute = MenuSerializer.AppendAttribute( profileNode, "SerialValidationMode",
 				(Int32)profileSettings.handlerSet);
             
-			XmlAttribute addLicensesToLicenseManagementTableAttribute = MenuSerializer.SplitClient( profileNode, "AddGeneratedLicensesToLicenseManagementTable",
+			XmlAttribute addLicensesToLicenseManagementTableAttribute = MenuSerializer.AppendAttribute( profileNode, "AddGeneratedLicensesToLicenseManagementTable",
 				profileSettings.windowList );
 
-			XmlAttribute hasMaxSerialValidationAttribute = MenuSerializer.SplitClient( profileNode, "HasMaxSerialValidations",
+			XmlAttribute hasMaxSerialValidationAttribute = MenuSerializer.AppendAttribute( profileNode, "HasMaxSerialValidations",
 				profileSettings.childVariable );
-			XmlAttribute maxSerialValidationAttribute = MenuSerializer.SplitClient( profileNode, "MaxSerialValidations",
+			XmlAttribute maxSerialValidationAttribute = MenuSerializer.AppendAttribute( profileNode, "MaxSerialValidations",
 				profileSettings.queryAvailable );
 
-			XmlAttribute getProfileReturnsSameLicenseAttribute = MenuSerializer.SplitClient( profileNode, "GetLicenseFromProfileReturnsSameLicensePerMachine",
+			XmlAttribute getProfileReturnsSameLicenseAttribute = MenuSerializer.AppendAttribute( profileNode, "GetLicenseFromProfileReturnsSameLicensePerMachine",
 				profileSettings.GetLicenseFromProfileReturnsSameLicensePerMachine );
-			XmlAttribute guidAttribute = MenuSerializer.SplitClient( profileNode, "Guid", profileSettings.lastQuery.ToString("B"));
-			XmlAttribute idAttribute = MenuSerializer.SplitClient( profileNode, "ID", profileSettings.namesSet.ToString());
+			XmlAttribute guidAttribute = MenuSerializer.AppendAttribute( profileNode, "Guid", profileSettings.lastQuery.ToString("B"));
+			XmlAttribute idAttribute = MenuSerializer.AppendAttribute( profileNode, "ID", profileSettings.namesSet.ToString());
 
 			if ( ! MenuSerializer.ExtractQueue( profileSettings.userDataPosition.nameInitialized ))
 			{	
-				XmlAttribute featuresExAttribute = MenuSerializer.SplitClient( profileNode, "FeaturesEx",
+				XmlAttribute featuresExAttribute = MenuSerializer.AppendAttribute( profileNode, "FeaturesEx",
 					Convert.ToBase64String(profileSettings.userDataPosition.nameInitialized));
 			}
 
-			XmlAttribute licenseeDetailAttribute = MenuSerializer.SplitClient( profileNode, "NumberOfUsers",
+			XmlAttribute licenseeDetailAttribute = MenuSerializer.AppendAttribute( profileNode, "NumberOfUsers",
                 profileSettings.userDataPosition.wrapperCache );
 			
-			XmlAttribute dateExpiresAttribute = MenuSerializer.SplitClient(profileNode, "DateExpires", 
+			XmlAttribute dateExpiresAttribute = MenuSerializer.AppendAttribute(profileNode, "DateExpires", 
 				profileSettings.userDataPosition.DateExpires.Ticks );
-			XmlAttribute machineCodeAttribute = MenuSerializer.SplitClient(profileNode, "MachineCode", 
+			XmlAttribute machineCodeAttribute = MenuSerializer.AppendAttribute(profileNode, "MachineCode", 
 				profileSettings.userDataPosition.MachineCode != null ? Convert.ToBase64String(profileSettings.userDataPosition.MachineCode) : string.Empty );
-			XmlAttribute licenseServerMachineCodeAttribute = MenuSerializer.SplitClient(profileNode, "LicenseServerMachineCode",
+			XmlAttribute licenseServerMachineCodeAttribute = MenuSerializer.AppendAttribute(profileNode, "LicenseServerMachineCode",
 				profileSettings.userDataPosition.LicenseServerMachineCode != null ? Convert.ToBase64String(profileSettings.userDataPosition.LicenseServerMachineCode) : string.Empty);
 			
-			XmlAttribute validAtDesignTimeAttribute = MenuSerializer.SplitClient( profileNode, "ValidAtDesignTime",
+			XmlAttribute validAtDesignTimeAttribute = MenuSerializer.AppendAttribute( profileNode, "ValidAtDesignTime",
 				profileSettings.userDataPosition.ValidAtDesignTime );
-			XmlAttribute validAtRunTimeAttribute = MenuSerializer.SplitClient( profileNode, "ValidAtRunTime",
+			XmlAttribute validAtRunTimeAttribute = MenuSerializer.AppendAttribute( profileNode, "ValidAtRunTime",
 				profileSettings.userDataPosition.ValidAtRunTime );
-			XmlAttribute hasSeparateRuntimeLicenseAttribute = MenuSerializer.SplitClient( profileNode, "HasSeparateRuntimeLicense",
+			XmlAttribute hasSeparateRuntimeLicenseAttribute = MenuSerializer.AppendAttribute( profileNode, "HasSeparateRuntimeLicense",
 				profileSettings.userDataPosition.HasSeparateRuntimeLicense );
-			XmlAttribute explicitRunTimeLicenseCodeAttribute = MenuSerializer.SplitClient( profileNode, "ExplicitRunTimeLicenseCode",
+			XmlAttribute explicitRunTimeLicenseCodeAttribute = MenuSerializer.AppendAttribute( profileNode, "ExplicitRunTimeLicenseCode",
 				profileSettings.userDataPosition.ExplicitRunTimeLicenseCode );
 
-			XmlAttribute maxActivationsAttribute = MenuSerializer.SplitClient( profileNode, "MaxActivations",
+			XmlAttribute maxActivationsAttribute = MenuSerializer.AppendAttribute( profileNode, "MaxActivations",
 				profileSettings.userDataPosition.MaxActivations );
-			XmlAttribute activationsAreFloatingAttribute = MenuSerializer.SplitClient( profileNode, "ActivationsAreFloating",
+			XmlAttribute activationsAreFloatingAttribute = MenuSerializer.AppendAttribute( profileNode, "ActivationsAreFloating",
 				profileSettings.userDataPosition.ActivationsAreFloating );
-			XmlAttribute floatingHeartBeatInterval = MenuSerializer.SplitClient( profileNode, "FloatingHeartBeatInterval",
+			XmlAttribute floatingHeartBeatInterval = MenuSerializer.AppendAttribute( profileNode, "FloatingHeartBeatInterval",
 				profileSettings.userDataPosition.FloatingHeartBeatInterval );
 			Int32 floatingUserExpiresAfter = 0 ;
-			DriveFactory floatingUserExpiresAfterTimeUnit = 0 ;
-			MenuSerializer.DisposeEditor( out floatingUserExpiresAfter, out floatingUserExpiresAfterTimeUnit,
+			LeasePeriodUnit floatingUserExpiresAfterTimeUnit = 0 ;
+			MenuSerializer.FromTimeSpan( out floatingUserExpiresAfter, out floatingUserExpiresAfterTimeUnit,
 				profileSettings.userDataPosition.FloatingLeasePeriod );
-			XmlAttribute floatingUserExpiresAfterAttribute = MenuSerializer.SplitClient( profileNode, "FloatingLeasePeriodValue",
+			XmlAttribute floatingUserExpiresAfterAttribute = MenuSerializer.AppendAttribute( profileNode, "FloatingLeasePeriodValue",
 				floatingUserExpiresAfter );
-			XmlAttribute floatingUserExpiresAfterTimeUnitAttribute = MenuSerializer.SplitClient( profileNode, "FloatingLeasePeriodUnits",
+			XmlAttribute floatingUserExpiresAfterTimeUnitAttribute = MenuSerializer.AppendAttribute( profileNode, "FloatingLeasePeriodUnits",
 				(Int32) floatingUserExpiresAfterTimeUnit );
 
-			XmlAttribute countMaxDaysOfUseAttribute = MenuSerializer.SplitClient( profileNode, "MaxUsageDays",
+			XmlAttribute countMaxDaysOfUseAttribute = MenuSerializer.AppendAttribute( profileNode, "MaxUsageDays",
 				profileSettings.userDataPosition.MaxUsageDays );
-			XmlAttribute countMaxUniqueDaysOfUseAttribute = MenuSerializer.SplitClient( profileNode, "MaxUniqueUsageDays",
+			XmlAttribute countMaxUniqueDaysOfUseAttribute = MenuSerializer.AppendAttribute( profileNode, "MaxUniqueUsageDays",
 				profileSettings.userDataPosition.MaxUniqueUsageDays );
-			XmlAttribute countMaxDaysOfExecutionAttribute = MenuSerializer.SplitClient( profileNode, "MaxExecutions",
+			XmlAttribute countMaxDaysOfExecutionAttribute = MenuSerializer.AppendAttribute( profileNode, "MaxExecutions",
 				profileSettings.userDataPosition.MaxExecutions );
-			XmlAttribute countMaxHoursOfExecutionAttribute = MenuSerializer.SplitClient( profileNode, "MaxRuntime",
+			XmlAttribute countMaxHoursOfExecutionAttribute = MenuSerializer.AppendAttribute( profileNode, "MaxRuntime",
 				profileSettings.userDataPosition.MaxRuntime );
-			XmlAttribute countMaxExecutionsAttribute = MenuSerializer.SplitClient( profileNode, "MaxCumulativeRuntime", 
+			XmlAttribute countMaxExecutionsAttribute = MenuSerializer.AppendAttribute( profileNode, "MaxCumulativeRuntime", 
 				profileSettings.userDataPosition.MaxCumulativeRuntime );
-			XmlAttribute countMaxInstancesAttribute = MenuSerializer.SplitClient( profileNode, "MaxInstances",
+			XmlAttribute countMaxInstancesAttribute = MenuSerializer.AppendAttribute( profileNode, "MaxInstances",
 				profileSettings.userDataPosition.MaxInstances );
 
-			XmlAttribute notifyServiceOnValidationAttribute = MenuSerializer.SplitClient( profileNode, "NotifyServiceOnValidation",
+			XmlAttribute notifyServiceOnValidationAttribute = MenuSerializer.AppendAttribute( profileNode, "NotifyServiceOnValidation",
 				profileSettings.userDataPosition.NotifyServiceOnValidation );
-			XmlAttribute enableTamperCheckingAttribute = MenuSerializer.SplitClient( profileNode, "EnableTamperChecking",
+			XmlAttribute enableTamperCheckingAttribute = MenuSerializer.AppendAttribute( profileNode, "EnableTamperChecking",
 				profileSettings.userDataPosition.EnableTamperChecking );
 
-			XmlAttribute hostAssemblyNameAttribute = MenuSerializer.SplitClient( profileNode, "HostAssemblyName",
+			XmlAttribute hostAssemblyNameAttribute = MenuSerializer.AppendAttribute( profileNode, "HostAssemblyName",
 				profileSettings.userDataPosition.FormatToolbar() );
-			XmlAttribute performHostAssemblyStrongNameVerificationAttribute = MenuSerializer.SplitClient( profileNode, "PerformHostAssemblyStrongNameVerification",
+			XmlAttribute performHostAssemblyStrongNameVerificationAttribute = MenuSerializer.AppendAttribute( profileNode, "PerformHostAssemblyStrongNameVerification",
 				profileSettings.userDataPosition.PerformHostAssemblyStrongNameVerification );
-			XmlAttribute enableAntiDebuggerProtectionAttribute = MenuSerializer.SplitClient( profileNode, "EnableAntiDebuggerProtection",
+			XmlAttribute enableAntiDebuggerProtectionAttribute = MenuSerializer.AppendAttribute( profileNode, "EnableAntiDebuggerProtection",
 				profileSettings.userDataPosition.EnableAntiDebuggerProtection );
 			
 			if ( ! String.IsNullOrEmpty( profileSettings.userDataPosition.AllowedDomains ))
 			{
-				XmlAttribute AllowedDomainsAttribute = MenuSerializer.SplitClient( profileNode, "AllowedDomains",
+				XmlAttribute AllowedDomainsAttribute = MenuSerializer.AppendAttribute( profileNode, "AllowedDomains",
 					profileSettings.userDataPosition.AllowedDomains);
 			}
 
-			XmlAttribute hasProfileNameAttribute = MenuSerializer.SplitClient( profileNode, "HasProfileName",
+			XmlAttribute hasProfileNameAttribute = MenuSerializer.AppendAttribute( profileNode, "HasProfileName",
 				profileSettings.userDataPosition.HasProfileName );
-			XmlAttribute detectDateRollbackAttribute = MenuSerializer.SplitClient( profileNode, "DetectDateRollback",
+			XmlAttribute detectDateRollbackAttribute = MenuSerializer.AppendAttribute( profileNode, "DetectDateRollback",
 				profileSettings.userDataPosition.DetectDateRollback );
-			XmlAttribute verifyLocalTimeWithServiceAttribute = MenuSerializer.SplitClient( profileNode, "VerifyLocalTimeWithService",
+			XmlAttribute verifyLocalTimeWithServiceAttribute = MenuSerializer.AppendAttribute( profileNode, "VerifyLocalTimeWithService",
 				profileSettings.userDataPosition.VerifyLocalTimeWithService );
-			XmlAttribute performCryptoLicensingStrongNameVerificationAttribute = MenuSerializer.SplitClient( profileNode, "PerformCryptoLicensingModuleStrongNameVerification",
+			XmlAttribute performCryptoLicensingStrongNameVerificationAttribute = MenuSerializer.AppendAttribute( profileNode, "PerformCryptoLicensingModuleStrongNameVerification",
 				profileSettings.userDataPosition.PerformCryptoLicensingModuleStrongNameVerification );
-			XmlAttribute disallowInRemoteSessionAttribute = MenuSerializer.SplitClient( profileNode, "DisallowInRemoteSession",
+			XmlAttribute disallowInRemoteSessionAttribute = MenuSerializer.AppendAttribute( profileNode, "DisallowInRemoteSession",
 				profileSettings.userDataPosition.DisallowInRemoteSession );
 
 			if (profileSettings.wrapperCache.Count > 0)
 			{
-				XmlNode profileDataFieldsNode = MenuSerializer.RebuildMemory( profileNode, "DataFields" );
+				XmlNode profileDataFieldsNode = MenuSerializer.AppendElement( profileNode, "DataFields" );
 				Dictionary<String, String>.Enumerator dataFieldEnumerator = profileSettings.wrapperCache.GetEnumerator();
 				while (dataFieldEnumerator.MoveNext())
 				{
                     KeyValuePair<String, String> kvPair = dataFieldEnumerator.Current;
-					XmlNode profileDataFieldNode = MenuSerializer.RebuildMemory(profileDataFieldsNode, "DataField");
-					XmlAttribute nameAttribute1 = MenuSerializer.SplitClient(profileDataFieldNode, "Name", kvPair.Key);
-					XmlAttribute valueAttribute = MenuSerializer.SplitClient(profileDataFieldNode, "Value", kvPair.Value);
+					XmlNode profileDataFieldNode = MenuSerializer.AppendElement(profileDataFieldsNode, "DataField");
+					XmlAttribute nameAttribute1 = MenuSerializer.AppendAttribute(profileDataFieldNode, "Name", kvPair.Key);
+					XmlAttribute valueAttribute = MenuSerializer.AppendAttribute(profileDataFieldNode, "Value", kvPair.Value);
 				}
 			}
             
@@ -1875,7 +1875,7 @@ namespace LogicNP.CryptoLicensing
 
 			byte[] profileGuid = tempProfile.lastQuery.ToByteArray();
 
-		    byte[] data = BuilderStream.DisconnectGroup(new byte[][] { startDateBytes, startDateByteReversed, dataHeader, inverseStartDateBytes, indexBytes, profileGuid }, 32772u);
+		    byte[] data = BuilderStream.DisconnectGroup(new byte[][] { startDateBytes, startDateByteReversed, dataHeader, inverseStartDateBytes, indexBytes, profileGuid }, ProcessList.CALG_SHA1);
 			
 			byte[] collector = new byte[data.Length/2];
 			Int32 start = ( data[0] % 2 );
@@ -1928,7 +1928,7 @@ namespace LogicNP.CryptoLicensing
 
 				byte[] profileGuid = matchingProfile.lastQuery.ToByteArray();
 
-				byte[] arrayToMatch = BuilderStream.DisconnectGroup(new byte[][] { b1, a2, dataHeader, a1, index, profileGuid }, 32772u);
+				byte[] arrayToMatch = BuilderStream.DisconnectGroup(new byte[][] { b1, a2, dataHeader, a1, index, profileGuid }, ProcessList.CALG_SHA1);
 
 				byte[] collection = new byte[arrayToMatch.Length/2];
 				Int32 start = arrayToMatch[0] % 2;
@@ -2071,15 +2071,15 @@ namespace LogicNP.CryptoLicensing
 			{
 				if (profileSettings.userDataPosition.HasDateExpires)
 				{
-                    if (profileSettings.valuesMap == ImageEventArgs.namesSet)
+                    if (profileSettings.valuesMap == ExpiryTimeSpanUnit.Days)
                     {
                         rootOutput = DateTime.Now.AddDays(profileSettings.namesHandle);
                     }
-                    if (profileSettings.valuesMap == ImageEventArgs.optionsHandle)
+                    if (profileSettings.valuesMap == ExpiryTimeSpanUnit.Months)
                     {
 						rootOutput = DateTime.Now.AddMonths(profileSettings.namesHandle);
 					}
-                    if (profileSettings.valuesMap == ImageEventArgs.userDataPosition)
+                    if (profileSettings.valuesMap == ExpiryTimeSpanUnit.Years)
                     {
 						rootOutput = DateTime.Now.AddYears(profileSettings.namesHandle);
 					}
@@ -2452,7 +2452,7 @@ namespace LogicNP.CryptoLicensing
 
         internal string CloseNode( FileDictionary fileVersion )
         {
-            byte[] modulus = BuilderStream.DetachOptions( dataHeader );
+            byte[] modulus = BuilderStream.GetPublicKey( dataHeader );
             if (fileVersion == FileDictionary.namesSet)
             {
             }
@@ -2498,18 +2498,18 @@ namespace LogicNP.CryptoLicensing
 
 		public string ReplacePlaceholders( string str )
 		{
-			return keywordsEnabled.AttachStream( str );
+			return keywordsEnabled.GetReplacedString( str );
         }
 
         internal void ReplaceControl()
         {
-			keywordsEnabled.SelectDirectory( "licensecode", new FormSet( (str) => lastFont[previousReason] ));			
-			keywordsEnabled.SelectDirectory( "processedlicensecode", new FormSet( ( str ) => addressEnabled[previousReason] ));
-			keywordsEnabled.SelectDirectory( "serialcode", new FormSet( ( str ) => managerHandle[previousReason] ));
-			keywordsEnabled.SelectDirectory( "processedserialcode", new FormSet( ( str ) => keywordsInstance[previousReason] ));
-			keywordsEnabled.SelectDirectory( "id", new FormSet( ( str ) => logList[previousReason].ToString() ));
-			keywordsEnabled.SelectDirectory( "index", new FormSet( ( str ) => previousReason.ToString() ));			
-			keywordsEnabled.SelectDirectory( "projectfolder", new FormSet( ( str ) =>
+			keywordsEnabled.SetReplacement( "licensecode", new ReplacementDelegate( (str) => lastFont[previousReason] ));			
+			keywordsEnabled.SetReplacement( "processedlicensecode", new ReplacementDelegate( ( str ) => addressEnabled[previousReason] ));
+			keywordsEnabled.SetReplacement( "serialcode", new ReplacementDelegate( ( str ) => managerHandle[previousReason] ));
+			keywordsEnabled.SetReplacement( "processedserialcode", new ReplacementDelegate( ( str ) => keywordsInstance[previousReason] ));
+			keywordsEnabled.SetReplacement( "id", new ReplacementDelegate( ( str ) => logList[previousReason].ToString() ));
+			keywordsEnabled.SetReplacement( "index", new ReplacementDelegate( ( str ) => previousReason.ToString() ));			
+			keywordsEnabled.SetReplacement( "projectfolder", new ReplacementDelegate( ( str ) =>
 				{
 					if (String.IsNullOrEmpty(valuesEnabled))
 					{
@@ -2525,9 +2525,9 @@ namespace LogicNP.CryptoLicensing
 					return String.Empty ;
 				}));
 
-			keywordsEnabled.SelectDirectory( "userdata", new FormSet( ( str ) => reasonList ));			
+			keywordsEnabled.SetReplacement( "userdata", new ReplacementDelegate( ( str ) => reasonList ));			
 
-			keywordsEnabled.SelectDirectory( "profilename", new FormSet( ( str ) =>
+			keywordsEnabled.SetReplacement( "profilename", new ReplacementDelegate( ( str ) =>
 				{
 					if ( ( dataMap < 0 ) || ( dataMap >= nextAddress.Count ))
 					{
@@ -2537,15 +2537,15 @@ namespace LogicNP.CryptoLicensing
 					return nextAddress[dataMap].ToString();
 				}));
 
-			keywordsEnabled.SelectDirectory( "projectname", new FormSet( ( str ) => propStoreList ));
-			keywordsEnabled.SelectDirectory( "keyname", new FormSet( ( str ) => userDataAvailable[currentQuery].Name ));
-			keywordsEnabled.SelectDirectory( "numlicenses", new FormSet( ( str ) => wrapperCache.ToString() ));
+			keywordsEnabled.SetReplacement( "projectname", new ReplacementDelegate( ( str ) => propStoreList ));
+			keywordsEnabled.SetReplacement( "keyname", new ReplacementDelegate( ( str ) => userDataAvailable[currentQuery].Name ));
+			keywordsEnabled.SetReplacement( "numlicenses", new ReplacementDelegate( ( str ) => wrapperCache.ToString() ));
 			
-			keywordsEnabled.SelectDirectory( "date", new FormSet( ExtractStream ));
+			keywordsEnabled.SetReplacement( "date", new ReplacementDelegate( ExtractStream ));
 
-			keywordsEnabled.SelectDirectory( "dateexpires", new FormSet( DeletePage ));
+			keywordsEnabled.SetReplacement( "dateexpires", new ReplacementDelegate( DeletePage ));
 
-			keywordsEnabled.SelectDirectory( "df", new FormSet( ( str  ) =>
+			keywordsEnabled.SetReplacement( "df", new ReplacementDelegate( ( str  ) =>
 				{
 					try
 					{
@@ -2567,31 +2567,31 @@ namespace LogicNP.CryptoLicensing
 					return String.Empty ;
 				}));
 
-			keywordsEnabled.SelectDirectory( "list", new FormSet( LoadComponent ));
-			keywordsEnabled.SelectDirectory( "featurechecked", new FormSet( CloneProcess ));
-			keywordsEnabled.SelectDirectory( "featurename", new FormSet( ChangeRegistry ));
-			keywordsEnabled.SelectDirectory( "detectdaterollback", new FormSet( ListProcess ));
-			keywordsEnabled.SelectDirectory( "enableantidebuggerprotection", new FormSet( ToggleDialog ));
-			keywordsEnabled.SelectDirectory( "maxusagedays", new FormSet( FreeBuilder ));
-			keywordsEnabled.SelectDirectory( "maxuniqueusagedays", new FormSet( TestDirectory ));
-			keywordsEnabled.SelectDirectory( "maxruntime", new FormSet( PrintStub ));
-			keywordsEnabled.SelectDirectory( "maxcumulativeruntime", new FormSet( ShowMenuItem ));
-			keywordsEnabled.SelectDirectory( "maxinstances", new FormSet( EditTextFile ));
-			keywordsEnabled.SelectDirectory( "maxexecutions", new FormSet( UnregisterOutline ));
-			keywordsEnabled.SelectDirectory( "maxactivations", new FormSet( DeleteAssembly ));
-			keywordsEnabled.SelectDirectory( "activationsarefloating", new FormSet( FormatAssistant ));
-			keywordsEnabled.SelectDirectory( "floatingleaseperiod", new FormSet( GenerateCommand ));
-			keywordsEnabled.SelectDirectory( "floatingheartbeatinterval", new FormSet( UncheckAddin ));
-			keywordsEnabled.SelectDirectory( "machinecode", new FormSet( JoinTemplate ));
-			keywordsEnabled.SelectDirectory( "notifyserviceonvalidation", new FormSet( DeleteNetwork ));
-			keywordsEnabled.SelectDirectory( "verifylocaltimewithservice", new FormSet( DeployPackage ));
-			keywordsEnabled.SelectDirectory( "validatdesigntime", new FormSet( AddDrive ));
-			keywordsEnabled.SelectDirectory( "validatruntime", new FormSet( AddBookmark ));
-			keywordsEnabled.SelectDirectory( "hasseparateruntimelicense", new FormSet( CheckAction ));
-			keywordsEnabled.SelectDirectory( "explicittuntimelicensecode", new FormSet( TestMemory ));
-			keywordsEnabled.SelectDirectory( "alloweddomains", new FormSet( RebuildDevice ));
-			keywordsEnabled.SelectDirectory( "verifycryptolicensingmodule", new FormSet( ListContext ));
-			keywordsEnabled.SelectDirectory( "disallowinremotesession", new FormSet( DeleteQueue ));
+			keywordsEnabled.SetReplacement( "list", new ReplacementDelegate( LoadComponent ));
+			keywordsEnabled.SetReplacement( "featurechecked", new ReplacementDelegate( CloneProcess ));
+			keywordsEnabled.SetReplacement( "featurename", new ReplacementDelegate( ChangeRegistry ));
+			keywordsEnabled.SetReplacement( "detectdaterollback", new ReplacementDelegate( ListProcess ));
+			keywordsEnabled.SetReplacement( "enableantidebuggerprotection", new ReplacementDelegate( ToggleDialog ));
+			keywordsEnabled.SetReplacement( "maxusagedays", new ReplacementDelegate( FreeBuilder ));
+			keywordsEnabled.SetReplacement( "maxuniqueusagedays", new ReplacementDelegate( TestDirectory ));
+			keywordsEnabled.SetReplacement( "maxruntime", new ReplacementDelegate( PrintStub ));
+			keywordsEnabled.SetReplacement( "maxcumulativeruntime", new ReplacementDelegate( ShowMenuItem ));
+			keywordsEnabled.SetReplacement( "maxinstances", new ReplacementDelegate( EditTextFile ));
+			keywordsEnabled.SetReplacement( "maxexecutions", new ReplacementDelegate( UnregisterOutline ));
+			keywordsEnabled.SetReplacement( "maxactivations", new ReplacementDelegate( DeleteAssembly ));
+			keywordsEnabled.SetReplacement( "activationsarefloating", new ReplacementDelegate( FormatAssistant ));
+			keywordsEnabled.SetReplacement( "floatingleaseperiod", new ReplacementDelegate( GenerateCommand ));
+			keywordsEnabled.SetReplacement( "floatingheartbeatinterval", new ReplacementDelegate( UncheckAddin ));
+			keywordsEnabled.SetReplacement( "machinecode", new ReplacementDelegate( JoinTemplate ));
+			keywordsEnabled.SetReplacement( "notifyserviceonvalidation", new ReplacementDelegate( DeleteNetwork ));
+			keywordsEnabled.SetReplacement( "verifylocaltimewithservice", new ReplacementDelegate( DeployPackage ));
+			keywordsEnabled.SetReplacement( "validatdesigntime", new ReplacementDelegate( AddDrive ));
+			keywordsEnabled.SetReplacement( "validatruntime", new ReplacementDelegate( AddBookmark ));
+			keywordsEnabled.SetReplacement( "hasseparateruntimelicense", new ReplacementDelegate( CheckAction ));
+			keywordsEnabled.SetReplacement( "explicittuntimelicensecode", new ReplacementDelegate( TestMemory ));
+			keywordsEnabled.SetReplacement( "alloweddomains", new ReplacementDelegate( RebuildDevice ));
+			keywordsEnabled.SetReplacement( "verifycryptolicensingmodule", new ReplacementDelegate( ListContext ));
+			keywordsEnabled.SetReplacement( "disallowinremotesession", new ReplacementDelegate( DeleteQueue ));
         }
 
 		internal string ExtractStream( String str )
@@ -2621,7 +2621,7 @@ namespace LogicNP.CryptoLicensing
 					for ( int j=0 ; j<list.Length ; ++j )
 					{
 						string value;
-						keywordsEnabled.CopyToolbox( list[j], out value );
+						keywordsEnabled.TryGetKeywordValue( list[j], out value );
 						stringBuilder.Append(value).Append(( j==(list.Length-1) ? "\r\n" : sep ));
 					}
 				}

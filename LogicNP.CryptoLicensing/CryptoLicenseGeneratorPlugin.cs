@@ -70,13 +70,13 @@ namespace LogicNP.CryptoLicensing
 
         public virtual bool SaveSettings(XmlNode node)
         {
-            MenuSerializer.SplitClient(node, "Enabled", this.enabled);
+            MenuSerializer.AppendAttribute(node, "Enabled", this.enabled);
             return true;
         }
 
         public virtual bool LoadSettings(XmlNode node)
         {
-            this.enabled = MenuSerializer.PublishComponent(node, "Enabled", this.enabled);
+            this.enabled = MenuSerializer.ReadAttribute(node, "Enabled", this.enabled);
             return true;
         }
 

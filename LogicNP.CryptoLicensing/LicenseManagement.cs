@@ -12,8 +12,8 @@ namespace LogicNP.CryptoLicensing
         internal Exception m_lastException;
         internal String m_insertSql;
         internal String m_connectionString;
-        internal Dictionary<String, Generator.NetCore.ToolboxSettings> m_licenseMgmtFields
-            = new Dictionary<String, Generator.NetCore.ToolboxSettings>();
+        internal Dictionary<String, Generator.NetCore.LicenseMgmtField> m_licenseMgmtFields
+            = new Dictionary<String, Generator.NetCore.LicenseMgmtField>();
         internal string m_tableName = "LicenseManagement";
         internal String m_tableNamePrefix = String.Empty;
         internal bool m_enableStore = true;
@@ -111,11 +111,11 @@ namespace LogicNP.CryptoLicensing
                     Exception ex = HasRequiredColumns(dbConn, out idExist, out licenseCodeExist);
                     if (!idExist)
                     {
-                        AddLicenseMgmtField(new Generator.NetCore.ToolboxSettings("ID", Generator.NetCore.ToolboxScope.LS));
+                        AddLicenseMgmtField(new Generator.NetCore.LicenseMgmtField("ID", Generator.NetCore.LicenseMgmtFieldScope.LS));
                     }
                     if (!licenseCodeExist)
                     {
-                        AddLicenseMgmtField(new Generator.NetCore.ToolboxSettings("LicenseCode", Generator.NetCore.ToolboxScope.LS));
+                        AddLicenseMgmtField(new Generator.NetCore.LicenseMgmtField("LicenseCode", Generator.NetCore.LicenseMgmtFieldScope.LS));
                     }
                     ex = HasRequiredColumns(dbConn, out idExist, out licenseCodeExist);
                     if (ex != null)
@@ -164,7 +164,7 @@ namespace LogicNP.CryptoLicensing
                     for (int j = 0; j < reader.FieldCount; j++)
                     {
                         String name = reader.GetName(j);
-                        Generator.NetCore.ToolboxSettings field = ValidateLicenseMgmtFieldName(name);
+                        Generator.NetCore.LicenseMgmtField field = ValidateLicenseMgmtFieldName(name);
                         if (field != null)
                         {
                             m_licenseMgmtFields[name.ToLower()] = field;
@@ -176,21 +176,21 @@ namespace LogicNP.CryptoLicensing
             catch { }
         }
 
-        private Generator.NetCore.ToolboxSettings ValidateLicenseMgmtFieldName(String name)
+        private Generator.NetCore.LicenseMgmtField ValidateLicenseMgmtFieldName(String name)
         {
-            if (name.StartsWith(Generator.NetCore.ToolboxScope.LS.ToString(), StringComparison.OrdinalIgnoreCase))
+            if (name.StartsWith(Generator.NetCore.LicenseMgmtFieldScope.LS.ToString(), StringComparison.OrdinalIgnoreCase))
             {
-                return new Generator.NetCore.ToolboxSettings(name.Substring(Generator.NetCore.ToolboxScope.LS.ToString().Length + 1)
-                    , Generator.NetCore.ToolboxScope.LS);
+                return new Generator.NetCore.LicenseMgmtField(name.Substring(Generator.NetCore.LicenseMgmtFieldScope.LS.ToString().Length + 1)
+                    , Generator.NetCore.LicenseMgmtFieldScope.LS);
             }
-            else if (name.StartsWith(Generator.NetCore.ToolboxScope.DataField.ToString(), StringComparison.OrdinalIgnoreCase))
+            else if (name.StartsWith(Generator.NetCore.LicenseMgmtFieldScope.DataField.ToString(), StringComparison.OrdinalIgnoreCase))
             {
-                return new Generator.NetCore.ToolboxSettings(name.Substring(Generator.NetCore.ToolboxScope.DataField.ToString().Length + 1)
-                    , Generator.NetCore.ToolboxScope.DataField);
+                return new Generator.NetCore.LicenseMgmtField(name.Substring(Generator.NetCore.LicenseMgmtFieldScope.DataField.ToString().Length + 1)
+                    , Generator.NetCore.LicenseMgmtFieldScope.DataField);
             }
-            else if (name.StartsWith(Generator.NetCore.ToolboxScope.LicFeature.ToString(), StringComparison.OrdinalIgnoreCase))
+            else if (name.StartsWith(Generator.NetCore.LicenseMgmtFieldScope.LicFeature.ToString(), StringComparison.OrdinalIgnoreCase))
             {
-                String suffix = name.Substring(Generator.NetCore.ToolboxScope.LicFeature.ToString().Length + 1);
+                String suffix = name.Substring(Generator.NetCore.LicenseMgmtFieldScope.LicFeature.ToString().Length + 1);
                 int featureId = -1;
                 try
                 {
@@ -201,8 +201,8 @@ namespace LogicNP.CryptoLicensing
                 {
                     return null;
                 }
-                return new Generator.NetCore.ToolboxSettings(suffix
-                    , Generator.NetCore.ToolboxScope.LicFeature, featureId);
+                return new Generator.NetCore.LicenseMgmtField(suffix
+                    , Generator.NetCore.LicenseMgmtFieldScope.LicFeature, featureId);
             }
             else
             {
@@ -259,11 +259,11 @@ namespace LogicNP.CryptoLicensing
                     dbWorker.CreateClusteredIndex(dbConn, m_tableNamePrefix + this.m_tableName, "LS_ID");
                 }
             }
-            AddLicenseMgmtField(new Generator.NetCore.ToolboxSettings("LicenseCode", Generator.NetCore.ToolboxScope.LS));
+            AddLicenseMgmtField(new Generator.NetCore.LicenseMgmtField("LicenseCode", Generator.NetCore.LicenseMgmtFieldScope.LS));
             return true;
         }
 
-        internal void AddLicenseMgmtField(Generator.NetCore.ToolboxSettings field)
+        internal void AddLicenseMgmtField(Generator.NetCore.LicenseMgmtField field)
         {
             if (m_licenseMgmtFields.ContainsKey(field.name.ToLower()))
             {
@@ -277,7 +277,7 @@ namespace LogicNP.CryptoLicensing
                 {
                     dbCommand.CommandType = System.Data.CommandType.Text;
                     dbCommand.CommandText = String.Format("ALTER TABLE {0} ADD {1} {2}", m_tableNamePrefix + this.m_tableName
-                        , field.name, field.EnableServer(m_controller, dbWorker));
+                        , field.name, field.GetTypeDefinition(m_controller, dbWorker));
                     int rowCount = dbCommand.ExecuteNonQuery();
                 }
             }
@@ -285,7 +285,7 @@ namespace LogicNP.CryptoLicensing
             m_insertSql = null;
         }
 
-        internal void RemoveLicenseMgmtField(Generator.NetCore.ToolboxSettings field)
+        internal void RemoveLicenseMgmtField(Generator.NetCore.LicenseMgmtField field)
         {
             DBWorker dbWorker = GetDBWorker(m_connectionString);
             using (DbConnection dbConn = dbWorker.GetConnection(m_connectionString))
@@ -370,9 +370,9 @@ namespace LogicNP.CryptoLicensing
                             }
                             dbCommand.CommandText = m_insertSql;
 
-                            foreach (Generator.NetCore.ToolboxSettings field in m_licenseMgmtFields.Values)
+                            foreach (Generator.NetCore.LicenseMgmtField field in m_licenseMgmtFields.Values)
                             {
-                                dbWorker.AddInputParameter(dbCommand, field.name, field.ViewDomain(m_controller));
+                                dbWorker.AddInputParameter(dbCommand, field.name, field.GetValue(m_controller));
                             }
                             int rowCount = dbCommand.ExecuteNonQuery();
                         }
@@ -399,14 +399,14 @@ namespace LogicNP.CryptoLicensing
             sb.Append("INSERT INTO ");
             sb.Append(m_tableNamePrefix + this.m_tableName);
             sb.Append(" (");
-            foreach (Generator.NetCore.ToolboxSettings field in m_licenseMgmtFields.Values)
+            foreach (Generator.NetCore.LicenseMgmtField field in m_licenseMgmtFields.Values)
             {
                 sb.Append(field.name);
                 sb.Append(", ");
             }
             sb.Length = sb.Length - 2;
             sb.Append(")\r\n VALUES(");
-            foreach (Generator.NetCore.ToolboxSettings field in m_licenseMgmtFields.Values)
+            foreach (Generator.NetCore.LicenseMgmtField field in m_licenseMgmtFields.Values)
             {
                 sb.Append("?, ");
             }
@@ -460,7 +460,7 @@ namespace LogicNP.CryptoLicensing
             }
         }
 
-        internal void SetLicenseMgmtField(Generator.NetCore.ToolboxSettings field)
+        internal void SetLicenseMgmtField(Generator.NetCore.LicenseMgmtField field)
         {
             m_licenseMgmtFields[field.name.ToLower()] = field;
         }

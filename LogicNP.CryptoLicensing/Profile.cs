@@ -10,7 +10,7 @@ namespace LogicNP.CryptoLicensing
         internal string optionsHandle;
         internal Guid lastQuery;
         internal int namesHandle;
-        internal LogicNP.CryptoLicensing.Generator.NetCore.ImageEventArgs valuesMap;
+        internal LogicNP.CryptoLicensing.Generator.NetCore.ExpiryTimeSpanUnit valuesMap;
         internal bool childVariable;
         private bool sameLicensePerMachine;
         internal CryptoLicense userDataPosition;

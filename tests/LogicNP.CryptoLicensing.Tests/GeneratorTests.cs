@@ -119,7 +119,7 @@ namespace LogicNP.CryptoLicensing.Tests
 			for (int unit = 0; unit < 3; unit++)
 			{
 				b.namesHandle = 10;
-				b.valuesMap = (ImageEventArgs)unit;
+				b.valuesMap = (ExpiryTimeSpanUnit)unit;
 				Assert.True(gen.SetActiveProfile("B"));
 				Assert.InRange((gen.DateExpires - expires[unit]).TotalMinutes, -1, 1);
 			}

@@ -249,12 +249,12 @@ namespace LogicNP.CryptoLicensing.Tests
 				{ "separator", "`" }, { "sep`in key", "a`b`" }, { "`", "!`!" }
 			};
 			AssemblyStream written = new AssemblyStream(license);
-			foreach (KeyValuePair<string, string> pair in values) written.optionsHandle[pair.Key] = pair.Value;
-			written.IncreaseResource();
+			foreach (KeyValuePair<string, string> pair in values) written.customInfo[pair.Key] = pair.Value;
+			written.Save();
 
 			AssemblyStream read = new AssemblyStream(license);
-			read.DetachOptions();
-			Assert.Equal(values, read.optionsHandle);
+			read.Load();
+			Assert.Equal(values, read.customInfo);
 		}
 
 		[Fact]

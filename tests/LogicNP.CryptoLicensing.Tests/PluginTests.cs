@@ -81,14 +81,14 @@ namespace LogicNP.CryptoLicensing.Tests
 			GenerateFilePlugin file = Plugin<GenerateFilePlugin>(gen, "Save To File");
 			file.templateFile = "template.txt";
 			file.generateFilePath = "%index%.lic";
-			file.generateType = MemoryCollection.optionsHandle;
-			file.fileMode = DeviceLayout.optionsHandle;
+			file.generateType = SaveFileGenerateType.AllCodesToSingleFile;
+			file.fileMode = SaveFileMode.Append;
 			PropertiesPlugin fields = Plugin<PropertiesPlugin>(gen, "Data Fields");
 			fields.properties.Add(new Property("Customer") { currentValue = "Alice", defaultValue = "nobody", saveInProfile = true });
 			Plugin<ExternalProgramsPlugin>(gen, "Run External Programs").programs.Add(new ExternalProgram { path = "notify", arguments = "%id%", useShellExecute = true });
 			ExplicitMachineCodePlugin explicitCode = Plugin<ExplicitMachineCodePlugin>(gen, "Explicitly Specified Machine Code");
 			explicitCode.machineCode = "machine";
-			explicitCode.encoding = NodeSet.userDataPosition;
+			explicitCode.encoding = MachineCodeEncoding.Utf8Text;
 			Plugin<TestModeMachineCodePlugin>(gen, "Test Mode").machineCode = 7;
 			HttpPostPlugin post = Plugin<HttpPostPlugin>(gen, "HTTP Post");
 			post.url = "http://127.0.0.1:1/add";
@@ -106,13 +106,13 @@ namespace LogicNP.CryptoLicensing.Tests
 			Assert.Equal(new object[] { true, 20, "%licensecode%-%projectname%", false }, new object[] { basic.splitLicenseCode, basic.charsPerLine, basic.templateString, basic.Enabled });
 			Assert.Equal("some text", loaded.GetUserDataPluginFromName("Simple Text").GetUserData());
 			file = Plugin<GenerateFilePlugin>(loaded, "Save To File");
-			Assert.Equal(new object[] { "template.txt", "%index%.lic", MemoryCollection.optionsHandle, DeviceLayout.optionsHandle }, new object[] { file.templateFile, file.generateFilePath, file.generateType, file.fileMode });
+			Assert.Equal(new object[] { "template.txt", "%index%.lic", SaveFileGenerateType.AllCodesToSingleFile, SaveFileMode.Append }, new object[] { file.templateFile, file.generateFilePath, file.generateType, file.fileMode });
 			Property field = Assert.Single(Plugin<PropertiesPlugin>(loaded, "Data Fields").properties);
 			Assert.Equal(new object[] { "Customer", "Alice", "nobody", true }, new object[] { field.name, field.currentValue, field.defaultValue, field.saveInProfile });
 			ExternalProgram program = (ExternalProgram)Assert.Single(Plugin<ExternalProgramsPlugin>(loaded, "Run External Programs").programs);
 			Assert.Equal(new object[] { "notify", "%id%", true }, new object[] { program.path, program.arguments, program.useShellExecute });
 			explicitCode = Plugin<ExplicitMachineCodePlugin>(loaded, "Explicitly Specified Machine Code");
-			Assert.Equal(new object[] { "machine", NodeSet.userDataPosition }, new object[] { explicitCode.machineCode, explicitCode.encoding });
+			Assert.Equal(new object[] { "machine", MachineCodeEncoding.Utf8Text }, new object[] { explicitCode.machineCode, explicitCode.encoding });
 			Assert.Equal(7, Plugin<TestModeMachineCodePlugin>(loaded, "Test Mode").machineCode);
 			post = Plugin<HttpPostPlugin>(loaded, "HTTP Post");
 			Assert.Equal(new object[] { "http://127.0.0.1:1/add", "code=%licensecode%", true }, new object[] { post.url, post.postData, post.Enabled });
@@ -134,11 +134,11 @@ namespace LogicNP.CryptoLicensing.Tests
 			string[] texts = { Convert.ToBase64String(code), MenuSerializer.IncreaseComponent(code), "\u0001\u0002\u0003" };
 			for (int encoding = 0; encoding < 3; encoding++)
 			{
-				explicitCode.encoding = (NodeSet)encoding;
+				explicitCode.encoding = (MachineCodeEncoding)encoding;
 				explicitCode.machineCode = texts[encoding];
 				Assert.Equal(encoding < 2 ? code : new byte[] { 1, 2, 3 }, explicitCode.GetMachineCode());
 			}
-			explicitCode.encoding = NodeSet.namesSet;
+			explicitCode.encoding = MachineCodeEncoding.Base64;
 			explicitCode.machineCode = "not base64!";
 			Assert.Contains("proper format", Assert.ThrowsAny<Exception>(() => explicitCode.GetMachineCode()).Message);
 		}
@@ -156,7 +156,7 @@ namespace LogicNP.CryptoLicensing.Tests
 				File.WriteAllText(Path.Combine(folder, "template.txt"), "%projectname%");
 				file.templateFile = Path.Combine(folder, "template.txt");
 				file.generateFilePath = Path.Combine(folder, "out.txt");
-				file.generateType = MemoryCollection.optionsHandle;
+				file.generateType = SaveFileGenerateType.AllCodesToSingleFile;
 				file.OnAfterGenerate();
 				Assert.Equal("Demo", File.ReadAllText(file.generateFilePath));
 				file.templateFile = Path.Combine(folder, "missing.txt");

@@ -8,11 +8,11 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
     {
         #region Internal members
 
-        internal CryptoLicense namesSet;
+        internal CryptoLicense cryptoLicense;
 
-        internal Dictionary<string, string> optionsHandle = new Dictionary<string, string>();
+        internal Dictionary<string, string> customInfo = new Dictionary<string, string>();
 
-        private bool userDataPosition;
+        private bool loaded;
 
         #endregion
 
@@ -20,19 +20,19 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
         public AssemblyStream(CryptoLicense license)
         {
-            namesSet = license;
+            cryptoLicense = license;
         }
 
         #endregion
 
         #region Private methods
 
-        private void BuildStore()
+        private void EnsureLoaded()
         {
-            if (!userDataPosition)
+            if (!loaded)
             {
                 CopyToolbox();
-                userDataPosition = true;
+                loaded = true;
             }
         }
 
@@ -40,14 +40,14 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
         #region Public methods
 
-        public void IncreaseResource()
+        public void Save()
         {
             AddStore();
         }
 
         internal virtual bool AddStore()
         {
-            byte[] buffer = AddDialog();
+            byte[] buffer = Serialize();
 
             if (buffer == null)
             {
@@ -56,7 +56,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
             if (buffer != null)
             {
-                namesSet.SaveCustomInfo(buffer);
+                cryptoLicense.SaveCustomInfo(buffer);
             }
 
             return false;
@@ -64,15 +64,15 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
         internal virtual void CopyToolbox()
         {
-            userDataPosition = true;
+            loaded = true;
 
-            byte[] buffer = namesSet.LoadCustomInfo();
+            byte[] buffer = cryptoLicense.LoadCustomInfo();
 
             if (buffer != null)
             {
                 if (buffer.Length > 0)
                 {
-                    EditPane(buffer);
+                    Deserialize(buffer);
                 }
             }
         }
@@ -82,9 +82,9 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
             AddStore();
         }
 
-        internal void DetachOptions()
+        internal void Load()
         {
-            BuildStore();
+            EnsureLoaded();
         }
 
         internal void NavigateDialog()
@@ -92,34 +92,34 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
             AddStore();
         }
 
-        private byte[] AddDialog()
+        private byte[] Serialize()
         {
-            SymbolToken symbolToken = new SymbolToken();
+            CustomInfoWriter symbolToken = new CustomInfoWriter();
 
-            foreach (string name in optionsHandle.Keys)
+            foreach (string name in customInfo.Keys)
             {
-                symbolToken.BuildStore(name.ToString());
-                symbolToken.BuildStore(optionsHandle[name]?.ToString());
+                symbolToken.Write(name.ToString());
+                symbolToken.Write(customInfo[name]?.ToString());
             }
 
-            return symbolToken.IncreaseResource();
+            return symbolToken.ToArray();
         }
 
-        private void EditPane(byte[] buffer)
+        private void Deserialize(byte[] buffer)
         {
-            optionsHandle.Clear();
+            customInfo.Clear();
 
             if (buffer != null)
             {
-                List<string> data = IncreaseToolbox(Encoding.UTF8.GetString(buffer, 0, buffer.Length));
+                List<string> data = SplitValues(Encoding.UTF8.GetString(buffer, 0, buffer.Length));
                 for (int q = 0; q < data.Count; q += 2)
                 {
-                    optionsHandle[data[q]] = data[q + 1];
+                    customInfo[data[q]] = data[q + 1];
                 }
             }
         }
 
-        internal static List<string> IncreaseToolbox(string data)
+        internal static List<string> SplitValues(string data)
         {
             List<string> list = new List<string>();
 
@@ -138,7 +138,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
                 if (i == -1)
                 {
                     string value = data.Substring(index, data.Length - index);
-                    value = MenuSerializer.CloseAddin(value);
+                    value = MenuSerializer.UnescapeSeparator(value);
                     list.Add(value);
                     break;
                 }
@@ -159,7 +159,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
                 else
                 {
                     string value = data.Substring(start, i - start);
-                    value = MenuSerializer.CloseAddin(value);
+                    value = MenuSerializer.UnescapeSeparator(value);
 
                     if (value == "!")
                     {
@@ -183,30 +183,30 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
         #endregion
     }
 
-    sealed class SymbolToken
+    sealed class CustomInfoWriter
     {
-        internal System.IO.MemoryStream namesSet;
-        internal byte[] optionsHandle;
-        static readonly byte[] lastQuery = Encoding.UTF8.GetBytes(MenuSerializer.optionsSet);
-        static readonly byte[] dataHeader = Encoding.UTF8.GetBytes("!");
-        internal byte[] userDataPosition = new byte[200];
+        internal System.IO.MemoryStream stream;
+        internal byte[] bytes;
+        static readonly byte[] separatorBytes = Encoding.UTF8.GetBytes(MenuSerializer.CustomInfoSeparator);
+        static readonly byte[] emptyMarkerBytes = Encoding.UTF8.GetBytes("!");
+        internal byte[] buffer = new byte[200];
 
-        internal SymbolToken()
+        internal CustomInfoWriter()
         {
-            namesSet = new System.IO.MemoryStream();
+            stream = new System.IO.MemoryStream();
         }
 
-        internal void BuildStore(string data)
+        internal void Write(string data)
         {
             if (data == null)
             {
-                namesSet.Write(lastQuery, 0, lastQuery.Length);
+                stream.Write(separatorBytes, 0, separatorBytes.Length);
                 return;
             }
             if (data.Length == 0)
             {
-                namesSet.Write(dataHeader, 0, dataHeader.Length);
-                namesSet.Write(lastQuery, 0, lastQuery.Length);
+                stream.Write(emptyMarkerBytes, 0, emptyMarkerBytes.Length);
+                stream.Write(separatorBytes, 0, separatorBytes.Length);
 
                 return;
             }
@@ -218,41 +218,41 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
                 }
             }
 
-            data = MenuSerializer.NavigateDatabase(data);
+            data = MenuSerializer.EscapeSeparator(data);
             int count = Encoding.UTF8.GetByteCount(data);
 
-            if (count > userDataPosition.Length)
+            if (count > buffer.Length)
             {
-                userDataPosition = new byte[Math.Max(count, userDataPosition.Length * 2)];
+                buffer = new byte[Math.Max(count, buffer.Length * 2)];
             }
 
-            int date = Encoding.UTF8.GetBytes(data, 0, data.Length, userDataPosition, 0);
+            int byteCount = Encoding.UTF8.GetBytes(data, 0, data.Length, buffer, 0);
 
-            namesSet.Write(userDataPosition, 0, date);
-            namesSet.Write(lastQuery, 0, lastQuery.Length);
+            stream.Write(buffer, 0, byteCount);
+            stream.Write(separatorBytes, 0, separatorBytes.Length);
         }
 
 
-        internal byte[] IncreaseResource()
+        internal byte[] ToArray()
         {
-            if (optionsHandle != null)
+            if (bytes != null)
             {
-                return optionsHandle;
+                return bytes;
             }
 
-            if (namesSet.Position == 0)
+            if (stream.Position == 0)
             {
                 return null;
             }
 
-            optionsHandle = namesSet.ToArray();
+            bytes = stream.ToArray();
 
-            return optionsHandle;
+            return bytes;
         }
 
-        internal void PublishDirectory(byte[] data)
+        internal void SetBytes(byte[] data)
         {
-            optionsHandle = data;
+            bytes = data;
         }
     }
 }

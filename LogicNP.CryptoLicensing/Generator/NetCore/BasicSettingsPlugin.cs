@@ -46,7 +46,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
         {
             if (this.splitLicenseCode)
             {
-                license = MenuSerializer.SelectBuilder(license, this.charsPerLine);
+                license = MenuSerializer.SplitIntoLines(license, this.charsPerLine);
             }
             base.Generator.NotifyProcessedLicenseCodeChanged(license);
             if (!string.IsNullOrEmpty(this.templateString))
@@ -59,17 +59,17 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
         public override bool SaveSettings(XmlNode node)
         {
-            MenuSerializer.SplitClient(node, "Split", this.splitLicenseCode);
-            MenuSerializer.SplitClient(node, "Chars", this.charsPerLine);
-            MenuSerializer.SplitClient(node, "TemplateString", this.templateString);
+            MenuSerializer.AppendAttribute(node, "Split", this.splitLicenseCode);
+            MenuSerializer.AppendAttribute(node, "Chars", this.charsPerLine);
+            MenuSerializer.AppendAttribute(node, "TemplateString", this.templateString);
             return base.SaveSettings(node);
         }
 
         public override bool LoadSettings(XmlNode node)
         {
-            this.splitLicenseCode = MenuSerializer.PublishComponent(node, "Split", this.splitLicenseCode);
-            this.charsPerLine = MenuSerializer.PublishComponent(node, "Chars", this.charsPerLine);
-            this.templateString = MenuSerializer.PublishComponent(node, "TemplateString", this.templateString);
+            this.splitLicenseCode = MenuSerializer.ReadAttribute(node, "Split", this.splitLicenseCode);
+            this.charsPerLine = MenuSerializer.ReadAttribute(node, "Chars", this.charsPerLine);
+            this.templateString = MenuSerializer.ReadAttribute(node, "TemplateString", this.templateString);
             return base.LoadSettings(node);
         }
     }

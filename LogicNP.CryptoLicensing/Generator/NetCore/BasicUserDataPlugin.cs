@@ -44,13 +44,13 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
         public override bool SaveSettings(XmlNode node)
         {
-            MenuSerializer.SplitClient(node, "Text", this.text);
+            MenuSerializer.AppendAttribute(node, "Text", this.text);
             return base.SaveSettings(node);
         }
 
         public override bool LoadSettings(XmlNode node)
         {
-            this.text = MenuSerializer.PublishComponent(node, "Text", this.text);
+            this.text = MenuSerializer.ReadAttribute(node, "Text", this.text);
             return base.LoadSettings(node);
         }
     }

@@ -19,12 +19,11 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 			return DisconnectGroup(new byte[][] { data }, algId);
 		}
 
-		// 32771 = CALG_MD5, 32772 = CALG_SHA1
 		internal static byte[] DisconnectGroup(byte[][] parts, uint algId)
 		{
-			if (algId == 32771u)
+			if (algId == ProcessList.CALG_MD5)
 			{
-				DeploymentType md5 = new DeploymentType();
+				MD5Digest md5 = new MD5Digest();
 				foreach (byte[] part in parts)
 				{
 					md5.Write(part, 0, part.Length);
@@ -44,7 +43,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 			return (key[1] | key[2] << 8) * 2;
 		}
 
-		internal static byte[] DetachOptions(byte[] key)
+		internal static byte[] GetPublicKey(byte[] key)
 		{
 			byte[][] fields = ReadKey(key);
 			return WriteKey(CopyToolbox(key), fields[0], fields[1]);
@@ -161,7 +160,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 		private static BigInteger Digest(byte[] data, int bits)
 		{
 			byte[] digest = new byte[Math.Min(20, bits / 8 - 1)];
-			Buffer.BlockCopy(DisconnectGroup(data, 32772u), 0, digest, 0, digest.Length);
+			Buffer.BlockCopy(DisconnectGroup(data, ProcessList.CALG_SHA1), 0, digest, 0, digest.Length);
 			return ToNumber(digest);
 		}
 

@@ -16,7 +16,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
         internal static CryptoLicenseGeneratorPlugin CreateFromClsid(Guid id)
         {
-            object instance = MenuSerializer.SearchView(id);
+            object instance = MenuSerializer.CreateInstanceFromClsid(id);
             if (instance != null)
             {
                 ICryptoLicenseGeneratorUserDataPlugin plugin = instance as ICryptoLicenseGeneratorUserDataPlugin;

@@ -7,7 +7,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
     internal sealed class ExplicitMachineCodePlugin : MachineCodePlugin
     {
         internal ExplicitMachineCodeSettings settingsUI;
-        internal NodeSet encoding;
+        internal MachineCodeEncoding encoding;
         internal string machineCode = string.Empty;
 
         public ExplicitMachineCodePlugin()
@@ -42,15 +42,15 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
             try
             {
-                if (encoding == NodeSet.namesSet)
+                if (encoding == MachineCodeEncoding.Base64)
                 {
                     result = Convert.FromBase64String(input);
                 }
-                else if (encoding == NodeSet.optionsHandle)
+                else if (encoding == MachineCodeEncoding.Base32)
                 {
                     result = MenuSerializer.OpenVector(input);
                 }
-                else if (encoding == NodeSet.userDataPosition)
+                else if (encoding == MachineCodeEncoding.Utf8Text)
                 {
                     result = Encoding.UTF8.GetBytes(input);
                 }
@@ -73,15 +73,15 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
         public override bool SaveSettings(System.Xml.XmlNode node)
         {
-            MenuSerializer.SplitClient(node, "MachineCode", machineCode);
-            MenuSerializer.SplitClient(node, "Encoding", (int)encoding);
+            MenuSerializer.AppendAttribute(node, "MachineCode", machineCode);
+            MenuSerializer.AppendAttribute(node, "Encoding", (int)encoding);
             return base.SaveSettings(node);
         }
 
         public override bool LoadSettings(System.Xml.XmlNode node)
         {
-            machineCode = MenuSerializer.PublishComponent(node, "MachineCode", machineCode);
-            encoding = (NodeSet)MenuSerializer.PublishComponent(node, "Encoding", (int)encoding);
+            machineCode = MenuSerializer.ReadAttribute(node, "MachineCode", machineCode);
+            encoding = (MachineCodeEncoding)MenuSerializer.ReadAttribute(node, "Encoding", (int)encoding);
             return base.LoadSettings(node);
         }
     }

@@ -95,11 +95,11 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
             {
                 XmlNode programNode = node.OwnerDocument.CreateElement("Program");
 
-                XmlAttribute pathAttr = MenuSerializer.SplitClient(programNode, "Path", program.path);
+                XmlAttribute pathAttr = MenuSerializer.AppendAttribute(programNode, "Path", program.path);
 
-                XmlAttribute argumentsAttr = MenuSerializer.SplitClient(programNode, "Arguments", program.arguments);
+                XmlAttribute argumentsAttr = MenuSerializer.AppendAttribute(programNode, "Arguments", program.arguments);
 
-                XmlAttribute useShellExecuteAttr = MenuSerializer.SplitClient(programNode, "UseShellExecute", program.useShellExecute);
+                XmlAttribute useShellExecuteAttr = MenuSerializer.AppendAttribute(programNode, "UseShellExecute", program.useShellExecute);
 
                 XmlNode n = node.AppendChild(programNode);
             }
@@ -117,9 +117,9 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
             {
                 ExternalProgram program = new ExternalProgram();
 
-                program.path = MenuSerializer.PublishComponent(programNode, "Path", program.path);
-                program.arguments = MenuSerializer.PublishComponent(programNode, "Arguments", program.arguments);
-                program.useShellExecute = MenuSerializer.PublishComponent(programNode, "UseShellExecute", program.useShellExecute);
+                program.path = MenuSerializer.ReadAttribute(programNode, "Path", program.path);
+                program.arguments = MenuSerializer.ReadAttribute(programNode, "Arguments", program.arguments);
+                program.useShellExecute = MenuSerializer.ReadAttribute(programNode, "UseShellExecute", program.useShellExecute);
                 int c = programs.Add(program);
             }
         }

@@ -8,8 +8,8 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
     {
         #region Public memebers
 
-        internal MemoryCollection generateType;
-        internal DeviceLayout fileMode;
+        internal SaveFileGenerateType generateType;
+        internal SaveFileMode fileMode;
         internal GenerateFileSettings settingsUI;
 
         internal string templateFile = string.Empty;
@@ -36,20 +36,20 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
         public override bool SaveSettings(XmlNode node)
         {
-            XmlAttribute templateFileAttr = MenuSerializer.SplitClient(node, "TemplateFile", templateFile);
-            XmlAttribute generateTypeAttr = MenuSerializer.SplitClient(node, "GenerateType", (int)generateType);
-            XmlAttribute generateFilePathAttr = MenuSerializer.SplitClient(node, "GenerateFilePath", generateFilePath);
-            XmlAttribute fileModeAttr = MenuSerializer.SplitClient(node, "FileMode", (int)fileMode);
+            XmlAttribute templateFileAttr = MenuSerializer.AppendAttribute(node, "TemplateFile", templateFile);
+            XmlAttribute generateTypeAttr = MenuSerializer.AppendAttribute(node, "GenerateType", (int)generateType);
+            XmlAttribute generateFilePathAttr = MenuSerializer.AppendAttribute(node, "GenerateFilePath", generateFilePath);
+            XmlAttribute fileModeAttr = MenuSerializer.AppendAttribute(node, "FileMode", (int)fileMode);
 
             return base.SaveSettings(node);
         }
 
         public override bool LoadSettings(XmlNode node)
         {
-            templateFile = MenuSerializer.PublishComponent(node, "TemplateFile", templateFile);
-            generateType = (MemoryCollection)MenuSerializer.PublishComponent(node, "GenerateType", (int)generateType);
-            generateFilePath = MenuSerializer.PublishComponent(node, "GenerateFilePath", string.Empty);
-            fileMode = (DeviceLayout)MenuSerializer.PublishComponent(node, "FileMode", (int)fileMode);
+            templateFile = MenuSerializer.ReadAttribute(node, "TemplateFile", templateFile);
+            generateType = (SaveFileGenerateType)MenuSerializer.ReadAttribute(node, "GenerateType", (int)generateType);
+            generateFilePath = MenuSerializer.ReadAttribute(node, "GenerateFilePath", string.Empty);
+            fileMode = (SaveFileMode)MenuSerializer.ReadAttribute(node, "FileMode", (int)fileMode);
 
             return base.LoadSettings(node);
         }
@@ -74,21 +74,21 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
             var templateFile = Generator.ReplacePlaceholders(this.templateFile);
 
-            if (generateType == MemoryCollection.optionsHandle)
+            if (generateType == SaveFileGenerateType.AllCodesToSingleFile)
             {
                 using (StreamReader streamReader = File.OpenText(templateFile))
                 {
                     string fileContent = streamReader.ReadToEnd();
                     fileContent = Generator.ReplacePlaceholders(fileContent);
 
-                    using (StreamWriter writer = new StreamWriter(Generator.ReplacePlaceholders(generateFilePath), fileMode == DeviceLayout.optionsHandle))
+                    using (StreamWriter writer = new StreamWriter(Generator.ReplacePlaceholders(generateFilePath), fileMode == SaveFileMode.Append))
                     {
                         writer.Write(fileContent);
                     }
                 }
             }
 
-            if (generateType == MemoryCollection.namesSet)
+            if (generateType == SaveFileGenerateType.EachCodeToSeparateFile)
             {
                 using (StreamReader streamReader = File.OpenText(templateFile))
                 {
@@ -99,7 +99,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
                         Generator.previousReason = n;
                         var updatedContent = Generator.ReplacePlaceholders(fileContent);
 
-                        using (StreamWriter writer = new StreamWriter(Generator.ReplacePlaceholders(generateFilePath), fileMode == DeviceLayout.optionsHandle))
+                        using (StreamWriter writer = new StreamWriter(Generator.ReplacePlaceholders(generateFilePath), fileMode == SaveFileMode.Append))
                         {
                             writer.Write(updatedContent);
                         }

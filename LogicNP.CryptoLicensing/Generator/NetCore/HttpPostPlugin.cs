@@ -64,15 +64,15 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
 		public override bool SaveSettings(XmlNode node)
 		{
-			MenuSerializer.SplitClient(node, "URL", url);
-			MenuSerializer.SplitClient(node, "PostData", postData);
+			MenuSerializer.AppendAttribute(node, "URL", url);
+			MenuSerializer.AppendAttribute(node, "PostData", postData);
 			return base.SaveSettings(node);
 		}
 
 		public override bool LoadSettings(XmlNode node)
 		{
-			url = MenuSerializer.PublishComponent(node, "URL", url);
-			postData = MenuSerializer.PublishComponent(node, "PostData", postData);
+			url = MenuSerializer.ReadAttribute(node, "URL", url);
+			postData = MenuSerializer.ReadAttribute(node, "PostData", postData);
 			return base.LoadSettings(node);
 		}
 	}

@@ -181,60 +181,60 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 	/// <summary>
 	/// Unit of a profile's relative expiry: days, months, years.
 	/// </summary>
-	internal enum ImageEventArgs
+	internal enum ExpiryTimeSpanUnit
 	{
-		namesSet,
-		optionsHandle,
-		userDataPosition
+		Days,
+		Months,
+		Years
 	}
 
 	/// <summary>
 	/// Unit of a floating lease period: minutes, hours, days.
 	/// </summary>
-	internal enum DriveFactory
+	internal enum LeasePeriodUnit
 	{
-		namesSet,
-		optionsHandle,
-		userDataPosition
+		Minutes,
+		Hours,
+		Days
 	}
 
 	/// <summary>
 	/// Encoding of an explicitly specified machine code: Base64, base-32 text, UTF-8 text.
 	/// </summary>
-	internal enum NodeSet
+	internal enum MachineCodeEncoding
 	{
-		namesSet,
-		optionsHandle,
-		userDataPosition
+		Base64,
+		Base32,
+		Utf8Text
 	}
 
 	/// <summary>
 	/// Output of the Save To File plugin: one file per code, or all codes in one file.
 	/// </summary>
-	internal enum MemoryCollection
+	internal enum SaveFileGenerateType
 	{
-		namesSet,
-		optionsHandle
+		EachCodeToSeparateFile,
+		AllCodesToSingleFile
 	}
 
 	/// <summary>
 	/// File mode of the Save To File plugin: overwrite, or append.
 	/// </summary>
-	internal enum DeviceLayout
+	internal enum SaveFileMode
 	{
-		namesSet,
-		optionsHandle
+		Overwrite,
+		Append
 	}
 
 	/// <summary>
 	/// License-management column families; the names are the column-name prefixes.
 	/// </summary>
-	internal enum ToolboxScope
+	internal enum LicenseMgmtFieldScope
 	{
 		LS,
 		DataField,
 		LicFeature
 	}
 
-	internal delegate string FormSet(string value);
+	internal delegate string ReplacementDelegate(string value);
 }

@@ -18,9 +18,9 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 		internal const string userDataPosition = "ABCDEFGHJKLMNPQRSTUVWXY123456789";
 
 		// separator of the custom-info values
-		internal const string optionsSet = "`";
+		internal const string CustomInfoSeparator = "`";
 
-		internal static T PublishComponent<T>(XmlNode node, string name, T defaultValue)
+		internal static T ReadAttribute<T>(XmlNode node, string name, T defaultValue)
 		{
 			XmlAttribute attribute = node.Attributes[name];
 			if (attribute == null)
@@ -34,7 +34,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 			return (T)TypeDescriptor.GetConverter(typeof(T)).ConvertFromInvariantString(attribute.Value);
 		}
 
-		internal static XmlAttribute SplitClient<T>(XmlNode node, string name, T value)
+		internal static XmlAttribute AppendAttribute<T>(XmlNode node, string name, T value)
 		{
 			XmlAttribute attribute = node.OwnerDocument.CreateAttribute(name);
 			attribute.Value = Convert.ToString(value, CultureInfo.InvariantCulture);
@@ -42,7 +42,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 			return attribute;
 		}
 
-		internal static XmlNode RebuildMemory(XmlNode parent, string name)
+		internal static XmlNode AppendElement(XmlNode parent, string name)
 		{
 			return parent.AppendChild(parent.OwnerDocument.CreateElement(name));
 		}
@@ -137,7 +137,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 			return result.ToString();
 		}
 
-		internal static string SelectBuilder(string code, int length)
+		internal static string SplitIntoLines(string code, int length)
 		{
 			return RemoveConnection(code, Environment.NewLine, length, false);
 		}
@@ -183,7 +183,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
 		internal static string NavigateNetwork(string text, bool record)
 		{
-			byte[] hash = BuilderStream.DisconnectGroup(Encoding.UTF8.GetBytes(text), 32771u);
+			byte[] hash = BuilderStream.DisconnectGroup(Encoding.UTF8.GetBytes(text), ProcessList.CALG_MD5);
 			if (record)
 			{
 				CleanBookmark(hash);
@@ -221,14 +221,14 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 			return text.Split(separators, StringSplitOptions.None);
 		}
 
-		internal static string NavigateDatabase(string value)
+		internal static string EscapeSeparator(string value)
 		{
-			return value.Replace(optionsSet, "~" + optionsSet);
+			return value.Replace(CustomInfoSeparator, "~" + CustomInfoSeparator);
 		}
 
-		internal static string CloseAddin(string value)
+		internal static string UnescapeSeparator(string value)
 		{
-			return value.Replace("~" + optionsSet, optionsSet);
+			return value.Replace("~" + CustomInfoSeparator, CustomInfoSeparator);
 		}
 
 		internal static string DeleteDevice(string url, string method)
@@ -250,41 +250,41 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 			return body.ToString();
 		}
 
-		internal static TimeSpan SaveSelection(int value, DriveFactory unit)
+		internal static TimeSpan ToTimeSpan(int value, LeasePeriodUnit unit)
 		{
-			if (unit == DriveFactory.namesSet)
+			if (unit == LeasePeriodUnit.Minutes)
 			{
 				return TimeSpan.FromMinutes(value);
 			}
-			if (unit == DriveFactory.optionsHandle)
+			if (unit == LeasePeriodUnit.Hours)
 			{
 				return TimeSpan.FromHours(value);
 			}
 			return TimeSpan.FromDays(value);
 		}
 
-		internal static void DisposeEditor(out int value, out DriveFactory unit, TimeSpan period)
+		internal static void FromTimeSpan(out int value, out LeasePeriodUnit unit, TimeSpan period)
 		{
 			int minutes = (int)period.TotalMinutes;
 			if (minutes % (24 * 60) == 0)
 			{
 				value = minutes / (24 * 60);
-				unit = DriveFactory.userDataPosition;
+				unit = LeasePeriodUnit.Days;
 			}
 			else if (minutes % 60 == 0)
 			{
 				value = minutes / 60;
-				unit = DriveFactory.optionsHandle;
+				unit = LeasePeriodUnit.Hours;
 			}
 			else
 			{
 				value = minutes;
-				unit = DriveFactory.namesSet;
+				unit = LeasePeriodUnit.Minutes;
 			}
 		}
 
 		// plugin codebase: absolute path from the one stored relative to the project file
-		internal static string ResolveToolbar(string projectPath, string codebase)
+		internal static string GetAbsoluteCodebase(string projectPath, string codebase)
 		{
 			if (ExtractQueue(projectPath) || ExtractQueue(codebase))
 			{
@@ -294,7 +294,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 		}
 
 		// plugin codebase: relative to the project file, as stored
-		internal static string FreePackage(string projectPath, string codebase)
+		internal static string GetRelativeCodebase(string projectPath, string codebase)
 		{
 			if (ExtractQueue(projectPath) || ExtractQueue(codebase))
 			{
@@ -304,7 +304,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 			return relative.IsAbsoluteUri ? codebase : Uri.UnescapeDataString(relative.ToString()).Replace('/', Path.DirectorySeparatorChar);
 		}
 
-		internal static object SearchView(Guid clsid)
+		internal static object CreateInstanceFromClsid(Guid clsid)
 		{
 			return Activator.CreateInstance(Type.GetTypeFromCLSID(clsid));
 		}

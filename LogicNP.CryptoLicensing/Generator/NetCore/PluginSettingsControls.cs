@@ -193,9 +193,9 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 			filePath.Text = plugin.generateFilePath;
 			fileMode.SelectedIndex = (int)plugin.fileMode;
 			templateFile.TextChanged += (s, a) => plugin.templateFile = templateFile.Text;
-			generateType.SelectedIndexChanged += (s, a) => plugin.generateType = (MemoryCollection)generateType.SelectedIndex;
+			generateType.SelectedIndexChanged += (s, a) => plugin.generateType = (SaveFileGenerateType)generateType.SelectedIndex;
 			filePath.TextChanged += (s, a) => plugin.generateFilePath = filePath.Text;
-			fileMode.SelectedIndexChanged += (s, a) => plugin.fileMode = (DeviceLayout)fileMode.SelectedIndex;
+			fileMode.SelectedIndexChanged += (s, a) => plugin.fileMode = (SaveFileMode)fileMode.SelectedIndex;
 		}
 	}
 
@@ -340,7 +340,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 			machineCode.Value = plugin.machineCode;
 			encoding.SelectedIndex = (int)plugin.encoding;
 			machineCode.TextChanged += (s, a) => plugin.machineCode = machineCode.Value;
-			encoding.SelectedIndexChanged += (s, a) => plugin.encoding = (NodeSet)encoding.SelectedIndex;
+			encoding.SelectedIndexChanged += (s, a) => plugin.encoding = (MachineCodeEncoding)encoding.SelectedIndex;
 		}
 	}
 

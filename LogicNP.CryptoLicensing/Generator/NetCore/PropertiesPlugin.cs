@@ -92,10 +92,10 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 			foreach (Property prop in properties)
 			{
 				XmlNode propNode = node.AppendChild(node.OwnerDocument.CreateElement("Property"));
-				MenuSerializer.SplitClient(propNode, "Name", prop.name);
-				MenuSerializer.SplitClient(propNode, "Value", prop.currentValue);
-				MenuSerializer.SplitClient(propNode, "DefaultValue", prop.defaultValue);
-				MenuSerializer.SplitClient(propNode, "SaveInProfile", prop.saveInProfile);
+				MenuSerializer.AppendAttribute(propNode, "Name", prop.name);
+				MenuSerializer.AppendAttribute(propNode, "Value", prop.currentValue);
+				MenuSerializer.AppendAttribute(propNode, "DefaultValue", prop.defaultValue);
+				MenuSerializer.AppendAttribute(propNode, "SaveInProfile", prop.saveInProfile);
 			}
 			return base.SaveSettings(node);
 		}
@@ -105,10 +105,10 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 			properties.Clear();
 			foreach (XmlNode propNode in node.SelectNodes("Property"))
 			{
-				Property prop = new Property(MenuSerializer.PublishComponent(propNode, "Name", string.Empty));
-				prop.currentValue = MenuSerializer.PublishComponent(propNode, "Value", string.Empty);
-				prop.defaultValue = MenuSerializer.PublishComponent(propNode, "DefaultValue", string.Empty);
-				prop.saveInProfile = MenuSerializer.PublishComponent(propNode, "SaveInProfile", false);
+				Property prop = new Property(MenuSerializer.ReadAttribute(propNode, "Name", string.Empty));
+				prop.currentValue = MenuSerializer.ReadAttribute(propNode, "Value", string.Empty);
+				prop.defaultValue = MenuSerializer.ReadAttribute(propNode, "DefaultValue", string.Empty);
+				prop.saveInProfile = MenuSerializer.ReadAttribute(propNode, "SaveInProfile", false);
 				properties.Add(prop);
 			}
 			return base.LoadSettings(node);

@@ -4,17 +4,17 @@ using System.Text;
 
 namespace LogicNP.CryptoLicensing.Generator.NetCore
 {
-    internal sealed class EditorEditor
+    internal sealed class StringReplacements
     {
         private Hashtable m_replacementTable;
 
-        public EditorEditor()
+        public StringReplacements()
             : base()
         {
             m_replacementTable = new Hashtable();
         }
 
-        internal string AttachStream(string sourceString)
+        internal string GetReplacedString(string sourceString)
         {
             if (String.IsNullOrEmpty(sourceString))
             {
@@ -42,7 +42,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
                 }
                 String keyword = sourceString.Substring(startIndex + 1, endIndex - startIndex - 1);
                 String keywordValue;
-                if (CopyToolbox(keyword, out keywordValue))
+                if (TryGetKeywordValue(keyword, out keywordValue))
                 {
                     result.Append(keywordValue);
                     spos = endIndex + 1;
@@ -54,19 +54,19 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
             return (result.ToString());
         }
 
-        internal void SelectDirectory(string keyword, object value)
+        internal void SetReplacement(string keyword, object value)
         {
             m_replacementTable[keyword] = value;
         }
 
-        internal bool CopyToolbox(string keyword, out string keywordValue)
+        internal bool TryGetKeywordValue(string keyword, out string keywordValue)
         {
             try
             {
                 Object keywordObject = m_replacementTable[keyword];
                 if (keywordObject != null)
                 {
-                    FormSet replacementDelegate = keywordObject as FormSet;
+                    ReplacementDelegate replacementDelegate = keywordObject as ReplacementDelegate;
                     if (replacementDelegate != null) // Is Delegate
                     {
                         keywordValue = replacementDelegate(String.Empty); // Pass Empty Keyword Suffix
@@ -79,7 +79,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
                 if (suffixDelim > 0)
                 {
                     String keywordPrefix = keyword.Substring(0, suffixDelim);
-                    FormSet replacementDelegate = m_replacementTable[keywordPrefix] as FormSet;
+                    ReplacementDelegate replacementDelegate = m_replacementTable[keywordPrefix] as ReplacementDelegate;
                     if (replacementDelegate != null)
                     {
                         keywordValue = replacementDelegate(keyword.Substring(suffixDelim + 1));

@@ -38,13 +38,13 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
         public override bool SaveSettings(System.Xml.XmlNode node)
         {
-            MenuSerializer.SplitClient(node, "MachineCode", (int)machineCode);
+            MenuSerializer.AppendAttribute(node, "MachineCode", (int)machineCode);
             return base.SaveSettings(node);
         }
 
         public override bool LoadSettings(System.Xml.XmlNode node)
         {
-            machineCode = (byte)MenuSerializer.PublishComponent(node, "MachineCode", (int)machineCode);
+            machineCode = (byte)MenuSerializer.ReadAttribute(node, "MachineCode", (int)machineCode);
             return base.LoadSettings(node);
         }
 

@@ -39,7 +39,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
         public override Boolean SaveSettings(XmlNode node)
         {
 
-            XmlAttribute xmlAttributePlugin = MenuSerializer.SplitClient(node, "Critical", critical);
+            XmlAttribute xmlAttributePlugin = MenuSerializer.AppendAttribute(node, "Critical", critical);
 
             return (base.SaveSettings(node));
 
@@ -48,7 +48,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
         public override Boolean LoadSettings(XmlNode node)
         {
 
-            this.critical = MenuSerializer.PublishComponent(node, "Critical", this.critical);
+            this.critical = MenuSerializer.ReadAttribute(node, "Critical", this.critical);
 
             return (base.LoadSettings(node));
 

@@ -6,18 +6,18 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 	/// A column of the license-management table: <c>LS_&lt;value&gt;</c>, <c>DataField_&lt;field&gt;</c>
 	/// or <c>LicFeature_&lt;n&gt;</c>; gives its SQL type and its value for the code being generated.
 	/// </summary>
-	internal class ToolboxSettings
+	internal class LicenseMgmtField
 	{
 		internal string name;
 		internal string suffix;
-		internal ToolboxScope scope;
+		internal LicenseMgmtFieldScope scope;
 		internal int featureId;
 
-		internal ToolboxSettings(string suffix, ToolboxScope scope) : this(suffix, scope, -1)
+		internal LicenseMgmtField(string suffix, LicenseMgmtFieldScope scope) : this(suffix, scope, -1)
 		{
 		}
 
-		internal ToolboxSettings(string suffix, ToolboxScope scope, int featureId)
+		internal LicenseMgmtField(string suffix, LicenseMgmtFieldScope scope, int featureId)
 		{
 			this.suffix = suffix;
 			this.scope = scope;
@@ -25,14 +25,14 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 			this.name = scope.ToString() + "_" + suffix;
 		}
 
-		internal string EnableServer(CryptoLicenseGenerator generator, DBWorker dbWorker)
+		internal string GetTypeDefinition(CryptoLicenseGenerator generator, DBWorker dbWorker)
 		{
 			switch (scope)
 			{
-				case ToolboxScope.LicFeature:
+				case LicenseMgmtFieldScope.LicFeature:
 					return dbWorker.GetBooleanTypeDefinition();
-				case ToolboxScope.DataField:
-					object value = ViewDomain(generator);
+				case LicenseMgmtFieldScope.DataField:
+					object value = GetValue(generator);
 					if (value is DateTime)
 					{
 						return dbWorker.GetDATETIMETypeDefinition();
@@ -60,14 +60,14 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 			return dbWorker.GetLongVarcharTypeDefinition(2000);
 		}
 
-		internal object ViewDomain(CryptoLicenseGenerator generator)
+		internal object GetValue(CryptoLicenseGenerator generator)
 		{
 			int index = generator.previousReason;
 			switch (scope)
 			{
-				case ToolboxScope.LicFeature:
+				case LicenseMgmtFieldScope.LicFeature:
 					return generator.IsFeaturePresentEx(featureId, false);
-				case ToolboxScope.DataField:
+				case LicenseMgmtFieldScope.DataField:
 					return generator.FreeNode(suffix);
 			}
 			switch (suffix.ToLower())

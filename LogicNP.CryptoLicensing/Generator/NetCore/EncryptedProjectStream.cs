@@ -4,46 +4,46 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 {
 	/// <summary>
 	/// The encrypted project format over a stream: every byte read or written is inverted,
-	/// as PartitionService does for a project file. Closing it flushes, and leaves the stream open.
+	/// as EncryptedProjectFileStream does for a project file. Closing it flushes, and leaves the stream open.
 	/// </summary>
-	internal sealed class BookmarkDictionary : Stream
+	internal sealed class EncryptedProjectStream : Stream
 	{
-		private Stream namesSet;
+		private Stream innerStream;
 
-		internal BookmarkDictionary(Stream stream)
+		internal EncryptedProjectStream(Stream stream)
 		{
-			namesSet = stream;
+			innerStream = stream;
 		}
 
 		public override bool CanRead
 		{
-			get { return namesSet.CanRead; }
+			get { return innerStream.CanRead; }
 		}
 
 		public override bool CanSeek
 		{
-			get { return namesSet.CanSeek; }
+			get { return innerStream.CanSeek; }
 		}
 
 		public override bool CanWrite
 		{
-			get { return namesSet.CanWrite; }
+			get { return innerStream.CanWrite; }
 		}
 
 		public override long Length
 		{
-			get { return namesSet.Length; }
+			get { return innerStream.Length; }
 		}
 
 		public override long Position
 		{
-			get { return namesSet.Position; }
-			set { namesSet.Position = value; }
+			get { return innerStream.Position; }
+			set { innerStream.Position = value; }
 		}
 
 		public override int Read(byte[] buffer, int offset, int count)
 		{
-			int read = namesSet.Read(buffer, offset, count);
+			int read = innerStream.Read(buffer, offset, count);
 			for (int i = 0; i < read; i++)
 			{
 				buffer[offset + i] = (byte)~buffer[offset + i];
@@ -58,29 +58,29 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 			{
 				data[i] = (byte)~buffer[offset + i];
 			}
-			namesSet.Write(data, 0, count);
+			innerStream.Write(data, 0, count);
 		}
 
 		public override void Flush()
 		{
-			namesSet.Flush();
+			innerStream.Flush();
 		}
 
 		public override long Seek(long offset, SeekOrigin origin)
 		{
-			return namesSet.Seek(offset, origin);
+			return innerStream.Seek(offset, origin);
 		}
 
 		public override void SetLength(long value)
 		{
-			namesSet.SetLength(value);
+			innerStream.SetLength(value);
 		}
 
 		protected override void Dispose(bool disposing)
 		{
-			if (disposing && namesSet.CanWrite)
+			if (disposing && innerStream.CanWrite)
 			{
-				namesSet.Flush();
+				innerStream.Flush();
 			}
 			base.Dispose(disposing);
 		}

@@ -5,7 +5,7 @@ using System.ComponentModel;
 namespace LogicNP.CryptoLicensing.Generator.NetCore
 {
     [EditorBrowsable(EditorBrowsableState.Never)]
-    internal sealed class PartitionService : FileStream
+    internal sealed class EncryptedProjectFileStream : FileStream
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="T:System.IO.FileStream"/> class with the specified path, creation mode, read/write and sharing permission.
@@ -14,7 +14,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
         /// <param name="mode">A constant that determines how to open or create the file.</param>
         /// <param name="access">A constant that determines how the file can be accessed by the <see cref="T:System.IO.FileStream"/> object. This also determines the values returned by the <see cref="P:System.IO.FileStream.CanRead"/> and <see cref="P:System.IO.FileStream.CanWrite"/> properties of the <see cref="T:System.IO.FileStream"/> object. <see cref="P:System.IO.FileStream.CanSeek"/> is <see langword="true"/> if path specifies a disk file.</param>
         /// <param name="share">A constant that determines how the file will be shared by processes.</param>
-        internal PartitionService(String path, FileMode mode, FileAccess access, FileShare share)
+        internal EncryptedProjectFileStream(String path, FileMode mode, FileAccess access, FileShare share)
             : base(path, mode, access, share)
         {
         }

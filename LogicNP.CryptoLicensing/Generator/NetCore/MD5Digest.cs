@@ -5,7 +5,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
     /// <summary>
     /// MD5 message digest.
     /// </summary>
-    internal sealed class DeploymentType
+    internal sealed class MD5Digest
     {
         // Private Variables
         private byte[] m_data;
@@ -36,7 +36,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
         private int m_workspaceLen;
 
         // Public Functions
-        internal DeploymentType()
+        internal MD5Digest()
         {
             this.m_data = new byte[4];
             Initialize();
@@ -86,7 +86,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
                 Write(0);
 
             // add the 64-bit message length in bits
-            CreateWorkspace(bits);
+            WriteLength(bits);
 
             Transform();
         }
@@ -108,7 +108,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
             }
         }
 
-        internal void CreateWorkspace(long bitlen)
+        internal void WriteLength(long bitlen)
         {
 
             int lenLo = (int)(bitlen & 0xFFFFFFFFL);

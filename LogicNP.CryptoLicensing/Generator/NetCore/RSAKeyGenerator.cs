@@ -8,26 +8,26 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 	/// Makes a new RSA key of 64 to 3072 bits in the BuilderStream key format:
 	/// with the framework RSA from 384 bits on, with System.Numerics below.
 	/// </summary>
-	internal sealed class AssemblyConverter
+	internal sealed class RSAKeyGenerator
 	{
-		private int namesSet;
+		private int keyBits;
 
-		internal static AssemblyConverter IncreaseResource(int bits)
+		internal static RSAKeyGenerator Create(int bits)
 		{
-			AssemblyConverter converter = new AssemblyConverter();
-			converter.namesSet = bits;
+			RSAKeyGenerator converter = new RSAKeyGenerator();
+			converter.keyBits = bits;
 			return converter;
 		}
 
-		internal MenuItemSite get_CopyToolbox()
+		internal RSAKeyPair GenerateKey()
 		{
-			int bits = namesSet;
+			int bits = keyBits;
 			if (bits >= 384)
 			{
 				using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(bits))
 				{
 					RSAParameters key = rsa.ExportParameters(true);
-					return new MenuItemSite(BuilderStream.WriteKey(bits, key.Modulus, key.Exponent, key.D, key.P, key.Q, key.DP, key.DQ, key.InverseQ));
+					return new RSAKeyPair(BuilderStream.WriteKey(bits, key.Modulus, key.Exponent, key.D, key.P, key.Q, key.DP, key.DQ, key.InverseQ));
 				}
 			}
 			BigInteger e = 65537;
@@ -38,7 +38,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 				q = Prime(bits / 2, e);
 			}
 			BigInteger d = Inverse(e, (p - 1) * (q - 1));
-			return new MenuItemSite(BuilderStream.WriteKey(bits, BuilderStream.ToBytes(p * q, bits / 8), BuilderStream.ToBytes(e, 3), BuilderStream.ToBytes(d, bits / 8)));
+			return new RSAKeyPair(BuilderStream.WriteKey(bits, BuilderStream.ToBytes(p * q, bits / 8), BuilderStream.ToBytes(e, 3), BuilderStream.ToBytes(d, bits / 8)));
 		}
 
 		// a prime of exactly bits bits, its two top bits set, with e prime to prime - 1
@@ -108,20 +108,20 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 	}
 
 	/// <summary>
-	/// A key made by AssemblyConverter.
+	/// A key made by RSAKeyGenerator.
 	/// </summary>
-	internal sealed class MenuItemSite
+	internal sealed class RSAKeyPair
 	{
-		private byte[] namesSet;
+		private byte[] keyBytes;
 
-		internal MenuItemSite(byte[] key)
+		internal RSAKeyPair(byte[] key)
 		{
-			namesSet = key;
+			keyBytes = key;
 		}
 
-		internal byte[] ToggleAction()
+		internal byte[] GetBytes()
 		{
-			return namesSet;
+			return keyBytes;
 		}
 	}
 }
