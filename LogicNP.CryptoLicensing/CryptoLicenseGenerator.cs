@@ -29,9 +29,9 @@ namespace LogicNP.CryptoLicensing
 		internal const int rootUri = 30000 ;
         internal const UInt32 filterAvailable = 15 ;
         internal const UInt32 childVersion = 1023 ;
-        internal const int previousNames = 2040;
+        internal const int MaxFeatureBit = 2040;
         internal const int containerHandle = 4;
-        internal const int lineCache = 10;
+        internal const int SerialHashLength = 10;
 
 		internal AssistantScope lineSet;
 
@@ -41,10 +41,10 @@ namespace LogicNP.CryptoLicensing
 		[EditorBrowsable(EditorBrowsableState.Never)]
         public const float CurrentProjectFileVersion = 3.7f ;
 
-        internal const string currentUserData = "LicenseProject";
+        internal const string DefaultProjectName = "LicenseProject";
 
-		internal List<Exception> lockCollection ;
-		internal bool userDataCache ;
+		internal List<Exception> loadErrors ;
+		internal bool saveInXmlFormat ;
 
 		private static FileDictionary[] queryEnabled =
 			{
@@ -57,7 +57,7 @@ namespace LogicNP.CryptoLicensing
 		private static byte[] outputDisposed = { 0x00, 0x00, 0x00, 0x00 } ;
 		private static byte[] logLength = { 0x00, 0x00, 0x00, 0x00 } ;
 		internal const int rootWindow = 384 ;
-		private bool firstLine ;
+		private bool userDataFromPlugin ;
         internal static byte[] lastLog =
         {
             0x00, 0x00, 0x00, 0x00, 0x00, 0x00,
@@ -66,68 +66,68 @@ namespace LogicNP.CryptoLicensing
         internal static bool urlMap;
         internal static bool childHandler;
 
-		private string versionInstance ;
+		private string currentLicenseCode ;
 
-		private string addressSet ;
-		private string syncObjectID ;
-		private string parentData ;
+		private string currentProcessedLicenseCode ;
+		private string currentSerialCode ;
+		private string currentProcessedSerialCode ;
 
-		private long syncObjectList ;
+		private long currentId ;
 
 		private bool activeUrl ;
 		private static bool rootFilter = true;
-		internal ArrayList propStoreCollection = new ArrayList();
-		internal string queryInitialized = String.Empty;
-		internal string propStoreList = currentUserData;
+		internal ArrayList plugins = new ArrayList();
+		internal string hostAssemblyPath = String.Empty;
+		internal string projectName = DefaultProjectName;
 
-		internal float    captionCache   = 1.0f ;
-		internal string   @lock = String.Empty;
-		internal string   valuesEnabled = String.Empty;
+		internal float    projectFileVersion   = 1.0f ;
+		internal string   licenseServiceFolderPath = String.Empty;
+		internal string   projectFilePath = String.Empty;
 
-		internal int previousReason = -1 ;
-		internal int dataMap    = -1;
-		internal bool firstKeywords = true;
+		internal int currentCodeIndex = -1 ;
+		internal int activeProfileIndex    = -1;
+		internal bool addPaddingToSerial = true;
 
-		internal RSAKeyList userDataAvailable ;
+		internal RSAKeyList keys ;
 
-        private int currentQuery;
+        private int activeKeyIndex;
 
-		internal int previousValues = 4 ;
+		internal int serialGroupingCount = 4 ;
 		internal int captionHeader  = 1 ;
 
-		internal StringCollection keywordsDisposed = new StringCollection();
+		internal StringCollection featureNames = new StringCollection();
 		internal List<Profile> nextAddress = new List<Profile>();
-		internal long[] logList = null;
-		internal string[] lastFont = null;
-		internal string[] addressEnabled = null;
-		internal string[] managerHandle = null;
-		internal string[] keywordsInstance = null;
-		internal CryptoLicenseGeneratorUserDataPlugin firstNode  = null;
-		internal CryptoLicenseGeneratorSettingsPlugin containerID = null;
-		internal MachineCodePlugin firstId = null;
-		internal CryptoLicenseGeneratorDBWorkerPlugin addressCount = null;
+		internal long[] ids = null;
+		internal string[] licenseCodes = null;
+		internal string[] processedLicenseCodes = null;
+		internal string[] serialCodes = null;
+		internal string[] processedSerialCodes = null;
+		internal CryptoLicenseGeneratorUserDataPlugin activeUserDataPlugin  = null;
+		internal CryptoLicenseGeneratorSettingsPlugin activePostProcessorPlugin = null;
+		internal MachineCodePlugin activeMachineCodePlugin = null;
+		internal CryptoLicenseGeneratorDBWorkerPlugin activeDBWorkerPlugin = null;
 
-		private StringReplacements keywordsEnabled = new StringReplacements();
+		private StringReplacements placeholderReplacements = new StringReplacements();
 
-		internal LicenseManagement firstTimer ;
+		internal LicenseManagement licenseManagement ;
 
-		internal bool logCollection = true ;
-		internal List<Assembly> previousLine = new List<Assembly>();
+		internal bool honorSettingsChangedNotifications = true ;
+		internal List<Assembly> pluginSearchAssemblies = new List<Assembly>();
 
         internal static readonly String versionToken = "SubscriptionValidTill";
 
         internal static ActionInvoker activeSession;
 
-        private CreateLicenseInstanceHandler pathEnabled = null ;
-        private PropertiesPlugin generatorCount = null ;
-        private EventHandler childCaption = null ;
+        private CreateLicenseInstanceHandler createLicenseInstanceHandler = null ;
+        private PropertiesPlugin propertiesPlugin = null ;
+        private EventHandler settingsChanged = null ;
 
-        private EventHandler keywordsCache = null ;
+        private EventHandler syncUI = null ;
         
 		public CryptoLicenseGenerator()
 		{
 			InitObject() ;
-			SaveTemplate();
+			ResetCodesAndPlaceholders();
 		}
 
 		public CryptoLicenseGenerator(int keyStrength)
@@ -139,7 +139,7 @@ namespace LogicNP.CryptoLicensing
 				throw new InvalidOperationException( "Projects cannot be created or saved in the Sales Edition." ) ;
 			}
 
-			RSAKey key = CreateKey( keyStrength, propStoreList );
+			RSAKey key = CreateKey( keyStrength, projectName );
 			ActiveKeyIndex = 0 ;
 
 			if ( dataHeader == null )
@@ -147,55 +147,55 @@ namespace LogicNP.CryptoLicensing
 				throw new Exception( "Cannot create key" );
 			}
 
-            propStoreCollection.Add(new PluginInfo(String.Empty, "BasicSettingsPlugin", this));
-            containerID = ((PluginInfo)propStoreCollection[propStoreCollection.Count - 1]).GetPlugin() as CryptoLicenseGeneratorSettingsPlugin;
+            plugins.Add(new PluginInfo(String.Empty, "BasicSettingsPlugin", this));
+            activePostProcessorPlugin = ((PluginInfo)plugins[plugins.Count - 1]).GetPlugin() as CryptoLicenseGeneratorSettingsPlugin;
 
-            propStoreCollection.Add(new PluginInfo(String.Empty, "BasicUserDataPlugin", this));
-            firstNode = ((PluginInfo)propStoreCollection[propStoreCollection.Count - 1]).GetPlugin() as CryptoLicenseGeneratorUserDataPlugin;
+            plugins.Add(new PluginInfo(String.Empty, "BasicUserDataPlugin", this));
+            activeUserDataPlugin = ((PluginInfo)plugins[plugins.Count - 1]).GetPlugin() as CryptoLicenseGeneratorUserDataPlugin;
 
-            propStoreCollection.Add(new PluginInfo(String.Empty, "GenerateFilePlugin", this));
-			int PropertiesPluginIndex = propStoreCollection.Add( new PluginInfo(String.Empty, "PropertiesPlugin", this));
-			generatorCount = ((PluginInfo)propStoreCollection[PropertiesPluginIndex]).GetPlugin() as PropertiesPlugin;
-			propStoreCollection.Add(new PluginInfo(String.Empty, "ExternalProgramsPlugin", this));
-			int MachineCodePluginIndex = propStoreCollection.Add(new PluginInfo(String.Empty, "LocalMachineCodePlugin", this));
-            firstId = ((PluginInfo)propStoreCollection[propStoreCollection.Count - 1]).GetPlugin() as MachineCodePlugin;
+            plugins.Add(new PluginInfo(String.Empty, "GenerateFilePlugin", this));
+			int PropertiesPluginIndex = plugins.Add( new PluginInfo(String.Empty, "PropertiesPlugin", this));
+			propertiesPlugin = ((PluginInfo)plugins[PropertiesPluginIndex]).GetPlugin() as PropertiesPlugin;
+			plugins.Add(new PluginInfo(String.Empty, "ExternalProgramsPlugin", this));
+			int MachineCodePluginIndex = plugins.Add(new PluginInfo(String.Empty, "LocalMachineCodePlugin", this));
+            activeMachineCodePlugin = ((PluginInfo)plugins[plugins.Count - 1]).GetPlugin() as MachineCodePlugin;
 
-			propStoreCollection.Add(new PluginInfo(String.Empty, "ExplicitMachineCodePlugin", this));
-			int TestModeMachineCodePluginIndex = propStoreCollection.Add(new PluginInfo(String.Empty, "TestModeMachineCodePlugin", this));
+			plugins.Add(new PluginInfo(String.Empty, "ExplicitMachineCodePlugin", this));
+			int TestModeMachineCodePluginIndex = plugins.Add(new PluginInfo(String.Empty, "TestModeMachineCodePlugin", this));
 
-			int HttpPostPluginIndex = propStoreCollection.Add(new PluginInfo(String.Empty, "HttpPostPlugin", this));
+			int HttpPostPluginIndex = plugins.Add(new PluginInfo(String.Empty, "HttpPostPlugin", this));
 
-			propStoreCollection.Add(new PluginInfo(String.Empty, "SQLDBWorker", this));
-            addressCount = ((PluginInfo)propStoreCollection[propStoreCollection.Count - 1]).GetPlugin() as CryptoLicenseGeneratorDBWorkerPlugin;
+			plugins.Add(new PluginInfo(String.Empty, "SQLDBWorker", this));
+            activeDBWorkerPlugin = ((PluginInfo)plugins[plugins.Count - 1]).GetPlugin() as CryptoLicenseGeneratorDBWorkerPlugin;
 
-            int OleDBWorkerPluginIndex = propStoreCollection.Add(new PluginInfo(String.Empty, "OLEDBWorker", this));
-			propStoreCollection.Add(new PluginInfo(String.Empty, "UpdateLicenseDatabasePlugin", this));
+            int OleDBWorkerPluginIndex = plugins.Add(new PluginInfo(String.Empty, "OLEDBWorker", this));
+			plugins.Add(new PluginInfo(String.Empty, "UpdateLicenseDatabasePlugin", this));
 			
 			if ( IncreaseFeature( ServerSite.optionsHandle ) )
 			{
 				Profile defaultProfile = new Profile("Normal License");
-				defaultProfile.namesSet = nextAddress.Count ;
+				defaultProfile.id = nextAddress.Count ;
 				nextAddress.Add( defaultProfile ) ;
 				
 				Profile evalProfile = new Profile("30-Day Evaluation License");
-				evalProfile.userDataPosition.MaxUsageDays = 30;				
-				evalProfile.namesSet = nextAddress.Count ;
+				evalProfile.licenseSettings.MaxUsageDays = 30;				
+				evalProfile.id = nextAddress.Count ;
 				nextAddress.Add( evalProfile ) ;
 			}
 			else
 			{
 				Profile defaultProfile = new Profile( "Default License (Standard edition)");
-				defaultProfile.namesSet = nextAddress.Count ;
+				defaultProfile.id = nextAddress.Count ;
 				nextAddress.Add( defaultProfile ) ;
 			}
             
-			int lFeatureIndex = keywordsDisposed.Add("Standard");
-			keywordsDisposed.Add("Professional");
-			keywordsDisposed.Add("Enterprise");
+			int lFeatureIndex = featureNames.Add("Standard");
+			featureNames.Add("Professional");
+			featureNames.Add("Enterprise");
 
-			dataMap    = -1 ;
+			activeProfileIndex    = -1 ;
 
-			SaveTemplate();
+			ResetCodesAndPlaceholders();
 		}
 
 		public CryptoLicenseGenerator( string filepath )
@@ -215,16 +215,16 @@ namespace LogicNP.CryptoLicensing
 			CloneBookmark(null);
 		}
 
-		internal ArrayList get_DisableCommand()
+		internal ArrayList GetPlugins()
 		{
-			return propStoreCollection;
+			return plugins;
 		}
 
 		public CryptoLicenseGeneratorUserDataPlugin GetUserDataPluginFromName( string name )
 		{
 			try
 			{
-				foreach ( PluginInfo pluginInfo in propStoreCollection )
+				foreach ( PluginInfo pluginInfo in plugins )
 				{
 					if ( pluginInfo.GetPlugin() is CryptoLicenseGeneratorUserDataPlugin )
 					{
@@ -243,7 +243,7 @@ namespace LogicNP.CryptoLicensing
 		{
 			try
 			{
-				foreach ( PluginInfo pluginInfo in propStoreCollection )
+				foreach ( PluginInfo pluginInfo in plugins )
 				{
 					try
 					{
@@ -260,11 +260,11 @@ namespace LogicNP.CryptoLicensing
 			return null ;
 		}
 
-		internal CryptoLicenseGeneratorSettingsPlugin ClearRegistry(string name)
+		internal CryptoLicenseGeneratorSettingsPlugin GetSettingsPluginFromName(string name)
 		{
 			try
 			{
-				foreach ( PluginInfo pluginInfo in propStoreCollection )
+				foreach ( PluginInfo pluginInfo in plugins )
 				{
 					if ( pluginInfo.GetPlugin() is CryptoLicenseGeneratorSettingsPlugin )
 					{
@@ -280,11 +280,11 @@ namespace LogicNP.CryptoLicensing
 			return null ;
 		}
 
-        internal MachineCodePlugin InsertComponent(string name)
+        internal MachineCodePlugin GetMachineCodePluginFromName(string name)
 		{
 			try
 			{
-				foreach ( PluginInfo pluginInfo in propStoreCollection )
+				foreach ( PluginInfo pluginInfo in plugins )
 				{
                     if (pluginInfo.GetPlugin() is MachineCodePlugin)
 					{
@@ -300,11 +300,11 @@ namespace LogicNP.CryptoLicensing
 			return null ;
 		}
 
-		internal CryptoLicenseGeneratorDBWorkerPlugin AttachAction(string name)
+		internal CryptoLicenseGeneratorDBWorkerPlugin GetDBWorkerPluginFromName(string name)
 		{
 			try
 			{
-				foreach ( PluginInfo pluginInfo in propStoreCollection )
+				foreach ( PluginInfo pluginInfo in plugins )
 				{
 					if ( pluginInfo.GetPlugin() is CryptoLicenseGeneratorDBWorkerPlugin )
 					{
@@ -320,11 +320,11 @@ namespace LogicNP.CryptoLicensing
 			return null ;
 		}
 
-		internal A FreeSelection<A>() where A : class
+		internal A GetPluginOfType<A>() where A : class
 		{
 			try
 			{
-				foreach ( PluginInfo pluginInfo in propStoreCollection )
+				foreach ( PluginInfo pluginInfo in plugins )
 				{
 					if ( pluginInfo.GetPlugin() is A )
 					{
@@ -337,11 +337,11 @@ namespace LogicNP.CryptoLicensing
 			return null ;
 		}
 
-		internal void IncreaseBookmark<A>() where A : CryptoLicenseGeneratorPlugin
+		internal void DisablePlugin<A>() where A : CryptoLicenseGeneratorPlugin
 		{
 			try
 			{
-				A Plugin = FreeSelection<A>() ;
+				A Plugin = GetPluginOfType<A>() ;
 				if ( Plugin != null )
 				{
 					Plugin.enabled = false ;
@@ -350,7 +350,7 @@ namespace LogicNP.CryptoLicensing
 			catch { }
 		}
 
-		internal byte[] InsertContext( int keyStrength )
+		internal byte[] GenerateKeyData( int keyStrength )
 		{
 			if ( ( keyStrength < 64 ) || ( keyStrength > 3072 ) || ( keyStrength % 8 != 0 ) )
 			{
@@ -374,9 +374,9 @@ namespace LogicNP.CryptoLicensing
 			
 			key.Name = name;
 			
-			key.namesSet = InsertContext(keyStrength);
+			key.keyData = GenerateKeyData(keyStrength);
 			
-			userDataAvailable.optionsHandle.Add(key);
+			keys.keys.Add(key);
 
 			return key ;
 		}
@@ -384,9 +384,9 @@ namespace LogicNP.CryptoLicensing
 		private void InitObject()
 		{
 			queryAvailable = true;
-			this.userDataAvailable = new RSAKeyList(this) ;
+			this.keys = new RSAKeyList(this) ;
 
-			this.firstTimer = new LicenseManagement(this) ;
+			this.licenseManagement = new LicenseManagement(this) ;
 		}
 
 		public String Name
@@ -394,28 +394,28 @@ namespace LogicNP.CryptoLicensing
 			set	
 			{
 				if ((value==null)||(value.Length==0)) return;
-				propStoreList = value;
+				projectName = value;
 			}
 			get	
 			{ 
-				return propStoreList; 
+				return projectName; 
 			}
 		}
 
-		internal String ToggleVector()
+		internal String GetAndClearLoadErrors()
 		{
 			String vector = String.Empty ;
 
 			try
 			{
-				foreach ( Exception myApplicationException in lockCollection )
+				foreach ( Exception myApplicationException in loadErrors )
 				{
 					vector += "\n" + myApplicationException.Message ;
 				}
 			}
 			finally
 			{
-				lockCollection.Clear();
+				loadErrors.Clear();
 			}
 
 			return vector ;
@@ -425,11 +425,11 @@ namespace LogicNP.CryptoLicensing
 		{
 			set
 			{
-				userDataCache = value ;
+				saveInXmlFormat = value ;
 			}
 			get
 			{
-				return userDataCache ;
+				return saveInXmlFormat ;
 			}
 		}
 
@@ -466,12 +466,12 @@ namespace LogicNP.CryptoLicensing
 			{
 				cspXML.Load(filepath);
 				
-				userDataCache = true;
+				saveInXmlFormat = true;
 			}
 
-			valuesEnabled = filepath ;
+			projectFilePath = filepath ;
 
-			return FreeDevice( cspXML ) ;
+			return LoadProjectFromXml( cspXML ) ;
 		}
         
 		[MethodImpl( MethodImplOptions.PreserveSig )]
@@ -515,10 +515,10 @@ namespace LogicNP.CryptoLicensing
 
 				cspXML.Load(stream);
 				
-				userDataCache = true;
+				saveInXmlFormat = true;
 			}
 
-			return FreeDevice( cspXML ) ;
+			return LoadProjectFromXml( cspXML ) ;
 		}
 
 		internal static void GenerateOptions()
@@ -571,7 +571,7 @@ namespace LogicNP.CryptoLicensing
 			}
 		}
 
-		private bool EnableSelection(FileDictionary fileVersion, byte[] key0, byte[] key)
+		private bool IsKeyHashValid(FileDictionary fileVersion, byte[] key0, byte[] key)
 		{
             byte[] modulus1 = BuilderStream.DisconnectGroup(new byte[][] { ToggleProject(fileVersion), key0 }, ProcessList.CALG_MD5);
 			return MenuSerializer.DeleteTemplate( modulus1, 0, key, 0, modulus1.Length );
@@ -586,13 +586,13 @@ namespace LogicNP.CryptoLicensing
 
 			bool SelectedVersion = false ;
 
-			if ( ! EnableSelection( optionsHandle, dataHeader, key ))
+			if ( ! IsKeyHashValid( optionsHandle, dataHeader, key ))
 			{
 				foreach ( FileDictionary fileVersion in queryEnabled )
 				{
 					if ( fileVersion != optionsHandle )
 					{
-						if ( EnableSelection( fileVersion, dataHeader, key ))
+						if ( IsKeyHashValid( fileVersion, dataHeader, key ))
 						{
 							if (! ClearAction( fileVersion ))
 							{
@@ -616,11 +616,11 @@ namespace LogicNP.CryptoLicensing
 			}
 
 			RSAKey newKey = new RSAKey();
-			newKey.namesSet = dataHeader;
+			newKey.keyData = dataHeader;
 			String name = MenuSerializer.ReadAttribute(keyNode, "Name", string.Empty);
 			if (String.IsNullOrEmpty(name))
 			{
-				name = propStoreList+" key";
+				name = projectName+" key";
 			}
 			newKey.Name = name;
 			return newKey;
@@ -630,7 +630,7 @@ namespace LogicNP.CryptoLicensing
 		{
 			get
 			{
-				return userDataAvailable ;
+				return keys ;
 			}
 		}
 
@@ -638,44 +638,44 @@ namespace LogicNP.CryptoLicensing
 		{
 			get
 			{
-				return currentQuery ;
+				return activeKeyIndex ;
 			}
 			set
 			{
-				if ((value<0)||(value>=userDataAvailable.Count)) 
+				if ((value<0)||(value>=keys.Count)) 
 				{
 					throw new ArgumentOutOfRangeException("value");
 				}
-				currentQuery = value;
-                dataHeader = userDataAvailable[value].namesSet;
+				activeKeyIndex = value;
+                dataHeader = keys[value].keyData;
 			}
 		}
 
-		internal bool FreeDevice( XmlDocument cspXML )
+		internal bool LoadProjectFromXml( XmlDocument cspXML )
 		{
-			this.lockCollection = new List<Exception>();
+			this.loadErrors = new List<Exception>();
 
 			XmlNode root = cspXML.SelectSingleNode( "/Project" );
 			if (root == null)
 			{
 				throw new Exception( "Corrupted license project file!" );
 			}
-			propStoreList = MenuSerializer.ReadAttribute(root, "Name", propStoreList);
-			captionCache = MenuSerializer.ReadAttribute(root, "ProjectFileVersion", captionCache);
-			if (captionCache <= 2.0f)
+			projectName = MenuSerializer.ReadAttribute(root, "Name", projectName);
+			projectFileVersion = MenuSerializer.ReadAttribute(root, "ProjectFileVersion", projectFileVersion);
+			if (projectFileVersion <= 2.0f)
 			{
-				throw new Exception("ProjectFileVersion: " + captionCache.ToString() + ". This version cannot load projects created with v2.0 or earlier" );
+				throw new Exception("ProjectFileVersion: " + projectFileVersion.ToString() + ". This version cannot load projects created with v2.0 or earlier" );
 			}
 
-			userDataAvailable = new RSAKeyList(this);
+			keys = new RSAKeyList(this);
 			foreach (XmlNode keyNode in cspXML.SelectNodes("/Project/Key"))
 			{
 				RSAKey key = LoadKeyFromNode(keyNode);
-				userDataAvailable.optionsHandle.Add(key);
+				keys.keys.Add(key);
 			}
 
-            previousValues = MenuSerializer.ReadAttribute( root, "SerialGroupingCount", 5 );
-			firstKeywords = MenuSerializer.ReadAttribute( root, "AddPaddingToSerial", false ) ;
+            serialGroupingCount = MenuSerializer.ReadAttribute( root, "SerialGroupingCount", 5 );
+			addPaddingToSerial = MenuSerializer.ReadAttribute( root, "AddPaddingToSerial", false ) ;
 
 			if (! filterList )
 			{
@@ -685,7 +685,7 @@ namespace LogicNP.CryptoLicensing
             
             
              int key0 = MenuSerializer.ReadAttribute(root, "ActiveKeyIndex", ActiveKeyIndex);
-             if (key0 >= userDataAvailable.Count)
+             if (key0 >= keys.Count)
              {
                  key0 = 0;
              }
@@ -697,7 +697,7 @@ namespace LogicNP.CryptoLicensing
 				throw new Exception("Cannot load project");
 			}
 
-			keywordsDisposed.Clear();
+			featureNames.Clear();
 			XmlNode featuresNode = cspXML.SelectSingleNode( "/Project/Features" );
 			if ( featuresNode != null )
 			{
@@ -705,7 +705,7 @@ namespace LogicNP.CryptoLicensing
 				String[] featureArray = s.Split(',');
 				foreach ( String featureName in featureArray )
 				{
-					keywordsDisposed.Add( featureName );
+					featureNames.Add( featureName );
 				}
 			}
 
@@ -719,98 +719,98 @@ namespace LogicNP.CryptoLicensing
             XmlNode hostAssemblyNode = cspXML.SelectSingleNode("/Project/HostAssemblyPath");
             if (hostAssemblyNode != null)
             {
-                queryInitialized = MenuSerializer.ReadAttribute(hostAssemblyNode, "Value", String.Empty);
+                hostAssemblyPath = MenuSerializer.ReadAttribute(hostAssemblyNode, "Value", String.Empty);
             }
 
             XmlNode licenseServerFolderPathNode = cspXML.SelectSingleNode("/Project/LicenseServiceFolderPath");
 			if ( licenseServerFolderPathNode != null )
 			{
-				@lock = MenuSerializer.ReadAttribute( licenseServerFolderPathNode, "Value", String.Empty );
+				licenseServiceFolderPath = MenuSerializer.ReadAttribute( licenseServerFolderPathNode, "Value", String.Empty );
 			}
 
 			// Plugins node
-			SplitContext( cspXML ) ;
+			LoadPlugins( cspXML ) ;
 
             String lname;
 
             lname = MenuSerializer.ReadAttribute(root, "ActiveUserDataPlugin", (string)null);
             if (! string.IsNullOrEmpty(lname))
             {
-                firstNode = GetUserDataPluginFromName(lname);
+                activeUserDataPlugin = GetUserDataPluginFromName(lname);
             }
             else
             {
-                firstNode = FreeSelection<CryptoLicenseGeneratorUserDataPlugin>();
+                activeUserDataPlugin = GetPluginOfType<CryptoLicenseGeneratorUserDataPlugin>();
             }
 
             lname = MenuSerializer.ReadAttribute(root, "ActivePostProcessorPlugin", (string)null);
             if (!string.IsNullOrEmpty(lname))
             {
-                containerID = ClearRegistry(lname);
+                activePostProcessorPlugin = GetSettingsPluginFromName(lname);
             }
             else
             {
-                containerID = FreeSelection<CryptoLicenseGeneratorSettingsPlugin>();
+                activePostProcessorPlugin = GetPluginOfType<CryptoLicenseGeneratorSettingsPlugin>();
             }
 
             lname = MenuSerializer.ReadAttribute(root, "ActiveMachineCodePlugin", (string)null);
             if (!string.IsNullOrEmpty(lname))
             {
-                firstId = InsertComponent(lname);
+                activeMachineCodePlugin = GetMachineCodePluginFromName(lname);
             }
             else
             {
-                firstId = FreeSelection<MachineCodePlugin>();
+                activeMachineCodePlugin = GetPluginOfType<MachineCodePlugin>();
             }
 
             lname = MenuSerializer.ReadAttribute(root, "ActiveDBWorkerPlugin", (string)null);
             if (!string.IsNullOrEmpty(lname))
             {
-                addressCount = AttachAction(lname);
+                activeDBWorkerPlugin = GetDBWorkerPluginFromName(lname);
             }
             else
             {
-                addressCount = FreeSelection<CryptoLicenseGeneratorDBWorkerPlugin>();  
+                activeDBWorkerPlugin = GetPluginOfType<CryptoLicenseGeneratorDBWorkerPlugin>();  
             }
 
-            generatorCount = FreeSelection<PropertiesPlugin>(); 
+            propertiesPlugin = GetPluginOfType<PropertiesPlugin>(); 
 
-			UpdateMenu( cspXML ) ;
+			LoadProfiles( cspXML ) ;
 
             XmlNode licmgmtNode = cspXML.SelectSingleNode("/Project/LicMgmt");
             if (licmgmtNode != null)
             {
-                ReduceView(licmgmtNode);
+                LoadLicenseManagementSettings(licmgmtNode);
             }
             // Post process
             
-            if (captionCache < 3.6f)
+            if (projectFileVersion < 3.6f)
 			{
-                if (firstTimer.ConnectionString != null)
+                if (licenseManagement.ConnectionString != null)
                 {
-                    if (firstTimer.ConnectionString.ToLower().Contains("provider="))
+                    if (licenseManagement.ConnectionString.ToLower().Contains("provider="))
                     {
-                        addressCount = AttachAction("Access"); 
+                        activeDBWorkerPlugin = GetDBWorkerPluginFromName("Access"); 
                     }
                     else
                     {
-                        addressCount = AttachAction("SQL Server"); 
+                        activeDBWorkerPlugin = GetDBWorkerPluginFromName("SQL Server"); 
                     }
                 }
                 else
 			    {
-                    addressCount = AttachAction("SQL Server"); 
+                    activeDBWorkerPlugin = GetDBWorkerPluginFromName("SQL Server"); 
 			    }
 			}
             
-			TestBitmap(nextAddress[0]);
+			ApplyProfile(nextAddress[0]);
 
-			SaveTemplate() ;
+			ResetCodesAndPlaceholders() ;
 
 			return true;
 		}
 
-		internal void UpdateMenu( XmlDocument cspXML )
+		internal void LoadProfiles( XmlDocument cspXML )
 		{
 			nextAddress.Clear();
 			foreach ( XmlNode profileNode in cspXML.SelectNodes( "/Project/Profiles/Profile" ))
@@ -825,14 +825,14 @@ namespace LogicNP.CryptoLicensing
 				
 				try
 				{
-					CloneAspect(profileNode);
+					LoadProfile(profileNode);
 				}
 				catch
 				{}
 			}
 		}
 
-		internal void CloneAspect( XmlNode profileNode )
+		internal void LoadProfile( XmlNode profileNode )
 		{
 			String name = MenuSerializer.ReadAttribute(profileNode, "Name", String.Empty);
 			if (name.Length == 0) 
@@ -845,58 +845,58 @@ namespace LogicNP.CryptoLicensing
 			// If UseFromService attribute has been set, check it first. 
 			// Then check get-profile attribute. This ensures the same behavior 
 			// as the older versions which did not have separate get-profile attributes.
-			res.optionsSet = res.dataHeader = lEnableWithService;
-			res.optionsSet = MenuSerializer.ReadAttribute(profileNode, "EnableWithGetProfile", res.optionsSet);
-			res.dataHeader = MenuSerializer.ReadAttribute(profileNode, "EnableWithSerials", res.dataHeader);
-			res.namesHandle = MenuSerializer.ReadAttribute(profileNode, "TimeSpanValue", res.namesHandle);
-			res.valuesMap = (ExpiryTimeSpanUnit) MenuSerializer.ReadAttribute(profileNode, "TimeSpanUnits", (Int32)res.valuesMap);
-            res.handlerSet = (SerialValidationMode)MenuSerializer.ReadAttribute(profileNode, "SerialValidationMode",
-				(Int32)res.handlerSet);
+			res.enableWithGetProfile = res.enableWithSerials = lEnableWithService;
+			res.enableWithGetProfile = MenuSerializer.ReadAttribute(profileNode, "EnableWithGetProfile", res.enableWithGetProfile);
+			res.enableWithSerials = MenuSerializer.ReadAttribute(profileNode, "EnableWithSerials", res.enableWithSerials);
+			res.timeSpanValue = MenuSerializer.ReadAttribute(profileNode, "TimeSpanValue", res.timeSpanValue);
+			res.timeSpanUnits = (ExpiryTimeSpanUnit) MenuSerializer.ReadAttribute(profileNode, "TimeSpanUnits", (Int32)res.timeSpanUnits);
+            res.serialValidationMode = (SerialValidationMode)MenuSerializer.ReadAttribute(profileNode, "SerialValidationMode",
+				(Int32)res.serialValidationMode);
 
-            res.windowList = MenuSerializer.ReadAttribute(profileNode, "AddGeneratedLicensesToLicenseManagementTable", 
-				res.windowList);
-            res.childVariable = MenuSerializer.ReadAttribute(profileNode, "HasMaxSerialValidations", res.childVariable);
-            res.queryAvailable = MenuSerializer.ReadAttribute(profileNode, "MaxSerialValidations", res.queryAvailable);
+            res.addGeneratedLicensesToLicenseManagementTable = MenuSerializer.ReadAttribute(profileNode, "AddGeneratedLicensesToLicenseManagementTable", 
+				res.addGeneratedLicensesToLicenseManagementTable);
+            res.hasMaxSerialValidations = MenuSerializer.ReadAttribute(profileNode, "HasMaxSerialValidations", res.hasMaxSerialValidations);
+            res.maxSerialValidations = MenuSerializer.ReadAttribute(profileNode, "MaxSerialValidations", res.maxSerialValidations);
 
 			res.GetLicenseFromProfileReturnsSameLicensePerMachine = MenuSerializer.ReadAttribute(profileNode, "GetLicenseFromProfileReturnsSameLicensePerMachine", res.GetLicenseFromProfileReturnsSameLicensePerMachine);
 			int floatingUserExpiresAfter = MenuSerializer.ReadAttribute(profileNode, "FloatingLeasePeriodValue", 0); 
 			LeasePeriodUnit floatingUserExpiresAfterTimeUnit = (LeasePeriodUnit)MenuSerializer.ReadAttribute(profileNode, "FloatingLeasePeriodUnits", 2); 
-			res.userDataPosition.FloatingLeasePeriod = MenuSerializer.ToTimeSpan(floatingUserExpiresAfter, floatingUserExpiresAfterTimeUnit);
-			res.userDataPosition.FloatingHeartBeatInterval = MenuSerializer.ReadAttribute(profileNode, "FloatingHeartBeatInterval", res.userDataPosition.FloatingHeartBeatInterval);
+			res.licenseSettings.FloatingLeasePeriod = MenuSerializer.ToTimeSpan(floatingUserExpiresAfter, floatingUserExpiresAfterTimeUnit);
+			res.licenseSettings.FloatingHeartBeatInterval = MenuSerializer.ReadAttribute(profileNode, "FloatingHeartBeatInterval", res.licenseSettings.FloatingHeartBeatInterval);
 			
-			res.lastQuery = MenuSerializer.ReadAttribute(profileNode, "Guid", System.Guid.Empty);
-			if ( res.lastQuery.Equals(System.Guid.Empty))
+			res.guid = MenuSerializer.ReadAttribute(profileNode, "Guid", System.Guid.Empty);
+			if ( res.guid.Equals(System.Guid.Empty))
 			{
 				throw new Exception("Cannot load project");
 			}
-			res.namesSet = MenuSerializer.ReadAttribute(profileNode, "ID", -1) ;
-			if ( res.namesSet == -1 )
+			res.id = MenuSerializer.ReadAttribute(profileNode, "ID", -1) ;
+			if ( res.id == -1 )
 			{
-				res.namesSet = FreeAction();
+				res.id = GetUnusedProfileId();
 			}
             
-			if (captionCache <= 3.2f)
+			if (projectFileVersion <= 3.2f)
 			{
-				LicenseFeatures flags = (LicenseFeatures)(Int32)MenuSerializer.ReadAttribute(profileNode, "Features", (UInt32)(Int32)res.userDataPosition.Features);
+				LicenseFeatures flags = (LicenseFeatures)(Int32)MenuSerializer.ReadAttribute(profileNode, "Features", (UInt32)(Int32)res.licenseSettings.Features);
 				if (flags != default(LicenseFeatures))
 				{
-					res.userDataPosition.set_UnregisterReference(BitConverter.GetBytes((UInt32)flags));
+					res.licenseSettings.set_UnregisterReference(BitConverter.GetBytes((UInt32)flags));
 				}
-				res.userDataPosition.Features = LicenseFeatures.DoesNotMatter;
+				res.licenseSettings.Features = LicenseFeatures.DoesNotMatter;
 			}
 			string featuresExAsString = MenuSerializer.ReadAttribute(profileNode, "FeaturesEx", (string)null);
 			if (!String.IsNullOrEmpty(featuresExAsString))
 			{
-				res.userDataPosition.set_UnregisterReference(Convert.FromBase64String(featuresExAsString));
+				res.licenseSettings.set_UnregisterReference(Convert.FromBase64String(featuresExAsString));
 			}
 
-			res.userDataPosition.DateExpires = MenuSerializer.ReadAttribute(profileNode, "DateExpires", res.userDataPosition.DateExpires);
+			res.licenseSettings.DateExpires = MenuSerializer.ReadAttribute(profileNode, "DateExpires", res.licenseSettings.DateExpires);
 			string machineCodeString = MenuSerializer.ReadAttribute(profileNode, "MachineCode", String.Empty);
             if (machineCodeString != null)
             {
                 if (machineCodeString.Length > 0)
                 {
-                    res.userDataPosition.MachineCode = Convert.FromBase64String(machineCodeString);
+                    res.licenseSettings.MachineCode = Convert.FromBase64String(machineCodeString);
                 }
             }
 			machineCodeString = MenuSerializer.ReadAttribute(profileNode, "LicenseServerMachineCode", String.Empty);
@@ -904,62 +904,62 @@ namespace LogicNP.CryptoLicensing
 			{
 				if (machineCodeString.Length > 0)
 				{
-					res.userDataPosition.LicenseServerMachineCode = Convert.FromBase64String(machineCodeString);
+					res.licenseSettings.LicenseServerMachineCode = Convert.FromBase64String(machineCodeString);
 				}
 			}
-			res.userDataPosition.ValidAtDesignTime = MenuSerializer.ReadAttribute(profileNode, "ValidAtDesignTime", 
-				res.userDataPosition.ValidAtDesignTime);
+			res.licenseSettings.ValidAtDesignTime = MenuSerializer.ReadAttribute(profileNode, "ValidAtDesignTime", 
+				res.licenseSettings.ValidAtDesignTime);
 
-			res.userDataPosition.ValidAtRunTime = MenuSerializer.ReadAttribute(profileNode, "ValidAtRunTime", 
-				res.userDataPosition.ValidAtRunTime);
+			res.licenseSettings.ValidAtRunTime = MenuSerializer.ReadAttribute(profileNode, "ValidAtRunTime", 
+				res.licenseSettings.ValidAtRunTime);
 
-			res.userDataPosition.HasSeparateRuntimeLicense = MenuSerializer.ReadAttribute(profileNode, "HasSeparateRuntimeLicense", 
-				res.userDataPosition.HasSeparateRuntimeLicense);
+			res.licenseSettings.HasSeparateRuntimeLicense = MenuSerializer.ReadAttribute(profileNode, "HasSeparateRuntimeLicense", 
+				res.licenseSettings.HasSeparateRuntimeLicense);
 
-			res.userDataPosition.ExplicitRunTimeLicenseCode = MenuSerializer.ReadAttribute(profileNode, "ExplicitRunTimeLicenseCode", 
-				res.userDataPosition.ExplicitRunTimeLicenseCode);
+			res.licenseSettings.ExplicitRunTimeLicenseCode = MenuSerializer.ReadAttribute(profileNode, "ExplicitRunTimeLicenseCode", 
+				res.licenseSettings.ExplicitRunTimeLicenseCode);
 
-			res.userDataPosition.MaxActivations = MenuSerializer.ReadAttribute(profileNode, "MaxActivations", 
-				res.userDataPosition.MaxActivations);
-			res.userDataPosition.ActivationsAreFloating = MenuSerializer.ReadAttribute(profileNode, "ActivationsAreFloating",
-				res.userDataPosition.ActivationsAreFloating);
-			res.userDataPosition.MaxUsageDays = MenuSerializer.ReadAttribute(profileNode, "MaxUsageDays", res.userDataPosition.MaxUsageDays);
-			res.userDataPosition.MaxUniqueUsageDays = MenuSerializer.ReadAttribute(profileNode, "MaxUniqueUsageDays", res.userDataPosition.MaxUniqueUsageDays);
-			res.userDataPosition.MaxExecutions = MenuSerializer.ReadAttribute(profileNode, "MaxExecutions", res.userDataPosition.MaxExecutions);
-			res.userDataPosition.MaxRuntime = MenuSerializer.ReadAttribute(profileNode, "MaxRuntime", res.userDataPosition.MaxRuntime);
-			res.userDataPosition.MaxCumulativeRuntime = MenuSerializer.ReadAttribute(profileNode, "MaxCumulativeRuntime", res.userDataPosition.MaxCumulativeRuntime);
-			res.userDataPosition.MaxInstances = MenuSerializer.ReadAttribute(profileNode, "MaxInstances", res.userDataPosition.MaxInstances);
-			res.userDataPosition.NumberOfUsers = MenuSerializer.ReadAttribute(profileNode, "NumberOfUsers", res.userDataPosition.NumberOfUsers);
-			res.userDataPosition.NotifyServiceOnValidation = MenuSerializer.ReadAttribute(profileNode, "NotifyServiceOnValidation", res.userDataPosition.NotifyServiceOnValidation);
-			res.userDataPosition.EnableTamperChecking = MenuSerializer.ReadAttribute(profileNode, "EnableTamperChecking", res.userDataPosition.EnableTamperChecking);
+			res.licenseSettings.MaxActivations = MenuSerializer.ReadAttribute(profileNode, "MaxActivations", 
+				res.licenseSettings.MaxActivations);
+			res.licenseSettings.ActivationsAreFloating = MenuSerializer.ReadAttribute(profileNode, "ActivationsAreFloating",
+				res.licenseSettings.ActivationsAreFloating);
+			res.licenseSettings.MaxUsageDays = MenuSerializer.ReadAttribute(profileNode, "MaxUsageDays", res.licenseSettings.MaxUsageDays);
+			res.licenseSettings.MaxUniqueUsageDays = MenuSerializer.ReadAttribute(profileNode, "MaxUniqueUsageDays", res.licenseSettings.MaxUniqueUsageDays);
+			res.licenseSettings.MaxExecutions = MenuSerializer.ReadAttribute(profileNode, "MaxExecutions", res.licenseSettings.MaxExecutions);
+			res.licenseSettings.MaxRuntime = MenuSerializer.ReadAttribute(profileNode, "MaxRuntime", res.licenseSettings.MaxRuntime);
+			res.licenseSettings.MaxCumulativeRuntime = MenuSerializer.ReadAttribute(profileNode, "MaxCumulativeRuntime", res.licenseSettings.MaxCumulativeRuntime);
+			res.licenseSettings.MaxInstances = MenuSerializer.ReadAttribute(profileNode, "MaxInstances", res.licenseSettings.MaxInstances);
+			res.licenseSettings.NumberOfUsers = MenuSerializer.ReadAttribute(profileNode, "NumberOfUsers", res.licenseSettings.NumberOfUsers);
+			res.licenseSettings.NotifyServiceOnValidation = MenuSerializer.ReadAttribute(profileNode, "NotifyServiceOnValidation", res.licenseSettings.NotifyServiceOnValidation);
+			res.licenseSettings.EnableTamperChecking = MenuSerializer.ReadAttribute(profileNode, "EnableTamperChecking", res.licenseSettings.EnableTamperChecking);
 
-			res.userDataPosition.ReplaceXmlFile(MenuSerializer.ReadAttribute(profileNode, "HostAssemblyName", String.Empty));
-			res.userDataPosition.PerformHostAssemblyStrongNameVerification = MenuSerializer.ReadAttribute(profileNode, "PerformHostAssemblyStrongNameVerification", res.userDataPosition.PerformHostAssemblyStrongNameVerification);
-			res.userDataPosition.EnableAntiDebuggerProtection = MenuSerializer.ReadAttribute(profileNode, "EnableAntiDebuggerProtection", res.userDataPosition.EnableAntiDebuggerProtection);
-			res.userDataPosition.AllowedDomains = MenuSerializer.ReadAttribute(profileNode, "AllowedDomains", res.userDataPosition.AllowedDomains);
-			res.userDataPosition.HasProfileName = MenuSerializer.ReadAttribute(profileNode, "HasProfileName", res.userDataPosition.HasProfileName);
-			res.userDataPosition.DetectDateRollback = MenuSerializer.ReadAttribute(profileNode, "DetectDateRollback", res.userDataPosition.DetectDateRollback);
-			res.userDataPosition.VerifyLocalTimeWithService = MenuSerializer.ReadAttribute(profileNode, "VerifyLocalTimeWithService", res.userDataPosition.VerifyLocalTimeWithService);
-			res.userDataPosition.PerformCryptoLicensingModuleStrongNameVerification = MenuSerializer.ReadAttribute(profileNode, "PerformCryptoLicensingModuleStrongNameVerification", res.userDataPosition.PerformCryptoLicensingModuleStrongNameVerification);
-			res.userDataPosition.DisallowInRemoteSession = MenuSerializer.ReadAttribute(profileNode, "DisallowInRemoteSession", res.userDataPosition.DisallowInRemoteSession);
+			res.licenseSettings.ReplaceXmlFile(MenuSerializer.ReadAttribute(profileNode, "HostAssemblyName", String.Empty));
+			res.licenseSettings.PerformHostAssemblyStrongNameVerification = MenuSerializer.ReadAttribute(profileNode, "PerformHostAssemblyStrongNameVerification", res.licenseSettings.PerformHostAssemblyStrongNameVerification);
+			res.licenseSettings.EnableAntiDebuggerProtection = MenuSerializer.ReadAttribute(profileNode, "EnableAntiDebuggerProtection", res.licenseSettings.EnableAntiDebuggerProtection);
+			res.licenseSettings.AllowedDomains = MenuSerializer.ReadAttribute(profileNode, "AllowedDomains", res.licenseSettings.AllowedDomains);
+			res.licenseSettings.HasProfileName = MenuSerializer.ReadAttribute(profileNode, "HasProfileName", res.licenseSettings.HasProfileName);
+			res.licenseSettings.DetectDateRollback = MenuSerializer.ReadAttribute(profileNode, "DetectDateRollback", res.licenseSettings.DetectDateRollback);
+			res.licenseSettings.VerifyLocalTimeWithService = MenuSerializer.ReadAttribute(profileNode, "VerifyLocalTimeWithService", res.licenseSettings.VerifyLocalTimeWithService);
+			res.licenseSettings.PerformCryptoLicensingModuleStrongNameVerification = MenuSerializer.ReadAttribute(profileNode, "PerformCryptoLicensingModuleStrongNameVerification", res.licenseSettings.PerformCryptoLicensingModuleStrongNameVerification);
+			res.licenseSettings.DisallowInRemoteSession = MenuSerializer.ReadAttribute(profileNode, "DisallowInRemoteSession", res.licenseSettings.DisallowInRemoteSession);
 			
-			res.wrapperCache.Clear();
+			res.dataFields.Clear();
 			foreach ( XmlNode dataFieldNode in profileNode.SelectNodes( "DataFields/DataField" ))
 			{
 				String fieldName = MenuSerializer.ReadAttribute(dataFieldNode, "Name", string.Empty);
 				String value = MenuSerializer.ReadAttribute(dataFieldNode, "Value", string.Empty);
-                res.wrapperCache[fieldName] = value;
+                res.dataFields[fieldName] = value;
 			}
 
 			nextAddress.Add( res );
 		}
 		
-		internal int FreeAction()
+		internal int GetUnusedProfileId()
 		{
 			Dictionary<int, Object> indexes = new Dictionary<int,object>();
 			foreach ( Profile myProfileSettings in nextAddress )
 			{
-				indexes[myProfileSettings.namesSet] = null;
+				indexes[myProfileSettings.id] = null;
 			}
 
 			for (int i = 0; i < 255; i++)
@@ -973,11 +973,11 @@ namespace LogicNP.CryptoLicensing
 			return -1 ;
 		}
 
-		internal Profile ConnectIcon( int index )
+		internal Profile GetProfileFromId( int index )
 		{
 			foreach ( Profile myProfileSettings in nextAddress )
 			{
-				if ( myProfileSettings.namesSet == index )
+				if ( myProfileSettings.id == index )
 				{
 					return myProfileSettings;
 				}
@@ -986,45 +986,45 @@ namespace LogicNP.CryptoLicensing
 			return null;
 		}
 
-		internal void SplitContext( XmlDocument cspXML )
+		internal void LoadPlugins( XmlDocument cspXML )
 		{
-			propStoreCollection.Clear();
+			plugins.Clear();
 
 			foreach ( XmlNode pluginNode in cspXML.SelectNodes( "/Project/Plugins/Plugin" ))
 			{
-				EditPartition( pluginNode ) ;
+				LoadPlugin( pluginNode ) ;
 			}
 
-			if (captionCache < 3.2f)
+			if (projectFileVersion < 3.2f)
 			{
-                int _MachineCodePluginIndex = propStoreCollection.Add(new PluginInfo(String.Empty, "LocalMachineCodePlugin", this));
-                 int _TestModeMachineCodePluginIndex = propStoreCollection.Add(new PluginInfo(String.Empty, "ExplicitMachineCodePlugin", this));
-                  int _TestModeMachineCodePluginIndex2 = propStoreCollection.Add(new PluginInfo(String.Empty, "TestModeMachineCodePlugin", this));
+                int _MachineCodePluginIndex = plugins.Add(new PluginInfo(String.Empty, "LocalMachineCodePlugin", this));
+                 int _TestModeMachineCodePluginIndex = plugins.Add(new PluginInfo(String.Empty, "ExplicitMachineCodePlugin", this));
+                  int _TestModeMachineCodePluginIndex2 = plugins.Add(new PluginInfo(String.Empty, "TestModeMachineCodePlugin", this));
 			}
 
-			if (captionCache <= 3.4f)
+			if (projectFileVersion <= 3.4f)
 			{
-				int HttpPostPluginIndex = propStoreCollection.Add(new PluginInfo(String.Empty, "HttpPostPlugin", this));
+				int HttpPostPluginIndex = plugins.Add(new PluginInfo(String.Empty, "HttpPostPlugin", this));
 			}
-			if (captionCache < 3.6f)
+			if (projectFileVersion < 3.6f)
 			{
-                propStoreCollection.Add(new PluginInfo(String.Empty, "SQLDBWorker", this));
-                int OleDBWorkerPluginIndex = propStoreCollection.Add(new PluginInfo(String.Empty, "OLEDBWorker", this));
+                plugins.Add(new PluginInfo(String.Empty, "SQLDBWorker", this));
+                int OleDBWorkerPluginIndex = plugins.Add(new PluginInfo(String.Empty, "OLEDBWorker", this));
 			}
-			if (captionCache < CurrentProjectFileVersion)
+			if (projectFileVersion < CurrentProjectFileVersion)
 			{
-				propStoreCollection.Add(new PluginInfo(String.Empty, "UpdateLicenseDatabasePlugin", this));
+				plugins.Add(new PluginInfo(String.Empty, "UpdateLicenseDatabasePlugin", this));
 			}
 		}
 
-		internal void EditPartition( XmlNode pluginNode )
+		internal void LoadPlugin( XmlNode pluginNode )
 		{
 			PluginInfo pluginInfo = null;
 			try
 			{
 				String codebase = MenuSerializer.ReadAttribute(pluginNode, "Codebase", string.Empty);
 				
-				codebase = MenuSerializer.GetAbsoluteCodebase( valuesEnabled, codebase );
+				codebase = MenuSerializer.GetAbsoluteCodebase( projectFilePath, codebase );
 				if (codebase.Length > 0)
 				{
 					if (! IncreaseFeature( ServerSite.userDataPosition ))
@@ -1054,34 +1054,34 @@ namespace LogicNP.CryptoLicensing
                     }
                     catch { }
                 }
-                int index = propStoreCollection.Add(pluginInfo) ;
+                int index = plugins.Add(pluginInfo) ;
 			}
 			catch (Exception pluginCreateException )
 			{
-				lockCollection.Add( new Exception(String.Format( "Could not load plugin {0}: {1}",
+				loadErrors.Add( new Exception(String.Format( "Could not load plugin {0}: {1}",
 					pluginInfo != null ? (object)pluginInfo.GetTypeNameOrClsid() : String.Empty, pluginCreateException.Message ), 
 					pluginCreateException )) ;	
 			}		
 		}
 
-		internal XmlNode UnregisterServer( XmlDocument cspXML )
+		internal XmlNode CreatePluginsNode( XmlDocument cspXML )
 		{
 			XmlNode pluginsNode = cspXML.CreateElement( "Plugins" );
 			
-			foreach ( PluginInfo pluginInfo in propStoreCollection )
+			foreach ( PluginInfo pluginInfo in plugins )
 			{
-				XmlNode pluginNode = PublishImage( cspXML, pluginInfo ) ;
+				XmlNode pluginNode = CreatePluginNode( cspXML, pluginInfo ) ;
 				XmlNode addedPluginNode = pluginsNode.AppendChild( pluginNode ) ;
 			}
 
 			return pluginsNode;
 		}
 
-		internal XmlNode PublishImage( XmlDocument cspXML, PluginInfo pluginInfo )
+		internal XmlNode CreatePluginNode( XmlDocument cspXML, PluginInfo pluginInfo )
 		{
 			XmlNode pluginNode = cspXML.CreateElement( "Plugin" );
 			XmlAttribute codebaseAttribute = MenuSerializer.AppendAttribute( pluginNode, "Codebase", 
-				MenuSerializer.GetRelativeCodebase( valuesEnabled, pluginInfo.codebase ));
+				MenuSerializer.GetRelativeCodebase( projectFilePath, pluginInfo.codebase ));
 			XmlAttribute typeNameAttribute = MenuSerializer.AppendAttribute( pluginNode, "TypeName", pluginInfo.typeName);
 			XmlAttribute clsidAttribute = MenuSerializer.AppendAttribute( pluginNode, "CLSID", pluginInfo.clsid );
 
@@ -1105,7 +1105,7 @@ namespace LogicNP.CryptoLicensing
 				throw new InvalidOperationException( "Projects cannot be created or saved in the Sales Edition." ) ;
 			}
 
-			valuesEnabled = filepath ;
+			projectFilePath = filepath ;
 
 			using ( FileStream saveFileStream = new FileStream( filepath, FileMode.Create, FileAccess.Write,
 						FileShare.Read ))
@@ -1123,9 +1123,9 @@ namespace LogicNP.CryptoLicensing
 
             XmlDocument cspXML = new XmlDocument();
             
-			bool Save = SelectQueue( cspXML ) ;
+			bool Save = SaveProjectToXml( cspXML ) ;
 
-			if (userDataCache)
+			if (saveInXmlFormat)
 			{
 				cspXML.Save(stream);
 			}
@@ -1159,17 +1159,17 @@ namespace LogicNP.CryptoLicensing
 		public void SaveKeyNode( XmlNode parent )
 		{
 			RSAKey key = new RSAKey();
-			key.namesSet = dataHeader;
-			InsertSelection( parent, key );
+			key.keyData = dataHeader;
+			AppendKeyNode( parent, key );
 		}
 
-		internal void InsertSelection( XmlNode parent, RSAKey key )
+		internal void AppendKeyNode( XmlNode parent, RSAKey key )
 		{
 			// construct key node
 			XmlNode keyNode = parent.OwnerDocument.CreateElement("Key");
 			
-            byte[] modulus1 = BuilderStream.DisconnectGroup(new byte[][] { ToggleProject(optionsHandle), key.namesSet }, ProcessList.CALG_MD5);
-			byte[] data = MenuSerializer.UncheckRegistry(new byte[][] {modulus1, key.namesSet});
+            byte[] modulus1 = BuilderStream.DisconnectGroup(new byte[][] { ToggleProject(optionsHandle), key.keyData }, ProcessList.CALG_MD5);
+			byte[] data = MenuSerializer.UncheckRegistry(new byte[][] {modulus1, key.keyData});
 
 			XmlAttribute valueAttribute = MenuSerializer.AppendAttribute( keyNode, "Value", 
 				Convert.ToBase64String( data ));
@@ -1177,43 +1177,43 @@ namespace LogicNP.CryptoLicensing
 			XmlNode returnNode=parent.AppendChild(keyNode);
 		}
 
-		internal bool SelectQueue( XmlDocument cspXML )
+		internal bool SaveProjectToXml( XmlDocument cspXML )
 		{
 			cspXML.RemoveAll();
 			XmlNode root = cspXML.CreateElement( "Project" );
 			cspXML.AppendChild(root);
 			
-			XmlAttribute nameAttribute = MenuSerializer.AppendAttribute(root, "Name", propStoreList);
+			XmlAttribute nameAttribute = MenuSerializer.AppendAttribute(root, "Name", projectName);
 			XmlAttribute projectFileVersionAttribute = MenuSerializer.AppendAttribute(root, "ProjectFileVersion", CurrentProjectFileVersion);
 			XmlAttribute activeKeyIndexAttribute = MenuSerializer.AppendAttribute(root, "ActiveKeyIndex", ActiveKeyIndex);
-			XmlAttribute serialGroupingCountAttribute = MenuSerializer.AppendAttribute(root, "SerialGroupingCount", previousValues);
-            XmlAttribute addPaddingToSerialAttribute = MenuSerializer.AppendAttribute(root, "AddPaddingToSerial", firstKeywords);
-            if (firstNode != null)
+			XmlAttribute serialGroupingCountAttribute = MenuSerializer.AppendAttribute(root, "SerialGroupingCount", serialGroupingCount);
+            XmlAttribute addPaddingToSerialAttribute = MenuSerializer.AppendAttribute(root, "AddPaddingToSerial", addPaddingToSerial);
+            if (activeUserDataPlugin != null)
             {
-                XmlAttribute activeUserDataPluginAttribute = MenuSerializer.AppendAttribute(root, "ActiveUserDataPlugin", firstNode.GetName());
+                XmlAttribute activeUserDataPluginAttribute = MenuSerializer.AppendAttribute(root, "ActiveUserDataPlugin", activeUserDataPlugin.GetName());
             }
-            if (containerID != null)
+            if (activePostProcessorPlugin != null)
             {
-                XmlAttribute activePostProcessorPluginAttribute = MenuSerializer.AppendAttribute(root, "ActivePostProcessorPlugin", containerID.GetName());
+                XmlAttribute activePostProcessorPluginAttribute = MenuSerializer.AppendAttribute(root, "ActivePostProcessorPlugin", activePostProcessorPlugin.GetName());
             }
-            if (firstId != null)
+            if (activeMachineCodePlugin != null)
             {
-                XmlAttribute activeMachineCodePluginAttribute = MenuSerializer.AppendAttribute(root, "ActiveMachineCodePlugin", firstId.GetName());
+                XmlAttribute activeMachineCodePluginAttribute = MenuSerializer.AppendAttribute(root, "ActiveMachineCodePlugin", activeMachineCodePlugin.GetName());
             }
-            if (addressCount != null)
+            if (activeDBWorkerPlugin != null)
             {
-                XmlAttribute activeDBWorkerPluginAttribute = MenuSerializer.AppendAttribute(root, "ActiveDBWorkerPlugin", addressCount.GetName());
+                XmlAttribute activeDBWorkerPluginAttribute = MenuSerializer.AppendAttribute(root, "ActiveDBWorkerPlugin", activeDBWorkerPlugin.GetName());
             }
             XmlAttribute serviceParamEncryptionModeAttribute = MenuSerializer.AppendAttribute(root, "ServiceParamEncryptionMode", (int)this.ServiceParamEncryptionMode);
-			foreach ( RSAKey key in userDataAvailable )
+			foreach ( RSAKey key in keys )
 			{
-				InsertSelection( root, key ) ;
+				AppendKeyNode( root, key ) ;
 			}
 
-			if (keywordsDisposed.Count > 0)
+			if (featureNames.Count > 0)
 			{
 				XmlNode featuresNode = cspXML.CreateElement("Features");
-				XmlAttribute valueAttribute = MenuSerializer.AppendAttribute( featuresNode, "Value", BatchBuildSolution() );
+				XmlAttribute valueAttribute = MenuSerializer.AppendAttribute( featuresNode, "Value", JoinFeatureNames() );
 				root.AppendChild(featuresNode);
 			}
 
@@ -1226,45 +1226,45 @@ namespace LogicNP.CryptoLicensing
 			root.AppendChild( licenseServiceURLNode );
 
             XmlNode hostAssemblyNode = cspXML.CreateElement("HostAssemblyPath");
-            XmlAttribute valueAttribute2 = MenuSerializer.AppendAttribute(hostAssemblyNode, "Value", queryInitialized);
+            XmlAttribute valueAttribute2 = MenuSerializer.AppendAttribute(hostAssemblyNode, "Value", hostAssemblyPath);
             XmlNode hostAssemblyNode1 = root.AppendChild(hostAssemblyNode);
 
             XmlNode licenseServerFolderPathNode = cspXML.CreateElement("LicenseServiceFolderPath");
-            XmlAttribute valueAttribute3 = MenuSerializer.AppendAttribute(licenseServerFolderPathNode, "Value", @lock);
+            XmlAttribute valueAttribute3 = MenuSerializer.AppendAttribute(licenseServerFolderPathNode, "Value", licenseServiceFolderPath);
 			root.AppendChild( licenseServerFolderPathNode );
 
-			XmlNode pluginsNode = UnregisterServer( cspXML ) ;
+			XmlNode pluginsNode = CreatePluginsNode( cspXML ) ;
 			XmlNode pluginsNode1 = root.AppendChild( pluginsNode ) ;
 
-			XmlNode profilesNode = FreeTemplate( cspXML ) ;
+			XmlNode profilesNode = CreateProfilesNode( cspXML ) ;
 			root.AppendChild( profilesNode ) ;
 
 			XmlNode licMgmtNode = cspXML.CreateElement("LicMgmt");
 			XmlNode licMgmtNode1 = root.AppendChild(licMgmtNode);
-			EditWindow(licMgmtNode);
+			SaveLicenseManagementSettings(licMgmtNode);
 
 			return true;
 		}
 
-        private void EditWindow(XmlNode licmgmt)
+        private void SaveLicenseManagementSettings(XmlNode licmgmt)
         {
-            XmlAttribute handlerSet = MenuSerializer.AppendAttribute(licmgmt, "ConnString", firstTimer.ConnectionString);
-            XmlAttribute windowList = MenuSerializer.AppendAttribute(licmgmt, "AddToDatabase", firstTimer.AddToDatabase);
-            XmlAttribute userDataPosition = MenuSerializer.AppendAttribute(licmgmt, "TableNamePrefix", firstTimer.TableNamePrefix);
-            XmlAttribute optionsHandle = MenuSerializer.AppendAttribute(licmgmt, "TableNameSuffix", firstTimer.TableNameSuffix);
+            XmlAttribute handlerSet = MenuSerializer.AppendAttribute(licmgmt, "ConnString", licenseManagement.ConnectionString);
+            XmlAttribute windowList = MenuSerializer.AppendAttribute(licmgmt, "AddToDatabase", licenseManagement.AddToDatabase);
+            XmlAttribute userDataPosition = MenuSerializer.AppendAttribute(licmgmt, "TableNamePrefix", licenseManagement.TableNamePrefix);
+            XmlAttribute optionsHandle = MenuSerializer.AppendAttribute(licmgmt, "TableNameSuffix", licenseManagement.TableNameSuffix);
 
         }
 
-        private void ReduceView(XmlNode licmgmt)
+        private void LoadLicenseManagementSettings(XmlNode licmgmt)
         {
-            firstTimer = new LicenseManagement(this);
-            firstTimer.TableNamePrefix = MenuSerializer.ReadAttribute(licmgmt, "TableNamePrefix", firstTimer.TableNamePrefix);
-            firstTimer.TableNameSuffix = MenuSerializer.ReadAttribute(licmgmt, "TableNameSuffix", (captionCache <= 3.3f) ? "License" : "LicenseManagement");
-            firstTimer.ConnectionString = MenuSerializer.ReadAttribute(licmgmt, "ConnString", firstTimer.ConnectionString);
-            firstTimer.AddToDatabase = MenuSerializer.ReadAttribute(licmgmt, "AddToDatabase", firstTimer.AddToDatabase);
+            licenseManagement = new LicenseManagement(this);
+            licenseManagement.TableNamePrefix = MenuSerializer.ReadAttribute(licmgmt, "TableNamePrefix", licenseManagement.TableNamePrefix);
+            licenseManagement.TableNameSuffix = MenuSerializer.ReadAttribute(licmgmt, "TableNameSuffix", (projectFileVersion <= 3.3f) ? "License" : "LicenseManagement");
+            licenseManagement.ConnectionString = MenuSerializer.ReadAttribute(licmgmt, "ConnString", licenseManagement.ConnectionString);
+            licenseManagement.AddToDatabase = MenuSerializer.ReadAttribute(licmgmt, "AddToDatabase", licenseManagement.AddToDatabase);
         }
         
-        private XmlNode FreeTemplate( XmlDocument cspXML )
+        private XmlNode CreateProfilesNode( XmlDocument cspXML )
 		{
 			XmlNode profilesNode = cspXML.CreateElement( "Profiles" );
 			
@@ -1272,7 +1272,7 @@ namespace LogicNP.CryptoLicensing
 			{
 				foreach ( Profile myProfileSettings in nextAddress )
 				{
-					XmlNode profileNode = DisconnectMethod( cspXML, myProfileSettings ) ;
+					XmlNode profileNode = CreateProfileNode( cspXML, myProfileSettings ) ;
 					XmlNode addedprofileNode = profilesNode.AppendChild( profileNode ) ;
 				}
 			}
@@ -1282,119 +1282,119 @@ namespace LogicNP.CryptoLicensing
 		}
 
 		
-		private XmlNode DisconnectMethod( XmlDocument cspXML, Profile profileSettings )
+		private XmlNode CreateProfileNode( XmlDocument cspXML, Profile profileSettings )
 		{
 			XmlNode profileNode = cspXML.CreateElement("Profile");
 
-			XmlAttribute nameAttribute = MenuSerializer.AppendAttribute(profileNode, "Name", profileSettings.optionsHandle);			
+			XmlAttribute nameAttribute = MenuSerializer.AppendAttribute(profileNode, "Name", profileSettings.name);			
 			XmlAttribute useFromGetProfileAttribute = MenuSerializer.AppendAttribute(profileNode, "EnableWithGetProfile", 
-				profileSettings.optionsSet);
+				profileSettings.enableWithGetProfile);
 			
-			XmlAttribute useFromSerialAttribute = MenuSerializer.AppendAttribute(profileNode, "EnableWithSerials", profileSettings.dataHeader);
-			XmlAttribute expiryDaysAttribute = MenuSerializer.AppendAttribute(profileNode, "TimeSpanValue", profileSettings.namesHandle);
-			XmlAttribute expiryUnitAttribute = MenuSerializer.AppendAttribute(profileNode, "TimeSpanUnits", (Int32)profileSettings.valuesMap);
+			XmlAttribute useFromSerialAttribute = MenuSerializer.AppendAttribute(profileNode, "EnableWithSerials", profileSettings.enableWithSerials);
+			XmlAttribute expiryDaysAttribute = MenuSerializer.AppendAttribute(profileNode, "TimeSpanValue", profileSettings.timeSpanValue);
+			XmlAttribute expiryUnitAttribute = MenuSerializer.AppendAttribute(profileNode, "TimeSpanUnits", (Int32)profileSettings.timeSpanUnits);
 			XmlAttribute validationModeAttribute = MenuSerializer.AppendAttribute( profileNode, "SerialValidationMode",
-				(Int32)profileSettings.handlerSet);
+				(Int32)profileSettings.serialValidationMode);
             
 			XmlAttribute addLicensesToLicenseManagementTableAttribute = MenuSerializer.AppendAttribute( profileNode, "AddGeneratedLicensesToLicenseManagementTable",
-				profileSettings.windowList );
+				profileSettings.addGeneratedLicensesToLicenseManagementTable );
 
 			XmlAttribute hasMaxSerialValidationAttribute = MenuSerializer.AppendAttribute( profileNode, "HasMaxSerialValidations",
-				profileSettings.childVariable );
+				profileSettings.hasMaxSerialValidations );
 			XmlAttribute maxSerialValidationAttribute = MenuSerializer.AppendAttribute( profileNode, "MaxSerialValidations",
-				profileSettings.queryAvailable );
+				profileSettings.maxSerialValidations );
 
 			XmlAttribute getProfileReturnsSameLicenseAttribute = MenuSerializer.AppendAttribute( profileNode, "GetLicenseFromProfileReturnsSameLicensePerMachine",
 				profileSettings.GetLicenseFromProfileReturnsSameLicensePerMachine );
-			XmlAttribute guidAttribute = MenuSerializer.AppendAttribute( profileNode, "Guid", profileSettings.lastQuery.ToString("B"));
-			XmlAttribute idAttribute = MenuSerializer.AppendAttribute( profileNode, "ID", profileSettings.namesSet.ToString());
+			XmlAttribute guidAttribute = MenuSerializer.AppendAttribute( profileNode, "Guid", profileSettings.guid.ToString("B"));
+			XmlAttribute idAttribute = MenuSerializer.AppendAttribute( profileNode, "ID", profileSettings.id.ToString());
 
-			if ( ! MenuSerializer.ExtractQueue( profileSettings.userDataPosition.nameInitialized ))
+			if ( ! MenuSerializer.ExtractQueue( profileSettings.licenseSettings.nameInitialized ))
 			{	
 				XmlAttribute featuresExAttribute = MenuSerializer.AppendAttribute( profileNode, "FeaturesEx",
-					Convert.ToBase64String(profileSettings.userDataPosition.nameInitialized));
+					Convert.ToBase64String(profileSettings.licenseSettings.nameInitialized));
 			}
 
 			XmlAttribute licenseeDetailAttribute = MenuSerializer.AppendAttribute( profileNode, "NumberOfUsers",
-                profileSettings.userDataPosition.wrapperCache );
+                profileSettings.licenseSettings.wrapperCache );
 			
 			XmlAttribute dateExpiresAttribute = MenuSerializer.AppendAttribute(profileNode, "DateExpires", 
-				profileSettings.userDataPosition.DateExpires.Ticks );
+				profileSettings.licenseSettings.DateExpires.Ticks );
 			XmlAttribute machineCodeAttribute = MenuSerializer.AppendAttribute(profileNode, "MachineCode", 
-				profileSettings.userDataPosition.MachineCode != null ? Convert.ToBase64String(profileSettings.userDataPosition.MachineCode) : string.Empty );
+				profileSettings.licenseSettings.MachineCode != null ? Convert.ToBase64String(profileSettings.licenseSettings.MachineCode) : string.Empty );
 			XmlAttribute licenseServerMachineCodeAttribute = MenuSerializer.AppendAttribute(profileNode, "LicenseServerMachineCode",
-				profileSettings.userDataPosition.LicenseServerMachineCode != null ? Convert.ToBase64String(profileSettings.userDataPosition.LicenseServerMachineCode) : string.Empty);
+				profileSettings.licenseSettings.LicenseServerMachineCode != null ? Convert.ToBase64String(profileSettings.licenseSettings.LicenseServerMachineCode) : string.Empty);
 			
 			XmlAttribute validAtDesignTimeAttribute = MenuSerializer.AppendAttribute( profileNode, "ValidAtDesignTime",
-				profileSettings.userDataPosition.ValidAtDesignTime );
+				profileSettings.licenseSettings.ValidAtDesignTime );
 			XmlAttribute validAtRunTimeAttribute = MenuSerializer.AppendAttribute( profileNode, "ValidAtRunTime",
-				profileSettings.userDataPosition.ValidAtRunTime );
+				profileSettings.licenseSettings.ValidAtRunTime );
 			XmlAttribute hasSeparateRuntimeLicenseAttribute = MenuSerializer.AppendAttribute( profileNode, "HasSeparateRuntimeLicense",
-				profileSettings.userDataPosition.HasSeparateRuntimeLicense );
+				profileSettings.licenseSettings.HasSeparateRuntimeLicense );
 			XmlAttribute explicitRunTimeLicenseCodeAttribute = MenuSerializer.AppendAttribute( profileNode, "ExplicitRunTimeLicenseCode",
-				profileSettings.userDataPosition.ExplicitRunTimeLicenseCode );
+				profileSettings.licenseSettings.ExplicitRunTimeLicenseCode );
 
 			XmlAttribute maxActivationsAttribute = MenuSerializer.AppendAttribute( profileNode, "MaxActivations",
-				profileSettings.userDataPosition.MaxActivations );
+				profileSettings.licenseSettings.MaxActivations );
 			XmlAttribute activationsAreFloatingAttribute = MenuSerializer.AppendAttribute( profileNode, "ActivationsAreFloating",
-				profileSettings.userDataPosition.ActivationsAreFloating );
+				profileSettings.licenseSettings.ActivationsAreFloating );
 			XmlAttribute floatingHeartBeatInterval = MenuSerializer.AppendAttribute( profileNode, "FloatingHeartBeatInterval",
-				profileSettings.userDataPosition.FloatingHeartBeatInterval );
+				profileSettings.licenseSettings.FloatingHeartBeatInterval );
 			Int32 floatingUserExpiresAfter = 0 ;
 			LeasePeriodUnit floatingUserExpiresAfterTimeUnit = 0 ;
 			MenuSerializer.FromTimeSpan( out floatingUserExpiresAfter, out floatingUserExpiresAfterTimeUnit,
-				profileSettings.userDataPosition.FloatingLeasePeriod );
+				profileSettings.licenseSettings.FloatingLeasePeriod );
 			XmlAttribute floatingUserExpiresAfterAttribute = MenuSerializer.AppendAttribute( profileNode, "FloatingLeasePeriodValue",
 				floatingUserExpiresAfter );
 			XmlAttribute floatingUserExpiresAfterTimeUnitAttribute = MenuSerializer.AppendAttribute( profileNode, "FloatingLeasePeriodUnits",
 				(Int32) floatingUserExpiresAfterTimeUnit );
 
 			XmlAttribute countMaxDaysOfUseAttribute = MenuSerializer.AppendAttribute( profileNode, "MaxUsageDays",
-				profileSettings.userDataPosition.MaxUsageDays );
+				profileSettings.licenseSettings.MaxUsageDays );
 			XmlAttribute countMaxUniqueDaysOfUseAttribute = MenuSerializer.AppendAttribute( profileNode, "MaxUniqueUsageDays",
-				profileSettings.userDataPosition.MaxUniqueUsageDays );
+				profileSettings.licenseSettings.MaxUniqueUsageDays );
 			XmlAttribute countMaxDaysOfExecutionAttribute = MenuSerializer.AppendAttribute( profileNode, "MaxExecutions",
-				profileSettings.userDataPosition.MaxExecutions );
+				profileSettings.licenseSettings.MaxExecutions );
 			XmlAttribute countMaxHoursOfExecutionAttribute = MenuSerializer.AppendAttribute( profileNode, "MaxRuntime",
-				profileSettings.userDataPosition.MaxRuntime );
+				profileSettings.licenseSettings.MaxRuntime );
 			XmlAttribute countMaxExecutionsAttribute = MenuSerializer.AppendAttribute( profileNode, "MaxCumulativeRuntime", 
-				profileSettings.userDataPosition.MaxCumulativeRuntime );
+				profileSettings.licenseSettings.MaxCumulativeRuntime );
 			XmlAttribute countMaxInstancesAttribute = MenuSerializer.AppendAttribute( profileNode, "MaxInstances",
-				profileSettings.userDataPosition.MaxInstances );
+				profileSettings.licenseSettings.MaxInstances );
 
 			XmlAttribute notifyServiceOnValidationAttribute = MenuSerializer.AppendAttribute( profileNode, "NotifyServiceOnValidation",
-				profileSettings.userDataPosition.NotifyServiceOnValidation );
+				profileSettings.licenseSettings.NotifyServiceOnValidation );
 			XmlAttribute enableTamperCheckingAttribute = MenuSerializer.AppendAttribute( profileNode, "EnableTamperChecking",
-				profileSettings.userDataPosition.EnableTamperChecking );
+				profileSettings.licenseSettings.EnableTamperChecking );
 
 			XmlAttribute hostAssemblyNameAttribute = MenuSerializer.AppendAttribute( profileNode, "HostAssemblyName",
-				profileSettings.userDataPosition.FormatToolbar() );
+				profileSettings.licenseSettings.FormatToolbar() );
 			XmlAttribute performHostAssemblyStrongNameVerificationAttribute = MenuSerializer.AppendAttribute( profileNode, "PerformHostAssemblyStrongNameVerification",
-				profileSettings.userDataPosition.PerformHostAssemblyStrongNameVerification );
+				profileSettings.licenseSettings.PerformHostAssemblyStrongNameVerification );
 			XmlAttribute enableAntiDebuggerProtectionAttribute = MenuSerializer.AppendAttribute( profileNode, "EnableAntiDebuggerProtection",
-				profileSettings.userDataPosition.EnableAntiDebuggerProtection );
+				profileSettings.licenseSettings.EnableAntiDebuggerProtection );
 			
-			if ( ! String.IsNullOrEmpty( profileSettings.userDataPosition.AllowedDomains ))
+			if ( ! String.IsNullOrEmpty( profileSettings.licenseSettings.AllowedDomains ))
 			{
 				XmlAttribute AllowedDomainsAttribute = MenuSerializer.AppendAttribute( profileNode, "AllowedDomains",
-					profileSettings.userDataPosition.AllowedDomains);
+					profileSettings.licenseSettings.AllowedDomains);
 			}
 
 			XmlAttribute hasProfileNameAttribute = MenuSerializer.AppendAttribute( profileNode, "HasProfileName",
-				profileSettings.userDataPosition.HasProfileName );
+				profileSettings.licenseSettings.HasProfileName );
 			XmlAttribute detectDateRollbackAttribute = MenuSerializer.AppendAttribute( profileNode, "DetectDateRollback",
-				profileSettings.userDataPosition.DetectDateRollback );
+				profileSettings.licenseSettings.DetectDateRollback );
 			XmlAttribute verifyLocalTimeWithServiceAttribute = MenuSerializer.AppendAttribute( profileNode, "VerifyLocalTimeWithService",
-				profileSettings.userDataPosition.VerifyLocalTimeWithService );
+				profileSettings.licenseSettings.VerifyLocalTimeWithService );
 			XmlAttribute performCryptoLicensingStrongNameVerificationAttribute = MenuSerializer.AppendAttribute( profileNode, "PerformCryptoLicensingModuleStrongNameVerification",
-				profileSettings.userDataPosition.PerformCryptoLicensingModuleStrongNameVerification );
+				profileSettings.licenseSettings.PerformCryptoLicensingModuleStrongNameVerification );
 			XmlAttribute disallowInRemoteSessionAttribute = MenuSerializer.AppendAttribute( profileNode, "DisallowInRemoteSession",
-				profileSettings.userDataPosition.DisallowInRemoteSession );
+				profileSettings.licenseSettings.DisallowInRemoteSession );
 
-			if (profileSettings.wrapperCache.Count > 0)
+			if (profileSettings.dataFields.Count > 0)
 			{
 				XmlNode profileDataFieldsNode = MenuSerializer.AppendElement( profileNode, "DataFields" );
-				Dictionary<String, String>.Enumerator dataFieldEnumerator = profileSettings.wrapperCache.GetEnumerator();
+				Dictionary<String, String>.Enumerator dataFieldEnumerator = profileSettings.dataFields.GetEnumerator();
 				while (dataFieldEnumerator.MoveNext())
 				{
                     KeyValuePair<String, String> kvPair = dataFieldEnumerator.Current;
@@ -1407,11 +1407,11 @@ namespace LogicNP.CryptoLicensing
 			return profileNode ;
 		}
 
-		private String BatchBuildSolution()
+		private String JoinFeatureNames()
 		{
 			String featureDelimStr = String.Empty ;
 
-			StringEnumerator featureNameEnumerator = keywordsDisposed.GetEnumerator();
+			StringEnumerator featureNameEnumerator = featureNames.GetEnumerator();
 			while ( featureNameEnumerator.MoveNext() )
 			{
 				String featureName = featureNameEnumerator.Current ;
@@ -1424,11 +1424,11 @@ namespace LogicNP.CryptoLicensing
 
 		public String GetFeatureName( int featureNumber )
 		{
-			if (keywordsDisposed != null)
+			if (featureNames != null)
 			{
-				if ( featureNumber >= 1 && featureNumber <= keywordsDisposed.Count )
+				if ( featureNumber >= 1 && featureNumber <= featureNames.Count )
 				{
-					return keywordsDisposed[featureNumber-1] ;
+					return featureNames[featureNumber-1] ;
 				}
 			}
 
@@ -1437,41 +1437,41 @@ namespace LogicNP.CryptoLicensing
 
 		public void SetFeatureName( int featureNumber, String featureName )
 		{
-			if ( keywordsDisposed == null )
+			if ( featureNames == null )
 			{
-				keywordsDisposed = new StringCollection();
+				featureNames = new StringCollection();
 			}
 
-			for ( int i = keywordsDisposed.Count ; i < featureNumber ; i++ )
+			for ( int i = featureNames.Count ; i < featureNumber ; i++ )
 			{
-				keywordsDisposed.Add( "" );
+				featureNames.Add( "" );
 			}
 
-			keywordsDisposed[featureNumber-1] = featureName ;
+			featureNames[featureNumber-1] = featureName ;
 		}
         
         public string ProjectFilePath
         {
             get
             {
-                return valuesEnabled;
+                return projectFilePath;
             }
         }
 		
         [MethodImpl( MethodImplOptions.PreserveSig )]
 		public void InitUserData()
 		{
-			firstLine = false ;
+			userDataFromPlugin = false ;
 
 			if ( Evaluate() )
 			{
 				throw new Exception("Generic RSA Error") ;
 			}
 
-			if (string.IsNullOrEmpty(reasonList) && (firstNode != null))
+			if (string.IsNullOrEmpty(reasonList) && (activeUserDataPlugin != null))
 			{
-				firstLine = true ;
-				UserData = firstNode.GetUserData() ;
+				userDataFromPlugin = true ;
+				UserData = activeUserDataPlugin.GetUserData() ;
 			}
 		}
 
@@ -1561,7 +1561,7 @@ namespace LogicNP.CryptoLicensing
 		{
 			get
 			{
-				return previousReason ;
+				return currentCodeIndex ;
 			}
 		}
 
@@ -1681,13 +1681,13 @@ namespace LogicNP.CryptoLicensing
 					AllocateAssembly( features );
 				}
 
-				lastFont = new string[captionHeader];
-				addressEnabled = new string[captionHeader];
-				managerHandle = new string[captionHeader];
-				keywordsInstance = new string[captionHeader];
-				logList = new long[captionHeader];
+				licenseCodes = new string[captionHeader];
+				processedLicenseCodes = new string[captionHeader];
+				serialCodes = new string[captionHeader];
+				processedSerialCodes = new string[captionHeader];
+				ids = new long[captionHeader];
 
-				foreach ( PluginInfo pluginInfo in propStoreCollection )
+				foreach ( PluginInfo pluginInfo in plugins )
 				{
 					try
 					{
@@ -1701,7 +1701,7 @@ namespace LogicNP.CryptoLicensing
 				DateTime tempStartDate = DateTime.MinValue;
 				for ( int i=0; i<captionHeader; ++i )
 				{
-					previousReason = i ;
+					currentCodeIndex = i ;
 
 					if ( ! realStartDate )
 					{
@@ -1719,8 +1719,8 @@ namespace LogicNP.CryptoLicensing
 						// so process before generating activation code.
 
 						InitUserData();
-						versionInstance = parentData = syncObjectID = addressSet = string.Empty;
-						syncObjectList = rootAddress.ToFileTime() ;
+						currentLicenseCode = currentProcessedSerialCode = currentSerialCode = currentProcessedLicenseCode = string.Empty;
+						currentId = rootAddress.ToFileTime() ;
 						if (IsEvaluation())
                         {
 							if (activeUrl)
@@ -1736,58 +1736,58 @@ namespace LogicNP.CryptoLicensing
 
 						if (HasProfileName)
                         {
-							lastVersion = GetActiveProfile().optionsHandle;
+							lastVersion = GetActiveProfile().name;
 						}
 
-						versionInstance = ConnectOutline() ;
-						if (( versionInstance == null ) || ( versionInstance.Length == 0 ))
+						currentLicenseCode = GenerateLicenseCode() ;
+						if (( currentLicenseCode == null ) || ( currentLicenseCode.Length == 0 ))
 						{
 							throw new Exception( "Unable to generate a license code" );
 						}
 						
-						lastFont[i] = versionInstance ;
+						licenseCodes[i] = currentLicenseCode ;
 					
-						syncObjectID = DeployGroup() ;
-						if (( syncObjectID == null ) || ( syncObjectID.Length == 0 ))
+						currentSerialCode = GenerateSerialCode() ;
+						if (( currentSerialCode == null ) || ( currentSerialCode.Length == 0 ))
 						{
 							throw new Exception( "Unable to generate a serial code" );
 						}
 
-						managerHandle[i] = syncObjectID ;
-						logList[i] = rootAddress.ToFileTime() ;
+						serialCodes[i] = currentSerialCode ;
+						ids[i] = rootAddress.ToFileTime() ;
 
-						addressSet = versionInstance ;
-						parentData = syncObjectID ;
-						foreach ( PluginInfo pluginInfo in propStoreCollection )
+						currentProcessedLicenseCode = currentLicenseCode ;
+						currentProcessedSerialCode = currentSerialCode ;
+						foreach ( PluginInfo pluginInfo in plugins )
 						{
 							try
 							{
-								String processedVersionInstance = addressSet ;
-								String processedSyncObjectID = parentData ;
+								String processedVersionInstance = currentProcessedLicenseCode ;
+								String processedSyncObjectID = currentProcessedSerialCode ;
 
-								addressEnabled[i] = addressSet ;
-								keywordsInstance[i] = parentData ;
+								processedLicenseCodes[i] = currentProcessedLicenseCode ;
+								processedSerialCodes[i] = currentProcessedSerialCode ;
 
 								if ( pluginInfo.GetPlugin().ProcessCode( ref processedVersionInstance, ref processedSyncObjectID ))
 								{
 									if ( ! String.IsNullOrEmpty( processedVersionInstance ))
 									{
-										addressSet = processedVersionInstance;
+										currentProcessedLicenseCode = processedVersionInstance;
 									}
 									if ( ! String.IsNullOrEmpty( processedSyncObjectID ))
 									{
-										parentData = processedSyncObjectID;
+										currentProcessedSerialCode = processedSyncObjectID;
 									}
 								}
 							}
 							catch {}
 						}
-						addressEnabled[i] = addressSet ;
-						keywordsInstance[i] = parentData ;
+						processedLicenseCodes[i] = currentProcessedLicenseCode ;
+						processedSerialCodes[i] = currentProcessedSerialCode ;
 					}
 					finally
 					{
-						if ((i < (captionHeader - 1)) && (firstLine))
+						if ((i < (captionHeader - 1)) && (userDataFromPlugin))
 						{
 							UserData = String.Empty;
 						}
@@ -1795,7 +1795,7 @@ namespace LogicNP.CryptoLicensing
 				}
 				
 				// post-process 
-				foreach (PluginInfo pluginInfo in  propStoreCollection)
+				foreach (PluginInfo pluginInfo in  plugins)
 				{
 					try
 					{
@@ -1809,11 +1809,11 @@ namespace LogicNP.CryptoLicensing
 					}
 					catch (Exception exception)
 					{
-						lastFont = addressEnabled = managerHandle = keywordsInstance = new string[0];
+						licenseCodes = processedLicenseCodes = serialCodes = processedSerialCodes = new string[0];
 						throw new Exception( pluginInfo.GetPlugin().GetName() + " Plugin: " + exception.Message, exception );
 					}
 				}
-				foreach (PluginInfo pluginInfo in propStoreCollection)
+				foreach (PluginInfo pluginInfo in plugins)
 				{
 					try
 					{
@@ -1828,8 +1828,8 @@ namespace LogicNP.CryptoLicensing
 					catch{}
 				}
 
-				firstTimer.AddGeneratedLicensesToDatabase();
-				return lastFont[0] ;
+				licenseManagement.AddGeneratedLicensesToDatabase();
+				return licenseCodes[0] ;
 			}
 			finally
 			{
@@ -1843,10 +1843,10 @@ namespace LogicNP.CryptoLicensing
 		{
 			get
 			{
-				return dataMap;
+				return activeProfileIndex;
 			}
 		}
-		internal string DeployGroup()
+		internal string GenerateSerialCode()
 		{
 			DateTime StartDate = rootAddress ;
 			byte[] startDateBytes = BitConverter.GetBytes( StartDate.ToFileTime());
@@ -1861,19 +1861,19 @@ namespace LogicNP.CryptoLicensing
 			}			
 			
 			Profile tempProfile;
-			if ( ( dataMap < 0 ) || ( dataMap >= nextAddress.Count ))
+			if ( ( activeProfileIndex < 0 ) || ( activeProfileIndex >= nextAddress.Count ))
 			{
 				tempProfile = nextAddress[0] ;
 			}
 			else
 			{
-				tempProfile = nextAddress[dataMap] ;
+				tempProfile = nextAddress[activeProfileIndex] ;
 			}
 
 			byte[] indexBytes = new byte[1] ;
-			indexBytes[0] = (byte)tempProfile.namesSet ;
+			indexBytes[0] = (byte)tempProfile.id ;
 
-			byte[] profileGuid = tempProfile.lastQuery.ToByteArray();
+			byte[] profileGuid = tempProfile.guid.ToByteArray();
 
 		    byte[] data = BuilderStream.DisconnectGroup(new byte[][] { startDateBytes, startDateByteReversed, dataHeader, inverseStartDateBytes, indexBytes, profileGuid }, ProcessList.CALG_SHA1);
 			
@@ -1884,7 +1884,7 @@ namespace LogicNP.CryptoLicensing
 				collector[i] = data[ i*2 + start ];
 			}
 
-			return MenuSerializer.RemoveConnection( MenuSerializer.IncreaseComponent(MenuSerializer.UncheckRegistry( new byte[][] {inverseStartDateBytes, indexBytes, collector})), "-", previousValues, firstKeywords);
+			return MenuSerializer.RemoveConnection( MenuSerializer.IncreaseComponent(MenuSerializer.UncheckRegistry( new byte[][] {inverseStartDateBytes, indexBytes, collector})), "-", serialGroupingCount, addPaddingToSerial);
 		}
 
 		[EditorBrowsable(EditorBrowsableState.Never)]
@@ -1919,14 +1919,14 @@ namespace LogicNP.CryptoLicensing
 
 				byte[] index = new byte[1];
 				index[0] = serialBytes[8];
-				Profile matchingProfile = ConnectIcon( index[0] );
+				Profile matchingProfile = GetProfileFromId( index[0] );
 				
 				if (matchingProfile == null)
 				{
 					throw new System.Security.Cryptography.CryptographicException( "The profile against which this serial was generated cannot be found.");
 				}
 
-				byte[] profileGuid = matchingProfile.lastQuery.ToByteArray();
+				byte[] profileGuid = matchingProfile.guid.ToByteArray();
 
 				byte[] arrayToMatch = BuilderStream.DisconnectGroup(new byte[][] { b1, a2, dataHeader, a1, index, profileGuid }, ProcessList.CALG_SHA1);
 
@@ -1937,13 +1937,13 @@ namespace LogicNP.CryptoLicensing
 					collection[i] = arrayToMatch[ i*2 + start ];
 				}
 
-				if (MenuSerializer.DeleteTemplate( collection, 0, serialBytes, 9, lineCache))
+				if (MenuSerializer.DeleteTemplate( collection, 0, serialBytes, 9, SerialHashLength))
 				{
-					if (! matchingProfile.dataHeader)
+					if (! matchingProfile.enableWithSerials)
 					{
 						throw new System.Security.Cryptography.CryptographicException( "The profile against which this serial was generated is not enabled to work in the license service. Enable it via the Profile Settings dialog in the CryptoLicense Generator App.");
 					}
-					TestBitmap( matchingProfile );
+					ApplyProfile( matchingProfile );
 
 					startTime = BitConverter.ToInt64( b1, 0);
 
@@ -1967,7 +1967,7 @@ namespace LogicNP.CryptoLicensing
 		{
 			foreach ( Profile myProfileSettings in nextAddress )
 			{
-				if (myProfileSettings.optionsHandle == name)
+				if (myProfileSettings.name == name)
 				{
 					return myProfileSettings;
 				}
@@ -1985,24 +1985,24 @@ namespace LogicNP.CryptoLicensing
 				return false ;
 			}
 
-			return RebuildPath( profileSettings ) ;
+			return IsEnabledWithGetProfile( profileSettings ) ;
 		}
 
-		internal bool RebuildPath( Profile profileSettings )
+		internal bool IsEnabledWithGetProfile( Profile profileSettings )
 		{
-			return profileSettings.optionsSet ;
+			return profileSettings.enableWithGetProfile ;
 		}
 
 		public Profile GetActiveProfile()
 		{
 			try
 			{
-				if ( ( dataMap < 0 ) || ( dataMap >= nextAddress.Count ))
+				if ( ( activeProfileIndex < 0 ) || ( activeProfileIndex >= nextAddress.Count ))
 				{
 					return null ;
 				}
 
-				return nextAddress[dataMap];
+				return nextAddress[activeProfileIndex];
 			}
 			catch{}
 			return null ;
@@ -2016,7 +2016,7 @@ namespace LogicNP.CryptoLicensing
 				return false ;
 			}		
 
-			TestBitmap( profileSettings );
+			ApplyProfile( profileSettings );
             return true;
 		}
 
@@ -2028,34 +2028,34 @@ namespace LogicNP.CryptoLicensing
 			}
 
 			Profile res = new Profile(name);
-			res.namesSet = FreeAction();
+			res.id = GetUnusedProfileId();
 			nextAddress.Add( res );
 			return res;
 		}
 
 		public void CopySettingsToProfile( Profile p )
 		{
-			p.userDataPosition.CopyLicenseSettingsFrom( this ) ;
-			InsertNode( p ); 
+			p.licenseSettings.CopyLicenseSettingsFrom( this ) ;
+			CopyDataFieldsToProfile( p ); 
 		}
 
-		internal void InsertNode( Profile p )
+		internal void CopyDataFieldsToProfile( Profile p )
 		{
 			PropertiesPlugin licenseeDetails = GetUserDataPluginFromName( "Data Fields" ) as PropertiesPlugin;
 			if ( licenseeDetails != null )
 			{
-				p.wrapperCache.Clear();
+				p.dataFields.Clear();
 				foreach ( Property prop in licenseeDetails.properties )
 				{
 					if (prop.saveInProfile && prop.currentValue != null )
 					{
-						p.wrapperCache[prop.name] = prop.currentValue.ToString() ;
+						p.dataFields[prop.name] = prop.currentValue.ToString() ;
 					}
 				}
 			}
 		}
 
-		internal void TestBitmap( Profile profileSettings )
+		internal void ApplyProfile( Profile profileSettings )
 		{
             // Update the "current" profile.
 			
@@ -2065,23 +2065,23 @@ namespace LogicNP.CryptoLicensing
                 return;
             }
 
-			CopyLicenseSettingsFrom( profileSettings.userDataPosition );
+			CopyLicenseSettingsFrom( profileSettings.licenseSettings );
 
-			if (profileSettings.namesHandle > 0)
+			if (profileSettings.timeSpanValue > 0)
 			{
-				if (profileSettings.userDataPosition.HasDateExpires)
+				if (profileSettings.licenseSettings.HasDateExpires)
 				{
-                    if (profileSettings.valuesMap == ExpiryTimeSpanUnit.Days)
+                    if (profileSettings.timeSpanUnits == ExpiryTimeSpanUnit.Days)
                     {
-                        rootOutput = DateTime.Now.AddDays(profileSettings.namesHandle);
+                        rootOutput = DateTime.Now.AddDays(profileSettings.timeSpanValue);
                     }
-                    if (profileSettings.valuesMap == ExpiryTimeSpanUnit.Months)
+                    if (profileSettings.timeSpanUnits == ExpiryTimeSpanUnit.Months)
                     {
-						rootOutput = DateTime.Now.AddMonths(profileSettings.namesHandle);
+						rootOutput = DateTime.Now.AddMonths(profileSettings.timeSpanValue);
 					}
-                    if (profileSettings.valuesMap == ExpiryTimeSpanUnit.Years)
+                    if (profileSettings.timeSpanUnits == ExpiryTimeSpanUnit.Years)
                     {
-						rootOutput = DateTime.Now.AddYears(profileSettings.namesHandle);
+						rootOutput = DateTime.Now.AddYears(profileSettings.timeSpanValue);
 					}
 				}
 			}
@@ -2096,7 +2096,7 @@ namespace LogicNP.CryptoLicensing
 						prop.SetValue(prop.GetDefaultValue().ToString());
 				}
 
-				foreach ( KeyValuePair<String, String> kvPair in profileSettings.wrapperCache)
+				foreach ( KeyValuePair<String, String> kvPair in profileSettings.dataFields)
 				{
 					Property prop = licenseeDetails.GetPropertyByName( kvPair.Key );
 					if (prop != null)
@@ -2112,14 +2112,14 @@ namespace LogicNP.CryptoLicensing
                 }
 			}
 
-			dataMap = index ;	
+			activeProfileIndex = index ;	
 		}
 
         protected override void Dispose(bool disposing)
         {
 
         }
-		internal string ConnectOutline()
+		internal string GenerateLicenseCode()
 		{			
 			byte[] machineKey = PublishWindow() ;
 
@@ -2127,7 +2127,7 @@ namespace LogicNP.CryptoLicensing
 
 			if ( BuilderStream.CopyToolbox(dataHeader) == 64 )
 			{
-				return BuilderStream.BuildStore( machineKey, hash, previousValues, firstKeywords );
+				return BuilderStream.BuildStore( machineKey, hash, serialGroupingCount, addPaddingToSerial );
 			}
 			else
 			{
@@ -2151,19 +2151,19 @@ namespace LogicNP.CryptoLicensing
 			}
 		}
 
-		private void SaveTemplate()
+		private void ResetCodesAndPlaceholders()
 		{			
-			lastFont = addressEnabled = managerHandle = keywordsInstance = new string[0];
-			logList = new long[0] ;
+			licenseCodes = processedLicenseCodes = serialCodes = processedSerialCodes = new string[0];
+			ids = new long[0] ;
 
-            ReplaceControl();
+            RegisterPlaceholders();
 		}
 
 		public long[] IDs
 		{
 			get
 			{
-				return logList ;
+				return ids ;
 			}
 		}
 
@@ -2171,7 +2171,7 @@ namespace LogicNP.CryptoLicensing
 		{
 			get
 			{
-				return lastFont ;
+				return licenseCodes ;
 			}
 		}
 
@@ -2179,7 +2179,7 @@ namespace LogicNP.CryptoLicensing
 		{
 			get
 			{
-				return addressEnabled;
+				return processedLicenseCodes;
 			}
 		}
 
@@ -2187,7 +2187,7 @@ namespace LogicNP.CryptoLicensing
 		{
 			get
 			{
-				return managerHandle ;
+				return serialCodes ;
 			}
 		}
 
@@ -2195,11 +2195,11 @@ namespace LogicNP.CryptoLicensing
 		{
 			get
 			{
-				return keywordsInstance ;
+				return processedSerialCodes ;
 			}
 		}
 
-        internal string FindAspect(IEnumerable mArray, String sep)
+        internal string JoinItems(IEnumerable mArray, String sep)
 		{
 			String rs = String.Empty ;
 
@@ -2210,11 +2210,11 @@ namespace LogicNP.CryptoLicensing
             return rs;
 		}
 
-		internal string BuildFile()
+		internal string GetProcessedLicenseCodesText()
 		{
 			String lstr = String.Empty ;
 
-			foreach ( String res in addressEnabled )
+			foreach ( String res in processedLicenseCodes )
 			{
 				lstr += ((lstr.Length > 0) ? "\r\n" : String.Empty) + res;
 			}
@@ -2222,11 +2222,11 @@ namespace LogicNP.CryptoLicensing
 			return lstr ;
 		}
 
-		internal string ViewMenu()
+		internal string GetLicenseCodesText()
 		{
 			String lstr = String.Empty ;
 
-			foreach ( String lac in lastFont )
+			foreach ( String lac in licenseCodes )
 			{
 				lstr += ((lstr.Length > 0) ? "\r\n" : String.Empty)  + lac;
 			}
@@ -2245,13 +2245,13 @@ namespace LogicNP.CryptoLicensing
 		[MethodImpl( MethodImplOptions.PreserveSig )]
 		public void SetUserDataPlugin(CryptoLicenseGeneratorUserDataPlugin plugin)
 		{
-			firstNode = plugin ;
+			activeUserDataPlugin = plugin ;
 		}
 
 		[MethodImpl( MethodImplOptions.PreserveSig )]
 		public CryptoLicenseGeneratorUserDataPlugin GetActiveUserDataPlugin()
 		{
-			return firstNode ;
+			return activeUserDataPlugin ;
 		}
 
         internal static void CloneBookmark(string o)
@@ -2396,7 +2396,7 @@ namespace LogicNP.CryptoLicensing
             CloneBookmark(licenseCode);
         }
         
-		internal CryptoLicense HideDatabase(String licenseCode)
+		internal CryptoLicense CreateLicenseFromCode(String licenseCode)
 		{
             String validationKey = GetValidationKey();
             CryptoLicense license = new CryptoLicense(licenseCode, validationKey);
@@ -2406,11 +2406,11 @@ namespace LogicNP.CryptoLicensing
 			return license;
 		}
 
-        internal CryptoLicense OrderPciture()
+        internal CryptoLicense NewLicenseInstance()
         {
-            if (pathEnabled != null)
+            if (createLicenseInstanceHandler != null)
             {
-                return pathEnabled();
+                return createLicenseInstanceHandler();
             }
             return new CryptoLicense();
         }
@@ -2419,26 +2419,26 @@ namespace LogicNP.CryptoLicensing
         {
             add
             {
-                CreateLicenseInstanceHandler createHandler = pathEnabled;
+                CreateLicenseInstanceHandler createHandler = createLicenseInstanceHandler;
                 CreateLicenseInstanceHandler prevHandler;
                 do
                 {
                     prevHandler = createHandler;
                     CreateLicenseInstanceHandler newHandler = (CreateLicenseInstanceHandler)Delegate.Combine(prevHandler, value);
-                    createHandler = Interlocked.CompareExchange<CreateLicenseInstanceHandler>(ref pathEnabled, newHandler, prevHandler);
+                    createHandler = Interlocked.CompareExchange<CreateLicenseInstanceHandler>(ref createLicenseInstanceHandler, newHandler, prevHandler);
                 }
                 while (createHandler != prevHandler);
 
             }
             remove
             {
-                CreateLicenseInstanceHandler createHandler = pathEnabled;
+                CreateLicenseInstanceHandler createHandler = createLicenseInstanceHandler;
                 CreateLicenseInstanceHandler prevHandler;
                 do
                 {
                     prevHandler = createHandler;
                     CreateLicenseInstanceHandler newHandler = (CreateLicenseInstanceHandler)Delegate.Remove(prevHandler, value);
-                    createHandler = Interlocked.CompareExchange<CreateLicenseInstanceHandler>(ref pathEnabled, newHandler, prevHandler);
+                    createHandler = Interlocked.CompareExchange<CreateLicenseInstanceHandler>(ref createLicenseInstanceHandler, newHandler, prevHandler);
                 }
                 while (createHandler != prevHandler);
             }
@@ -2447,10 +2447,10 @@ namespace LogicNP.CryptoLicensing
         [MethodImpl( MethodImplOptions.PreserveSig )]
         public String GetValidationKey()
         {
-            return CloseNode(optionsHandle);
+            return GetValidationKeyForDictionary(optionsHandle);
         }
 
-        internal string CloseNode( FileDictionary fileVersion )
+        internal string GetValidationKeyForDictionary( FileDictionary fileVersion )
         {
             byte[] modulus = BuilderStream.GetPublicKey( dataHeader );
             if (fileVersion == FileDictionary.namesSet)
@@ -2498,58 +2498,58 @@ namespace LogicNP.CryptoLicensing
 
 		public string ReplacePlaceholders( string str )
 		{
-			return keywordsEnabled.GetReplacedString( str );
+			return placeholderReplacements.GetReplacedString( str );
         }
 
-        internal void ReplaceControl()
+        internal void RegisterPlaceholders()
         {
-			keywordsEnabled.SetReplacement( "licensecode", new ReplacementDelegate( (str) => lastFont[previousReason] ));			
-			keywordsEnabled.SetReplacement( "processedlicensecode", new ReplacementDelegate( ( str ) => addressEnabled[previousReason] ));
-			keywordsEnabled.SetReplacement( "serialcode", new ReplacementDelegate( ( str ) => managerHandle[previousReason] ));
-			keywordsEnabled.SetReplacement( "processedserialcode", new ReplacementDelegate( ( str ) => keywordsInstance[previousReason] ));
-			keywordsEnabled.SetReplacement( "id", new ReplacementDelegate( ( str ) => logList[previousReason].ToString() ));
-			keywordsEnabled.SetReplacement( "index", new ReplacementDelegate( ( str ) => previousReason.ToString() ));			
-			keywordsEnabled.SetReplacement( "projectfolder", new ReplacementDelegate( ( str ) =>
+			placeholderReplacements.SetReplacement( "licensecode", new ReplacementDelegate( (str) => licenseCodes[currentCodeIndex] ));			
+			placeholderReplacements.SetReplacement( "processedlicensecode", new ReplacementDelegate( ( str ) => processedLicenseCodes[currentCodeIndex] ));
+			placeholderReplacements.SetReplacement( "serialcode", new ReplacementDelegate( ( str ) => serialCodes[currentCodeIndex] ));
+			placeholderReplacements.SetReplacement( "processedserialcode", new ReplacementDelegate( ( str ) => processedSerialCodes[currentCodeIndex] ));
+			placeholderReplacements.SetReplacement( "id", new ReplacementDelegate( ( str ) => ids[currentCodeIndex].ToString() ));
+			placeholderReplacements.SetReplacement( "index", new ReplacementDelegate( ( str ) => currentCodeIndex.ToString() ));			
+			placeholderReplacements.SetReplacement( "projectfolder", new ReplacementDelegate( ( str ) =>
 				{
-					if (String.IsNullOrEmpty(valuesEnabled))
+					if (String.IsNullOrEmpty(projectFilePath))
 					{
 						return String.Empty ;
 					}
 
 					try
 					{
-						return Path.GetDirectoryName(valuesEnabled);
+						return Path.GetDirectoryName(projectFilePath);
 					}
 					catch
 					{}
 					return String.Empty ;
 				}));
 
-			keywordsEnabled.SetReplacement( "userdata", new ReplacementDelegate( ( str ) => reasonList ));			
+			placeholderReplacements.SetReplacement( "userdata", new ReplacementDelegate( ( str ) => reasonList ));			
 
-			keywordsEnabled.SetReplacement( "profilename", new ReplacementDelegate( ( str ) =>
+			placeholderReplacements.SetReplacement( "profilename", new ReplacementDelegate( ( str ) =>
 				{
-					if ( ( dataMap < 0 ) || ( dataMap >= nextAddress.Count ))
+					if ( ( activeProfileIndex < 0 ) || ( activeProfileIndex >= nextAddress.Count ))
 					{
 						return String.Empty ;
 					}
 
-					return nextAddress[dataMap].ToString();
+					return nextAddress[activeProfileIndex].ToString();
 				}));
 
-			keywordsEnabled.SetReplacement( "projectname", new ReplacementDelegate( ( str ) => propStoreList ));
-			keywordsEnabled.SetReplacement( "keyname", new ReplacementDelegate( ( str ) => userDataAvailable[currentQuery].Name ));
-			keywordsEnabled.SetReplacement( "numlicenses", new ReplacementDelegate( ( str ) => wrapperCache.ToString() ));
+			placeholderReplacements.SetReplacement( "projectname", new ReplacementDelegate( ( str ) => projectName ));
+			placeholderReplacements.SetReplacement( "keyname", new ReplacementDelegate( ( str ) => keys[activeKeyIndex].Name ));
+			placeholderReplacements.SetReplacement( "numlicenses", new ReplacementDelegate( ( str ) => wrapperCache.ToString() ));
 			
-			keywordsEnabled.SetReplacement( "date", new ReplacementDelegate( ExtractStream ));
+			placeholderReplacements.SetReplacement( "date", new ReplacementDelegate( DatePlaceholder ));
 
-			keywordsEnabled.SetReplacement( "dateexpires", new ReplacementDelegate( DeletePage ));
+			placeholderReplacements.SetReplacement( "dateexpires", new ReplacementDelegate( DateExpiresPlaceholder ));
 
-			keywordsEnabled.SetReplacement( "df", new ReplacementDelegate( ( str  ) =>
+			placeholderReplacements.SetReplacement( "df", new ReplacementDelegate( ( str  ) =>
 				{
 					try
 					{
-						PropertiesPlugin licenseeDetails = firstNode as PropertiesPlugin;
+						PropertiesPlugin licenseeDetails = activeUserDataPlugin as PropertiesPlugin;
 						if ( licenseeDetails != null)
 						{
 							Property prop = licenseeDetails.GetPropertyByName( str ) ;
@@ -2567,34 +2567,34 @@ namespace LogicNP.CryptoLicensing
 					return String.Empty ;
 				}));
 
-			keywordsEnabled.SetReplacement( "list", new ReplacementDelegate( LoadComponent ));
-			keywordsEnabled.SetReplacement( "featurechecked", new ReplacementDelegate( CloneProcess ));
-			keywordsEnabled.SetReplacement( "featurename", new ReplacementDelegate( ChangeRegistry ));
-			keywordsEnabled.SetReplacement( "detectdaterollback", new ReplacementDelegate( ListProcess ));
-			keywordsEnabled.SetReplacement( "enableantidebuggerprotection", new ReplacementDelegate( ToggleDialog ));
-			keywordsEnabled.SetReplacement( "maxusagedays", new ReplacementDelegate( FreeBuilder ));
-			keywordsEnabled.SetReplacement( "maxuniqueusagedays", new ReplacementDelegate( TestDirectory ));
-			keywordsEnabled.SetReplacement( "maxruntime", new ReplacementDelegate( PrintStub ));
-			keywordsEnabled.SetReplacement( "maxcumulativeruntime", new ReplacementDelegate( ShowMenuItem ));
-			keywordsEnabled.SetReplacement( "maxinstances", new ReplacementDelegate( EditTextFile ));
-			keywordsEnabled.SetReplacement( "maxexecutions", new ReplacementDelegate( UnregisterOutline ));
-			keywordsEnabled.SetReplacement( "maxactivations", new ReplacementDelegate( DeleteAssembly ));
-			keywordsEnabled.SetReplacement( "activationsarefloating", new ReplacementDelegate( FormatAssistant ));
-			keywordsEnabled.SetReplacement( "floatingleaseperiod", new ReplacementDelegate( GenerateCommand ));
-			keywordsEnabled.SetReplacement( "floatingheartbeatinterval", new ReplacementDelegate( UncheckAddin ));
-			keywordsEnabled.SetReplacement( "machinecode", new ReplacementDelegate( JoinTemplate ));
-			keywordsEnabled.SetReplacement( "notifyserviceonvalidation", new ReplacementDelegate( DeleteNetwork ));
-			keywordsEnabled.SetReplacement( "verifylocaltimewithservice", new ReplacementDelegate( DeployPackage ));
-			keywordsEnabled.SetReplacement( "validatdesigntime", new ReplacementDelegate( AddDrive ));
-			keywordsEnabled.SetReplacement( "validatruntime", new ReplacementDelegate( AddBookmark ));
-			keywordsEnabled.SetReplacement( "hasseparateruntimelicense", new ReplacementDelegate( CheckAction ));
-			keywordsEnabled.SetReplacement( "explicittuntimelicensecode", new ReplacementDelegate( TestMemory ));
-			keywordsEnabled.SetReplacement( "alloweddomains", new ReplacementDelegate( RebuildDevice ));
-			keywordsEnabled.SetReplacement( "verifycryptolicensingmodule", new ReplacementDelegate( ListContext ));
-			keywordsEnabled.SetReplacement( "disallowinremotesession", new ReplacementDelegate( DeleteQueue ));
+			placeholderReplacements.SetReplacement( "list", new ReplacementDelegate( ListPlaceholder ));
+			placeholderReplacements.SetReplacement( "featurechecked", new ReplacementDelegate( FeatureCheckedPlaceholder ));
+			placeholderReplacements.SetReplacement( "featurename", new ReplacementDelegate( FeatureNamePlaceholder ));
+			placeholderReplacements.SetReplacement( "detectdaterollback", new ReplacementDelegate( DetectDateRollbackPlaceholder ));
+			placeholderReplacements.SetReplacement( "enableantidebuggerprotection", new ReplacementDelegate( EnableAntiDebuggerProtectionPlaceholder ));
+			placeholderReplacements.SetReplacement( "maxusagedays", new ReplacementDelegate( MaxUsageDaysPlaceholder ));
+			placeholderReplacements.SetReplacement( "maxuniqueusagedays", new ReplacementDelegate( MaxUniqueUsageDaysPlaceholder ));
+			placeholderReplacements.SetReplacement( "maxruntime", new ReplacementDelegate( MaxRuntimePlaceholder ));
+			placeholderReplacements.SetReplacement( "maxcumulativeruntime", new ReplacementDelegate( MaxCumulativeRuntimePlaceholder ));
+			placeholderReplacements.SetReplacement( "maxinstances", new ReplacementDelegate( MaxInstancesPlaceholder ));
+			placeholderReplacements.SetReplacement( "maxexecutions", new ReplacementDelegate( MaxExecutionsPlaceholder ));
+			placeholderReplacements.SetReplacement( "maxactivations", new ReplacementDelegate( MaxActivationsPlaceholder ));
+			placeholderReplacements.SetReplacement( "activationsarefloating", new ReplacementDelegate( ActivationsAreFloatingPlaceholder ));
+			placeholderReplacements.SetReplacement( "floatingleaseperiod", new ReplacementDelegate( FloatingLeasePeriodPlaceholder ));
+			placeholderReplacements.SetReplacement( "floatingheartbeatinterval", new ReplacementDelegate( FloatingHeartBeatIntervalPlaceholder ));
+			placeholderReplacements.SetReplacement( "machinecode", new ReplacementDelegate( MachineCodePlaceholder ));
+			placeholderReplacements.SetReplacement( "notifyserviceonvalidation", new ReplacementDelegate( NotifyServiceOnValidationPlaceholder ));
+			placeholderReplacements.SetReplacement( "verifylocaltimewithservice", new ReplacementDelegate( VerifyLocalTimeWithServicePlaceholder ));
+			placeholderReplacements.SetReplacement( "validatdesigntime", new ReplacementDelegate( ValidAtDesignTimePlaceholder ));
+			placeholderReplacements.SetReplacement( "validatruntime", new ReplacementDelegate( ValidAtRunTimePlaceholder ));
+			placeholderReplacements.SetReplacement( "hasseparateruntimelicense", new ReplacementDelegate( HasSeparateRuntimeLicensePlaceholder ));
+			placeholderReplacements.SetReplacement( "explicittuntimelicensecode", new ReplacementDelegate( ExplicitRunTimeLicenseCodePlaceholder ));
+			placeholderReplacements.SetReplacement( "alloweddomains", new ReplacementDelegate( AllowedDomainsPlaceholder ));
+			placeholderReplacements.SetReplacement( "verifycryptolicensingmodule", new ReplacementDelegate( VerifyCryptoLicensingModulePlaceholder ));
+			placeholderReplacements.SetReplacement( "disallowinremotesession", new ReplacementDelegate( DisallowInRemoteSessionPlaceholder ));
         }
 
-		internal string ExtractStream( String str )
+		internal string DatePlaceholder( String str )
 		{
 			if ( String.IsNullOrEmpty(str) )
 			{
@@ -2603,25 +2603,25 @@ namespace LogicNP.CryptoLicensing
 			return DateTime.Now.ToString( str );
 		}
 
-		internal string LoadComponent( String str )
+		internal string ListPlaceholder( String str )
 		{
-			return ReduceBuilder( str, "," );
+			return ExpandPlaceholderList( str, "," );
 		}
 
-		internal string ReduceBuilder( String arrayList, String sep )
+		internal string ExpandPlaceholderList( String arrayList, String sep )
 		{
-			int index = previousReason ;
+			int index = currentCodeIndex ;
 			try
 			{
 				String[] list = arrayList.Split(',');
 				StringBuilder stringBuilder = new StringBuilder();
-				for ( int i=0 ; i<lastFont.Length ; ++i )
+				for ( int i=0 ; i<licenseCodes.Length ; ++i )
 				{
-					previousReason = i ;
+					currentCodeIndex = i ;
 					for ( int j=0 ; j<list.Length ; ++j )
 					{
 						string value;
-						keywordsEnabled.TryGetKeywordValue( list[j], out value );
+						placeholderReplacements.TryGetKeywordValue( list[j], out value );
 						stringBuilder.Append(value).Append(( j==(list.Length-1) ? "\r\n" : sep ));
 					}
 				}
@@ -2629,121 +2629,121 @@ namespace LogicNP.CryptoLicensing
 			}
 			finally
 			{
-				previousReason = index;
+				currentCodeIndex = index;
 			}
 		}
 
-		internal string ListProcess( String str )
+		internal string DetectDateRollbackPlaceholder( String str )
 		{
-			return IncreaseDisk( DetectDateRollback, str );
+			return FormatBool( DetectDateRollback, str );
 		}
 
-		internal string ToggleDialog( String str )
+		internal string EnableAntiDebuggerProtectionPlaceholder( String str )
 		{
-			return IncreaseDisk( EnableAntiDebuggerProtection, str );
+			return FormatBool( EnableAntiDebuggerProtection, str );
 		}
 
-		internal string FreeBuilder( String str )
+		internal string MaxUsageDaysPlaceholder( String str )
 		{
 			return parentUrl.ToString();
 		}
 
-		internal string TestDirectory( String str )
+		internal string MaxUniqueUsageDaysPlaceholder( String str )
 		{
 			return logAvailable.ToString();
 		}
 
-		internal string PrintStub( String str )
+		internal string MaxRuntimePlaceholder( String str )
 		{
 			return lineList.ToString();
 		}
 
-		internal string ShowMenuItem( String str )
+		internal string MaxCumulativeRuntimePlaceholder( String str )
 		{
 			return keywordsInitialized.ToString();
 		}
 
-		internal string EditTextFile( String str )
+		internal string MaxInstancesPlaceholder( String str )
 		{
 			return containerToken.ToString();
 		}
 
-		internal string UnregisterOutline( String str )
+		internal string MaxExecutionsPlaceholder( String str )
 		{
 			return filterInitialized.ToString();
 		}
 
-		internal string DeleteAssembly( String str )
+		internal string MaxActivationsPlaceholder( String str )
 		{
 			return fontCollection.ToString();
 		}
 
-		internal string FormatAssistant( String str )
+		internal string ActivationsAreFloatingPlaceholder( String str )
 		{
-			return IncreaseDisk( ActivationsAreFloating, str );
+			return FormatBool( ActivationsAreFloating, str );
 		}
 
-		internal string GenerateCommand( String str )
+		internal string FloatingLeasePeriodPlaceholder( String str )
 		{
 			return captionAvailable.ToString();
 		}
 
-		internal string UncheckAddin( String str )
+		internal string FloatingHeartBeatIntervalPlaceholder( String str )
 		{
 			return timerInstance.ToString();
 		}
 
-		internal string JoinTemplate( String str )
+		internal string MachineCodePlaceholder( String str )
 		{
 			return MachineCodeAsString;
 		}
 
-		internal string DeleteNetwork( String str )
+		internal string NotifyServiceOnValidationPlaceholder( String str )
 		{
-			return IncreaseDisk( NotifyServiceOnValidation, str );
+			return FormatBool( NotifyServiceOnValidation, str );
 		}
 
-		internal string DeployPackage( String str )
+		internal string VerifyLocalTimeWithServicePlaceholder( String str )
 		{
-			return IncreaseDisk( VerifyLocalTimeWithService, str );
+			return FormatBool( VerifyLocalTimeWithService, str );
 		}
 
-		internal string RebuildDevice( String str )
+		internal string AllowedDomainsPlaceholder( String str )
 		{
 			return namesInstance;
 		}
 
-		internal string ListContext( String str )
+		internal string VerifyCryptoLicensingModulePlaceholder( String str )
 		{
-			return IncreaseDisk( PerformCryptoLicensingModuleStrongNameVerification, str );
+			return FormatBool( PerformCryptoLicensingModuleStrongNameVerification, str );
 		}
 
-		internal string DeleteQueue( String str )
+		internal string DisallowInRemoteSessionPlaceholder( String str )
 		{
-			return IncreaseDisk( DisallowInRemoteSession, str );
+			return FormatBool( DisallowInRemoteSession, str );
 		}
 
-		internal string AddDrive( String str )
+		internal string ValidAtDesignTimePlaceholder( String str )
 		{
-			return IncreaseDisk( ValidAtDesignTime, str );
+			return FormatBool( ValidAtDesignTime, str );
 		}
 
-		internal string AddBookmark( String str )
+		internal string ValidAtRunTimePlaceholder( String str )
 		{
-			return IncreaseDisk( ValidAtRunTime, str );
+			return FormatBool( ValidAtRunTime, str );
 		}
 
-		internal string CheckAction( String str )
+		internal string HasSeparateRuntimeLicensePlaceholder( String str )
 		{
-			return IncreaseDisk( HasSeparateRuntimeLicense, str );
+			return FormatBool( HasSeparateRuntimeLicense, str );
 		}
 
-		internal string TestMemory( String str )
+		internal string ExplicitRunTimeLicenseCodePlaceholder( String str )
 		{
 			return ExplicitRunTimeLicenseCode;
 		}
 
-		private string IncreaseDisk( Boolean val, String vType )
+		private string FormatBool( Boolean val, String vType )
         {
 			if (vType == "yn")
 			{
@@ -2755,7 +2755,7 @@ namespace LogicNP.CryptoLicensing
 			}
 		}
 
-		internal string CloneProcess( String str )
+		internal string FeatureCheckedPlaceholder( String str )
 		{
 			int index = -1 ;
 			try
@@ -2765,7 +2765,7 @@ namespace LogicNP.CryptoLicensing
 			catch { }
 			if ( index == -1 )
 			{
-				index = keywordsDisposed.IndexOf(str);
+				index = featureNames.IndexOf(str);
 				if ( index != -1 )
 				{
 					index++;
@@ -2775,17 +2775,17 @@ namespace LogicNP.CryptoLicensing
 			return IsFeaturePresentEx(index, false).ToString();
 		}
 
-		internal string ChangeRegistry( String str )
+		internal string FeatureNamePlaceholder( String str )
 		{
 			int index = int.Parse(str)-1 ;
-			if ( index >= 0 && index < keywordsDisposed.Count )
+			if ( index >= 0 && index < featureNames.Count )
 			{
-				return keywordsDisposed[index];
+				return featureNames[index];
 			}
 			return string.Empty;
 		}
 
-		internal string DeletePage( String str )
+		internal string DateExpiresPlaceholder( String str )
 		{
 			if ( String.IsNullOrEmpty(str) )
 			{
@@ -2794,13 +2794,13 @@ namespace LogicNP.CryptoLicensing
 			return rootOutput.ToString( str );
 		}
 
-		internal object FreeNode( String name )
+		internal object GetDataFieldValue( String name )
 		{
 			try
 			{
-				if ( generatorCount != null )
+				if ( propertiesPlugin != null )
 				{
-					Property prop = generatorCount.GetPropertyByNameIgnoreWhitespace( name );
+					Property prop = propertiesPlugin.GetPropertyByNameIgnoreWhitespace( name );
 					if ( prop != null )
 					{
 						return prop.Value;
@@ -2815,41 +2815,41 @@ namespace LogicNP.CryptoLicensing
 		[MethodImpl( MethodImplOptions.PreserveSig )]
 		public void NotifyProcessedLicenseCodeChanged(String newValue)
 		{
-			addressSet = newValue ;
-			addressEnabled[previousReason] = newValue ;
+			currentProcessedLicenseCode = newValue ;
+			processedLicenseCodes[currentCodeIndex] = newValue ;
 		}
 
 		[MethodImpl( MethodImplOptions.PreserveSig )]
 		public void NotifyProcessedSerialCodeChanged(String newValue)
 		{
-			parentData = newValue ;
-			keywordsInstance[previousReason] = newValue ;
+			currentProcessedSerialCode = newValue ;
+			processedSerialCodes[currentCodeIndex] = newValue ;
 		}
 
 		internal event EventHandler SettingsChanged
 		{
 			add
 			{
-				EventHandler settingsChangedHandler = childCaption;
+				EventHandler settingsChangedHandler = settingsChanged;
 				EventHandler prevHandler;
 				do
 				{
 					prevHandler = settingsChangedHandler;
 					EventHandler newHandler = (EventHandler) Delegate.Combine(prevHandler, value);
-					settingsChangedHandler = Interlocked.CompareExchange<EventHandler>(ref childCaption, newHandler, prevHandler);
+					settingsChangedHandler = Interlocked.CompareExchange<EventHandler>(ref settingsChanged, newHandler, prevHandler);
 				}
 				while (settingsChangedHandler != prevHandler);
 
 			}
 			remove
 			{
-				EventHandler settingsChangedHandler = childCaption;
+				EventHandler settingsChangedHandler = settingsChanged;
 				EventHandler prevHandler;
 				do
 				{
 					prevHandler = settingsChangedHandler;
 					EventHandler newHandler = (EventHandler) Delegate.Remove(prevHandler, value);
-					settingsChangedHandler = Interlocked.CompareExchange<EventHandler>(ref childCaption, newHandler, prevHandler);
+					settingsChangedHandler = Interlocked.CompareExchange<EventHandler>(ref settingsChanged, newHandler, prevHandler);
 				}
 				while (settingsChangedHandler != prevHandler);
 			}	
@@ -2859,22 +2859,22 @@ namespace LogicNP.CryptoLicensing
 		{
 			set
 			{
-				logCollection = value ;
+				honorSettingsChangedNotifications = value ;
 			}
 			get
 			{
-				return logCollection ;
+				return honorSettingsChangedNotifications ;
 			}
 		}
 
 		[MethodImpl( MethodImplOptions.PreserveSig )]
 		public void NotifySettingsChanged()
 		{
-			if ( logCollection )
+			if ( honorSettingsChangedNotifications )
 			{
-				if ( childCaption != null )
+				if ( settingsChanged != null )
 				{
-					childCaption(this, EventArgs.Empty ) ;
+					settingsChanged(this, EventArgs.Empty ) ;
 				}
 			}
 		}
@@ -2960,7 +2960,7 @@ namespace LogicNP.CryptoLicensing
 
 		public void SetFeature( Int32 bitNum, bool value )
 		{
-			if ((bitNum < 1) || (bitNum > previousNames))
+			if ((bitNum < 1) || (bitNum > MaxFeatureBit))
 			{
 				throw new ArgumentOutOfRangeException("bitNum");
 			}
@@ -3009,26 +3009,26 @@ namespace LogicNP.CryptoLicensing
         {
             add
             {
-                EventHandler overrideSyncUIHandler = keywordsCache;
+                EventHandler overrideSyncUIHandler = syncUI;
                 EventHandler prevHandler;
                 do
                 {
                     prevHandler = overrideSyncUIHandler;
                     EventHandler newHandler = (EventHandler)Delegate.Combine(prevHandler, value);
-                    overrideSyncUIHandler = Interlocked.CompareExchange<EventHandler>(ref keywordsCache, newHandler, prevHandler);
+                    overrideSyncUIHandler = Interlocked.CompareExchange<EventHandler>(ref syncUI, newHandler, prevHandler);
                 }
                 while (overrideSyncUIHandler != prevHandler);
 
             }
             remove
             {
-                EventHandler overrideSyncUIHandler = keywordsCache;
+                EventHandler overrideSyncUIHandler = syncUI;
                 EventHandler prevHandler;
                 do
                 {
                     prevHandler = overrideSyncUIHandler;
                     EventHandler newHandler = (EventHandler)Delegate.Remove(prevHandler, value);
-                    overrideSyncUIHandler = Interlocked.CompareExchange<EventHandler>(ref keywordsCache, newHandler, prevHandler);
+                    overrideSyncUIHandler = Interlocked.CompareExchange<EventHandler>(ref syncUI, newHandler, prevHandler);
                 }
                 while (overrideSyncUIHandler != prevHandler);
             }
@@ -3036,9 +3036,9 @@ namespace LogicNP.CryptoLicensing
 
 		public void RaiseSyncUI()
 		{
-			if ( keywordsCache != null)
+			if ( syncUI != null)
 			{
-				keywordsCache(this, EventArgs.Empty ) ;
+				syncUI(this, EventArgs.Empty ) ;
 			}
 		}
 
@@ -3046,33 +3046,33 @@ namespace LogicNP.CryptoLicensing
 		{
 			get
 			{
-				return firstTimer;
+				return licenseManagement;
 			}
 			set
 			{
-				firstTimer = value;
+				licenseManagement = value;
 			}
 		}
 
-		internal void DetachActivator()
+		internal void SetPluginUserData()
 		{
-			DetachActivator( reasonList ) ;
+			SetPluginUserData( reasonList ) ;
 		}
 
-		internal void DetachActivator(string data)
+		internal void SetPluginUserData(string data)
 		{
 			try
 			{
-				if (firstNode != null)
+				if (activeUserDataPlugin != null)
 				{
-					firstNode.SetUserData(data);
+					activeUserDataPlugin.SetUserData(data);
 				}
 			}
 			catch{}
 		}
 		public void AddPluginSearchAssembly(Assembly a)
 		{
-			previousLine.Add(a);
+			pluginSearchAssemblies.Add(a);
 		}
 
         private sealed class TextFileFactory : Exception

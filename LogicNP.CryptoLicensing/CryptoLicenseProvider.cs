@@ -12,8 +12,8 @@ namespace LogicNP.CryptoLicensing
     [System.Runtime.InteropServices.ComVisible(false)]
     public class CryptoLicenseProvider : LicenseProvider
     {
-        internal static Hashtable namesSet = new Hashtable();
-        internal static ArrayList optionsHandle = new ArrayList();
+        internal static Hashtable licenses = new Hashtable();
+        internal static ArrayList runtimeSearchAssemblies = new ArrayList();
 
         public CryptoLicenseProvider()
         {
@@ -21,24 +21,24 @@ namespace LogicNP.CryptoLicensing
 
         public static void AddRuntimeSearchAssembly(Assembly a)
         {
-            optionsHandle.Add(a);
+            runtimeSearchAssemblies.Add(a);
         }
 
         public static void SetLicense(Type type, CryptoLicense license)
         {
-            namesSet[type] = license;
+            licenses[type] = license;
         }
 
         public static CryptoLicense GetLicense(Type type)
         {
-            return (namesSet[type] as CryptoLicense);
+            return (licenses[type] as CryptoLicense);
         }
 
         public override System.ComponentModel.License GetLicense(LicenseContext context, Type type, object instance, bool allowExceptions)
         {
             try
             {
-                CryptoLicense license = namesSet[type] as CryptoLicense;
+                CryptoLicense license = licenses[type] as CryptoLicense;
                 if (context.UsageMode == LicenseUsageMode.Designtime)
                 {
                     if (license == null)
@@ -61,7 +61,7 @@ namespace LogicNP.CryptoLicensing
                 }
                 else
                 {
-                    foreach (Assembly assembly in optionsHandle)
+                    foreach (Assembly assembly in runtimeSearchAssemblies)
                     {
                         foreach (string resourceName in assembly.GetManifestResourceNames())
                         {

@@ -360,7 +360,7 @@ namespace LogicNP.CryptoLicensing
                     dbConn.Open();
                     for (int j = 0; j < m_controller.CodesToGenerate; j++)
                     {
-                        m_controller.previousReason = j;
+                        m_controller.currentCodeIndex = j;
                         using (DbCommand dbCommand = dbConn.CreateCommand())
                         {
 
@@ -467,7 +467,7 @@ namespace LogicNP.CryptoLicensing
 
         internal virtual DBWorker GetDBWorker(string connectionString)
         {
-            return m_controller.addressCount.GetDBWorker();
+            return m_controller.activeDBWorkerPlugin.GetDBWorker();
         }
     }
 }

@@ -6,44 +6,44 @@ namespace LogicNP.CryptoLicensing
 
     public class Profile
     {
-        internal int namesSet;
-        internal string optionsHandle;
-        internal Guid lastQuery;
-        internal int namesHandle;
-        internal LogicNP.CryptoLicensing.Generator.NetCore.ExpiryTimeSpanUnit valuesMap;
-        internal bool childVariable;
+        internal int id;
+        internal string name;
+        internal Guid guid;
+        internal int timeSpanValue;
+        internal LogicNP.CryptoLicensing.Generator.NetCore.ExpiryTimeSpanUnit timeSpanUnits;
+        internal bool hasMaxSerialValidations;
         private bool sameLicensePerMachine;
-        internal CryptoLicense userDataPosition;
-        internal bool dataHeader;
-        internal bool optionsSet;
-        internal SerialValidationMode handlerSet;
-        internal short queryAvailable;
-        internal bool windowList;
-        internal Dictionary<string, string> wrapperCache;
+        internal CryptoLicense licenseSettings;
+        internal bool enableWithSerials;
+        internal bool enableWithGetProfile;
+        internal SerialValidationMode serialValidationMode;
+        internal short maxSerialValidations;
+        internal bool addGeneratedLicensesToLicenseManagementTable;
+        internal Dictionary<string, string> dataFields;
 
         public Profile(string name)
         {
-            this.userDataPosition = new CryptoLicense();
-            this.dataHeader = true;
-            this.optionsSet = true;
-            this.handlerSet = SerialValidationMode.DontUseLicenseDataBase;
-            this.queryAvailable = 2;
-            this.windowList = true;
-            this.wrapperCache = new Dictionary<string, string>();
-            this.optionsHandle = name;
-            this.lastQuery = Guid.NewGuid();
-            this.userDataPosition.queryAvailable = true;
+            this.licenseSettings = new CryptoLicense();
+            this.enableWithSerials = true;
+            this.enableWithGetProfile = true;
+            this.serialValidationMode = SerialValidationMode.DontUseLicenseDataBase;
+            this.maxSerialValidations = 2;
+            this.addGeneratedLicensesToLicenseManagementTable = true;
+            this.dataFields = new Dictionary<string, string>();
+            this.name = name;
+            this.guid = Guid.NewGuid();
+            this.licenseSettings.queryAvailable = true;
         }
 
         public string Name
         {
             get
             {
-                return this.optionsHandle;
+                return this.name;
             }
             set
             {
-                this.optionsHandle = value;
+                this.name = value;
             }
         }
 
@@ -51,7 +51,7 @@ namespace LogicNP.CryptoLicensing
         {
             get
             {
-                return this.userDataPosition;
+                return this.licenseSettings;
             }
         }
 
@@ -59,11 +59,11 @@ namespace LogicNP.CryptoLicensing
         {
             get
             {
-                return this.dataHeader;
+                return this.enableWithSerials;
             }
             set
             {
-                this.dataHeader = value;
+                this.enableWithSerials = value;
             }
         }
 
@@ -71,11 +71,11 @@ namespace LogicNP.CryptoLicensing
         {
             get
             {
-                return this.optionsSet;
+                return this.enableWithGetProfile;
             }
             set
             {
-                this.optionsSet = value;
+                this.enableWithGetProfile = value;
             }
         }
 
@@ -83,11 +83,11 @@ namespace LogicNP.CryptoLicensing
         {
             get
             {
-                return this.handlerSet;
+                return this.serialValidationMode;
             }
             set
             {
-                this.handlerSet = value;
+                this.serialValidationMode = value;
             }
         }
 
@@ -95,11 +95,11 @@ namespace LogicNP.CryptoLicensing
         {
             get
             {
-                return this.childVariable;
+                return this.hasMaxSerialValidations;
             }
             set
             {
-                this.childVariable = value;
+                this.hasMaxSerialValidations = value;
             }
         }
 
@@ -107,11 +107,11 @@ namespace LogicNP.CryptoLicensing
         {
             get
             {
-                return this.queryAvailable;
+                return this.maxSerialValidations;
             }
             set
             {
-                this.queryAvailable = value;
+                this.maxSerialValidations = value;
             }
         }
 
@@ -119,17 +119,17 @@ namespace LogicNP.CryptoLicensing
         {
             get
             {
-                return this.windowList;
+                return this.addGeneratedLicensesToLicenseManagementTable;
             }
             set
             {
-                this.windowList = value;
+                this.addGeneratedLicensesToLicenseManagementTable = value;
             }
         }
 
         public override string ToString()
         {
-            return this.optionsHandle;
+            return this.name;
         }
 
         public bool GetLicenseFromProfileReturnsSameLicensePerMachine

@@ -8,7 +8,7 @@ namespace LogicNP.CryptoLicensing
 	/// </summary>
 	public class RSAKey
 	{
-		internal byte[] namesSet;
+		internal byte[] keyData;
 
 		public string Name { get; set; }
 	}
@@ -18,7 +18,7 @@ namespace LogicNP.CryptoLicensing
 	/// </summary>
 	public class RSAKeyList : IEnumerable
 	{
-		internal List<RSAKey> optionsHandle = new List<RSAKey>();
+		internal List<RSAKey> keys = new List<RSAKey>();
 
 		internal RSAKeyList(CryptoLicenseGenerator generator)
 		{
@@ -26,17 +26,17 @@ namespace LogicNP.CryptoLicensing
 
 		public int Count
 		{
-			get { return optionsHandle.Count; }
+			get { return keys.Count; }
 		}
 
 		public RSAKey this[int index]
 		{
-			get { return optionsHandle[index]; }
+			get { return keys[index]; }
 		}
 
 		public IEnumerator GetEnumerator()
 		{
-			return optionsHandle.GetEnumerator();
+			return keys.GetEnumerator();
 		}
 	}
 }

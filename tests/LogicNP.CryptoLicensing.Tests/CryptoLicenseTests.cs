@@ -217,7 +217,7 @@ namespace LogicNP.CryptoLicensing.Tests
 		{
 			CryptoLicenseGenerator gen = new CryptoLicenseGenerator(384);
 			gen.ID = DateTime.Now.ToFileTime();
-			string serial = gen.DeployGroup();
+			string serial = gen.GenerateSerialCode();
 			CryptoLicense lic = new CryptoLicense(key);
 			Assert.True(lic.IsSerial(serial));
 			Assert.StartsWith("Serial specified.", Assert.Throws<Exception>(() => lic.LicenseCode = serial).Message);

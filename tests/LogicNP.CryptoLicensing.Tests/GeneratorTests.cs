@@ -38,7 +38,7 @@ namespace LogicNP.CryptoLicensing.Tests
 			first.LicenseSettings.MaxUsageDays = 15;
 			Profile second = gen.AddNewProfile("Second");
 			second.LicenseSettings.MaxExecutions = 7;
-			second.wrapperCache["Customer"] = "Bob";
+			second.dataFields["Customer"] = "Bob";
 			string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".netlicproj");
 			try
 			{
@@ -52,7 +52,7 @@ namespace LogicNP.CryptoLicensing.Tests
 					Assert.Equal(gen.GetValidationKey(), loaded.GetValidationKey());
 					Assert.Equal("Extra", loaded.GetFeatureName(4));
 					Assert.Equal("DSN=licences", loaded.LicenseManagement.ConnectionString);
-					Assert.Equal(first.lastQuery, Assert.Single(loaded.Profiles).lastQuery);
+					Assert.Equal(first.guid, Assert.Single(loaded.Profiles).guid);
 					Assert.Equal(0, loaded.ActiveProfileIndex);
 					Assert.Equal(15, loaded.MaxUsageDays);
 					Assert.Equal("Alice", ((PropertiesPlugin)loaded.GetUserDataPluginFromName("Data Fields")).GetPropertyByName("Customer").Value);
@@ -101,9 +101,9 @@ namespace LogicNP.CryptoLicensing.Tests
 			CryptoLicenseGenerator gen = NewProject();
 			Profile a = gen.AddNewProfile("A");
 			Profile b = gen.AddNewProfile("B");
-			Assert.Equal(new int[] { 0, 1, 2 }, gen.Profiles.ConvertAll(p => p.namesSet).ToArray());
+			Assert.Equal(new int[] { 0, 1, 2 }, gen.Profiles.ConvertAll(p => p.id).ToArray());
 			gen.Profiles.Remove(a);
-			Assert.Equal(1, gen.AddNewProfile("C").namesSet);
+			Assert.Equal(1, gen.AddNewProfile("C").id);
 			Assert.Throws<InvalidOperationException>(() => gen.AddNewProfile("B"));
 			Assert.Same(b, gen.GetProfileFromName("B"));
 			Assert.False(gen.SetActiveProfile("missing"));
@@ -111,15 +111,15 @@ namespace LogicNP.CryptoLicensing.Tests
 			PropertiesPlugin fields = DataFields(gen, "Customer");
 			b.LicenseSettings.MaxUsageDays = 9;
 			b.LicenseSettings.DateExpires = new DateTime(2001, 1, 1);
-			b.wrapperCache["Customer"] = "Bob";
+			b.dataFields["Customer"] = "Bob";
 			b.EnableWithGetProfile = false;
 			Assert.False(gen.IsProfileEnabledWithGetProfile("B"));
 			Assert.True(gen.IsProfileEnabledWithGetProfile("C"));
 			DateTime[] expires = { DateTime.Now.AddDays(10), DateTime.Now.AddMonths(10), DateTime.Now.AddYears(10) };
 			for (int unit = 0; unit < 3; unit++)
 			{
-				b.namesHandle = 10;
-				b.valuesMap = (ExpiryTimeSpanUnit)unit;
+				b.timeSpanValue = 10;
+				b.timeSpanUnits = (ExpiryTimeSpanUnit)unit;
 				Assert.True(gen.SetActiveProfile("B"));
 				Assert.InRange((gen.DateExpires - expires[unit]).TotalMinutes, -1, 1);
 			}
@@ -128,7 +128,7 @@ namespace LogicNP.CryptoLicensing.Tests
 			Assert.Equal(9, gen.MaxUsageDays);
 			Assert.Equal("Bob", fields.GetPropertyByName("Customer").Value);
 
-			gen.GetProfileFromName("C").namesHandle = 10;
+			gen.GetProfileFromName("C").timeSpanValue = 10;
 			gen.SetActiveProfile("C");
 			Assert.False(gen.HasDateExpires);
 			Assert.Equal(string.Empty, fields.GetPropertyByName("Customer").Value);
@@ -136,7 +136,7 @@ namespace LogicNP.CryptoLicensing.Tests
 			fields.GetPropertyByName("Customer").SetValue("Carol");
 			gen.CopySettingsToProfile(a);
 			Assert.Equal(3, a.LicenseSettings.MaxExecutions);
-			Assert.Equal("Carol", a.wrapperCache["Customer"]);
+			Assert.Equal("Carol", a.dataFields["Customer"]);
 		}
 
 		[Fact]
@@ -185,7 +185,7 @@ namespace LogicNP.CryptoLicensing.Tests
 				gen.ReplacePlaceholders("%projectname% %date:yyyy% %featurename:2% %maxusagedays% %df:Customer% %key% %licensecode%"));
 			Assert.Equal("Yes True []", gen.ReplacePlaceholders("%detectdaterollback:yn% %detectdaterollback% [%featurename:0%]"));
 			Assert.Equal("100% of Demo, 50%", gen.ReplacePlaceholders("100% of %projectname%, 50%"));
-			gen.lastFont = new string[] { "L0", "L1" };
+			gen.licenseCodes = new string[] { "L0", "L1" };
 			Assert.Equal("L0,0\r\nL1,1\r\n", gen.ReplacePlaceholders("%list:licensecode,index%"));
 			Assert.Equal("LicenseProject", new CryptoLicenseGenerator().ReplacePlaceholders("%projectname%"));
 			Assert.Empty(new CryptoLicenseGenerator().LicenseCodes);

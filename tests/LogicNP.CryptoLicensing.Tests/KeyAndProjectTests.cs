@@ -21,7 +21,7 @@ namespace LogicNP.CryptoLicensing.Tests
 			{
 				CryptoLicense lic = new CryptoLicense();
 				lic.optionsHandle = version;
-				lic.ValidationKey = gen.CloseNode(version);
+				lic.ValidationKey = gen.GetValidationKeyForDictionary(version);
 				Assert.Equal(publicKey, lic.dataHeader);
 				lic.LicenseCode = Convert.ToBase64String(new byte[100]);
 				Assert.Equal(LicenseStatus.SignatureInvalid, lic.Status);
@@ -37,7 +37,7 @@ namespace LogicNP.CryptoLicensing.Tests
 			XmlNode parent = doc.AppendChild(doc.CreateElement("Project"));
 			gen.SaveKeyNode(parent);
 			XmlElement keyNode = (XmlElement)parent.FirstChild;
-			Assert.Equal(gen.Keys[0].namesSet, new CryptoLicenseGenerator().LoadKeyFromNode(keyNode).namesSet);
+			Assert.Equal(gen.Keys[0].keyData, new CryptoLicenseGenerator().LoadKeyFromNode(keyNode).keyData);
 			byte[] value = Convert.FromBase64String(keyNode.GetAttribute("Value"));
 			value[value.Length - 1] ^= 1;
 			keyNode.SetAttribute("Value", Convert.ToBase64String(value));
@@ -64,11 +64,11 @@ namespace LogicNP.CryptoLicensing.Tests
 				foreach (CryptoLicenseGenerator loaded in new[] { new CryptoLicenseGenerator(path), Loaded(new MemoryStream(stream.ToArray())) })
 				{
 					Assert.Equal(gen.GetValidationKey(), loaded.GetValidationKey());
-					Assert.Equal(gen.Keys[0].namesSet, loaded.Keys[0].namesSet);
+					Assert.Equal(gen.Keys[0].keyData, loaded.Keys[0].keyData);
 					Assert.Equal("Test project", loaded.Name);
 					Assert.Equal(xml, loaded.SaveInXmlFormat);
 					Assert.Equal(new[] { "Standard", "Professional", "Enterprise", "Extra" }, Enumerable.Range(1, 4).Select(loaded.GetFeatureName));
-					Assert.Equal(gen.Profiles.Select(p => p.Name + p.lastQuery), loaded.Profiles.Select(p => p.Name + p.lastQuery));
+					Assert.Equal(gen.Profiles.Select(p => p.Name + p.guid), loaded.Profiles.Select(p => p.Name + p.guid));
 					Assert.Equal(14, loaded.Profiles[0].LicenseSettings.MaxUsageDays);
 				}
 			}
@@ -91,7 +91,7 @@ namespace LogicNP.CryptoLicensing.Tests
 			CryptoLicenseGenerator gen = new CryptoLicenseGenerator(384);
 			long id = DateTime.Now.ToFileTime();
 			gen.ID = id;
-			string serial = gen.DeployGroup();
+			string serial = gen.GenerateSerialCode();
 			Profile profile = null;
 			Assert.Equal(id, gen.ValidateSerial(serial, ref profile));
 			Assert.Same(gen.Profiles[0], profile);

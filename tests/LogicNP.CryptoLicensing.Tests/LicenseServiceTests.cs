@@ -133,7 +133,7 @@ namespace LogicNP.CryptoLicensing.Tests
 		{
 			CryptoLicenseGenerator gen = new CryptoLicenseGenerator(384);
 			gen.ID = DateTime.Now.ToFileTime();
-			string serial = gen.DeployGroup();
+			string serial = gen.GenerateSerialCode();
 			CryptoLicense license = License();
 			SerialValidationResult result = SerialValidationResult.Success, notASerial = SerialValidationResult.Success;
 			List<string> requests = service.Requests(() => result = license.GetLicenseFromSerial(serial));

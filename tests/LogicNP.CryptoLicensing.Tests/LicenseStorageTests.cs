@@ -281,7 +281,7 @@ namespace LogicNP.CryptoLicensing.Tests
 			finally
 			{
 				LicenseManager.CurrentContext = previous;
-				CryptoLicenseProvider.namesSet.Remove(typeof(LicensedComponent));
+				CryptoLicenseProvider.licenses.Remove(typeof(LicensedComponent));
 				registered.Remove();
 			}
 		}

@@ -53,7 +53,7 @@ namespace LogicNP.CryptoLicensing.Tests
 		public void NewProjectHoldsTheTwelvePluginsFoundByName()
 		{
 			CryptoLicenseGenerator gen = new CryptoLicenseGenerator(384);
-			Assert.Equal(names, gen.get_DisableCommand().Cast<PluginInfo>().Select(p => p.GetPlugin().GetName()));
+			Assert.Equal(names, gen.GetPlugins().Cast<PluginInfo>().Select(p => p.GetPlugin().GetName()));
 			foreach (string name in names)
 			{
 				Assert.Same(gen, gen.GetPluginFromName(name).Generator);
@@ -101,7 +101,7 @@ namespace LogicNP.CryptoLicensing.Tests
 			gen.CopySettingsToProfile(gen.Profiles[0]);
 
 			CryptoLicenseGenerator loaded = Reload(gen, null);
-			Assert.Equal(names, loaded.get_DisableCommand().Cast<PluginInfo>().Select(p => p.GetPlugin().GetName()));
+			Assert.Equal(names, loaded.GetPlugins().Cast<PluginInfo>().Select(p => p.GetPlugin().GetName()));
 			basic = Plugin<BasicSettingsPlugin>(loaded, "Basic");
 			Assert.Equal(new object[] { true, 20, "%licensecode%-%projectname%", false }, new object[] { basic.splitLicenseCode, basic.charsPerLine, basic.templateString, basic.Enabled });
 			Assert.Equal("some text", loaded.GetUserDataPluginFromName("Simple Text").GetUserData());
@@ -178,7 +178,7 @@ namespace LogicNP.CryptoLicensing.Tests
 			gen.SetUserDataPlugin(fields);
 			gen.InitUserData();
 			Assert.Equal("Name=Alice#Company=ACME", gen.UserData);
-			Assert.Equal("ACME", gen.FreeNode("Company"));
+			Assert.Equal("ACME", gen.GetDataFieldValue("Company"));
 			gen.UserData = "kept";
 			gen.InitUserData();
 			Assert.Equal("kept", gen.UserData);
@@ -203,17 +203,17 @@ namespace LogicNP.CryptoLicensing.Tests
 				CryptoLicenseGenerator gen = new CryptoLicenseGenerator(384);
 				CryptoLicenseGenerator loaded = Reload(gen, plugin, built.CompiledAssembly);
 				Assert.False(loaded.GetPluginFromName("Extra").Enabled);
-				Assert.Equal(string.Empty, loaded.ToggleVector());
+				Assert.Equal(string.Empty, loaded.GetAndClearLoadErrors());
 				Assert.NotNull(Reload(loaded, null, built.CompiledAssembly).GetPluginFromName("Extra"));
 
 				loaded = Reload(gen, plugin);
 				Assert.Null(loaded.GetPluginFromName("Extra"));
-				Assert.StartsWith("\nCould not load plugin ExtraPlugin: ", loaded.ToggleVector());
+				Assert.StartsWith("\nCould not load plugin ExtraPlugin: ", loaded.GetAndClearLoadErrors());
 				XmlDocument com = new XmlDocument();
 				com.LoadXml("<Plugin CLSID=\"{6F8D1E52-0C1B-4A53-9A11-2B0E5C3D7A41}\"><Settings /></Plugin>");
-				Assert.StartsWith("\nCould not load plugin {6F8D1E52-0C1B-4A53-9A11-2B0E5C3D7A41}: ", Reload(gen, com).ToggleVector());
+				Assert.StartsWith("\nCould not load plugin {6F8D1E52-0C1B-4A53-9A11-2B0E5C3D7A41}: ", Reload(gen, com).GetAndClearLoadErrors());
 				plugin.DocumentElement.SetAttribute("Codebase", Path.Combine(dir, "ExtraPlugin.dll"));
-				Assert.Equal("\nCould not load plugin : Plugins are only supported in Enterprise edition", Reload(gen, plugin, built.CompiledAssembly).ToggleVector());
+				Assert.Equal("\nCould not load plugin : Plugins are only supported in Enterprise edition", Reload(gen, plugin, built.CompiledAssembly).GetAndClearLoadErrors());
 			}
 			finally
 			{

@@ -96,7 +96,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
                     for (int n = 0; n < Generator.CodesToGenerate; ++n)
                     {
-                        Generator.previousReason = n;
+                        Generator.currentCodeIndex = n;
                         var updatedContent = Generator.ReplacePlaceholders(fileContent);
 
                         using (StreamWriter writer = new StreamWriter(Generator.ReplacePlaceholders(generateFilePath), fileMode == SaveFileMode.Append))

@@ -47,7 +47,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 			{
 				for (int n = 0; n < Generator.CodesToGenerate; ++n)
 				{
-					Generator.previousReason = n;
+					Generator.currentCodeIndex = n;
 					NameValueCollection values = new NameValueCollection();
 					foreach (string pair in postData.Split(new char[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
 					{

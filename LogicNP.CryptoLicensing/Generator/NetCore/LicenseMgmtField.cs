@@ -62,13 +62,13 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
 		internal object GetValue(CryptoLicenseGenerator generator)
 		{
-			int index = generator.previousReason;
+			int index = generator.currentCodeIndex;
 			switch (scope)
 			{
 				case LicenseMgmtFieldScope.LicFeature:
 					return generator.IsFeaturePresentEx(featureId, false);
 				case LicenseMgmtFieldScope.DataField:
-					return generator.FreeNode(suffix);
+					return generator.GetDataFieldValue(suffix);
 			}
 			switch (suffix.ToLower())
 			{

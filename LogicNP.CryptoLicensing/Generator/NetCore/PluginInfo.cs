@@ -78,7 +78,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 				return Assembly.LoadFrom(codebase).GetType(typeName, true);
 			}
 			Type type = typeof(PluginInfo).Assembly.GetType(typeName);
-			foreach (Assembly assembly in generator.previousLine)
+			foreach (Assembly assembly in generator.pluginSearchAssemblies)
 			{
 				if (type == null)
 				{

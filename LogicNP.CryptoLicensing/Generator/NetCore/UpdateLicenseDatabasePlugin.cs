@@ -69,7 +69,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
                 sb.Append(licenseCode);
             }
 
-            CryptoLicense license = generator.OrderPciture();
+            CryptoLicense license = generator.NewLicenseInstance();
             license.ValidationKey = generator.GetValidationKey();
             license.LicenseServiceURL = generator.lastQuery;
             license.LicenseServiceSettingsFilePath = generator.LicenseServiceSettingsFilePath;
