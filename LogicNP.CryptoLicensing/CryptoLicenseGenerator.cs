@@ -139,7 +139,7 @@ namespace LogicNP.CryptoLicensing
 				throw new InvalidOperationException( "Projects cannot be created or saved in the Sales Edition." ) ;
 			}
 
-			RSAKey key = CreateKey( keyStrength, projectName );
+			CreateKey( keyStrength, projectName );
 			ActiveKeyIndex = 0 ;
 
 			if ( dataHeader == null )
@@ -157,18 +157,18 @@ namespace LogicNP.CryptoLicensing
 			int PropertiesPluginIndex = plugins.Add( new PluginInfo(String.Empty, "PropertiesPlugin", this));
 			propertiesPlugin = ((PluginInfo)plugins[PropertiesPluginIndex]).GetPlugin() as PropertiesPlugin;
 			plugins.Add(new PluginInfo(String.Empty, "ExternalProgramsPlugin", this));
-			int MachineCodePluginIndex = plugins.Add(new PluginInfo(String.Empty, "LocalMachineCodePlugin", this));
+			plugins.Add(new PluginInfo(String.Empty, "LocalMachineCodePlugin", this));
             activeMachineCodePlugin = ((PluginInfo)plugins[plugins.Count - 1]).GetPlugin() as MachineCodePlugin;
 
 			plugins.Add(new PluginInfo(String.Empty, "ExplicitMachineCodePlugin", this));
-			int TestModeMachineCodePluginIndex = plugins.Add(new PluginInfo(String.Empty, "TestModeMachineCodePlugin", this));
+			plugins.Add(new PluginInfo(String.Empty, "TestModeMachineCodePlugin", this));
 
-			int HttpPostPluginIndex = plugins.Add(new PluginInfo(String.Empty, "HttpPostPlugin", this));
+			plugins.Add(new PluginInfo(String.Empty, "HttpPostPlugin", this));
 
 			plugins.Add(new PluginInfo(String.Empty, "SQLDBWorker", this));
             activeDBWorkerPlugin = ((PluginInfo)plugins[plugins.Count - 1]).GetPlugin() as CryptoLicenseGeneratorDBWorkerPlugin;
 
-            int OleDBWorkerPluginIndex = plugins.Add(new PluginInfo(String.Empty, "OLEDBWorker", this));
+            plugins.Add(new PluginInfo(String.Empty, "OLEDBWorker", this));
 			plugins.Add(new PluginInfo(String.Empty, "UpdateLicenseDatabasePlugin", this));
 			
 			if ( IncreaseFeature( ServerSite.optionsHandle ) )
@@ -189,7 +189,7 @@ namespace LogicNP.CryptoLicensing
 				nextAddress.Add( defaultProfile ) ;
 			}
             
-			int lFeatureIndex = featureNames.Add("Standard");
+			featureNames.Add("Standard");
 			featureNames.Add("Professional");
 			featureNames.Add("Enterprise");
 
@@ -201,7 +201,7 @@ namespace LogicNP.CryptoLicensing
 		public CryptoLicenseGenerator( string filepath )
 		{
 			InitObject() ;
-			bool Load = LoadProject( filepath ) ;
+			LoadProject( filepath );
 		}
 
         [EditorBrowsable(EditorBrowsableState.Never)]
@@ -877,7 +877,7 @@ namespace LogicNP.CryptoLicensing
             
 			if (projectFileVersion <= 3.2f)
 			{
-				LicenseFeatures flags = (LicenseFeatures)(Int32)MenuSerializer.ReadAttribute(profileNode, "Features", (UInt32)(Int32)res.licenseSettings.Features);
+				LicenseFeatures flags = (LicenseFeatures)MenuSerializer.ReadAttribute(profileNode, "Features", (UInt32)res.licenseSettings.Features);
 				if (flags != default(LicenseFeatures))
 				{
 					res.licenseSettings.set_UnregisterReference(BitConverter.GetBytes((UInt32)flags));
@@ -997,19 +997,19 @@ namespace LogicNP.CryptoLicensing
 
 			if (projectFileVersion < 3.2f)
 			{
-                int _MachineCodePluginIndex = plugins.Add(new PluginInfo(String.Empty, "LocalMachineCodePlugin", this));
-                 int _TestModeMachineCodePluginIndex = plugins.Add(new PluginInfo(String.Empty, "ExplicitMachineCodePlugin", this));
-                  int _TestModeMachineCodePluginIndex2 = plugins.Add(new PluginInfo(String.Empty, "TestModeMachineCodePlugin", this));
+                plugins.Add(new PluginInfo(String.Empty, "LocalMachineCodePlugin", this));
+                 plugins.Add(new PluginInfo(String.Empty, "ExplicitMachineCodePlugin", this));
+                  plugins.Add(new PluginInfo(String.Empty, "TestModeMachineCodePlugin", this));
 			}
 
 			if (projectFileVersion <= 3.4f)
 			{
-				int HttpPostPluginIndex = plugins.Add(new PluginInfo(String.Empty, "HttpPostPlugin", this));
+				plugins.Add(new PluginInfo(String.Empty, "HttpPostPlugin", this));
 			}
 			if (projectFileVersion < 3.6f)
 			{
                 plugins.Add(new PluginInfo(String.Empty, "SQLDBWorker", this));
-                int OleDBWorkerPluginIndex = plugins.Add(new PluginInfo(String.Empty, "OLEDBWorker", this));
+                plugins.Add(new PluginInfo(String.Empty, "OLEDBWorker", this));
 			}
 			if (projectFileVersion < CurrentProjectFileVersion)
 			{
@@ -1050,16 +1050,16 @@ namespace LogicNP.CryptoLicensing
 					XmlNode settingsNode = pluginNode.FirstChild ;
                     try
                     {
-                        bool Configured = pluginInfo.GetPlugin().LoadSettings(settingsNode);
+                        pluginInfo.GetPlugin().LoadSettings(settingsNode);
                     }
                     catch { }
                 }
-                int index = plugins.Add(pluginInfo) ;
+                plugins.Add(pluginInfo);
 			}
 			catch (Exception pluginCreateException )
 			{
 				loadErrors.Add( new Exception(String.Format( "Could not load plugin {0}: {1}",
-					pluginInfo != null ? (object)pluginInfo.GetTypeNameOrClsid() : String.Empty, pluginCreateException.Message ), 
+					pluginInfo != null ? pluginInfo.GetTypeNameOrClsid() : String.Empty, pluginCreateException.Message ), 
 					pluginCreateException )) ;	
 			}		
 		}
@@ -1071,7 +1071,7 @@ namespace LogicNP.CryptoLicensing
 			foreach ( PluginInfo pluginInfo in plugins )
 			{
 				XmlNode pluginNode = CreatePluginNode( cspXML, pluginInfo ) ;
-				XmlNode addedPluginNode = pluginsNode.AppendChild( pluginNode ) ;
+				pluginsNode.AppendChild( pluginNode );
 			}
 
 			return pluginsNode;
@@ -1080,17 +1080,17 @@ namespace LogicNP.CryptoLicensing
 		internal XmlNode CreatePluginNode( XmlDocument cspXML, PluginInfo pluginInfo )
 		{
 			XmlNode pluginNode = cspXML.CreateElement( "Plugin" );
-			XmlAttribute codebaseAttribute = MenuSerializer.AppendAttribute( pluginNode, "Codebase", 
+			MenuSerializer.AppendAttribute( pluginNode, "Codebase", 
 				MenuSerializer.GetRelativeCodebase( projectFilePath, pluginInfo.codebase ));
-			XmlAttribute typeNameAttribute = MenuSerializer.AppendAttribute( pluginNode, "TypeName", pluginInfo.typeName);
-			XmlAttribute clsidAttribute = MenuSerializer.AppendAttribute( pluginNode, "CLSID", pluginInfo.clsid );
+			MenuSerializer.AppendAttribute( pluginNode, "TypeName", pluginInfo.typeName);
+			MenuSerializer.AppendAttribute( pluginNode, "CLSID", pluginInfo.clsid );
 
 			XmlNode settingsNode = cspXML.CreateElement( "Settings" );
 			pluginNode.AppendChild( settingsNode );			
 
             try
             {
-                bool Configured = pluginInfo.GetPlugin().SaveSettings(settingsNode);
+                pluginInfo.GetPlugin().SaveSettings(settingsNode);
             }
             catch { }
 
@@ -1171,10 +1171,10 @@ namespace LogicNP.CryptoLicensing
             byte[] modulus1 = BuilderStream.DisconnectGroup(new byte[][] { ToggleProject(optionsHandle), key.keyData }, ProcessList.CALG_MD5);
 			byte[] data = MenuSerializer.UncheckRegistry(new byte[][] {modulus1, key.keyData});
 
-			XmlAttribute valueAttribute = MenuSerializer.AppendAttribute( keyNode, "Value", 
+			MenuSerializer.AppendAttribute( keyNode, "Value", 
 				Convert.ToBase64String( data ));
-			XmlAttribute nameAttribute = MenuSerializer.AppendAttribute( keyNode, "Name", key.Name );
-			XmlNode returnNode=parent.AppendChild(keyNode);
+			MenuSerializer.AppendAttribute( keyNode, "Name", key.Name );
+			parent.AppendChild(keyNode);
 		}
 
 		internal bool SaveProjectToXml( XmlDocument cspXML )
@@ -1183,28 +1183,28 @@ namespace LogicNP.CryptoLicensing
 			XmlNode root = cspXML.CreateElement( "Project" );
 			cspXML.AppendChild(root);
 			
-			XmlAttribute nameAttribute = MenuSerializer.AppendAttribute(root, "Name", projectName);
-			XmlAttribute projectFileVersionAttribute = MenuSerializer.AppendAttribute(root, "ProjectFileVersion", CurrentProjectFileVersion);
-			XmlAttribute activeKeyIndexAttribute = MenuSerializer.AppendAttribute(root, "ActiveKeyIndex", ActiveKeyIndex);
-			XmlAttribute serialGroupingCountAttribute = MenuSerializer.AppendAttribute(root, "SerialGroupingCount", serialGroupingCount);
-            XmlAttribute addPaddingToSerialAttribute = MenuSerializer.AppendAttribute(root, "AddPaddingToSerial", addPaddingToSerial);
+			MenuSerializer.AppendAttribute(root, "Name", projectName);
+			MenuSerializer.AppendAttribute(root, "ProjectFileVersion", CurrentProjectFileVersion);
+			MenuSerializer.AppendAttribute(root, "ActiveKeyIndex", ActiveKeyIndex);
+			MenuSerializer.AppendAttribute(root, "SerialGroupingCount", serialGroupingCount);
+            MenuSerializer.AppendAttribute(root, "AddPaddingToSerial", addPaddingToSerial);
             if (activeUserDataPlugin != null)
             {
-                XmlAttribute activeUserDataPluginAttribute = MenuSerializer.AppendAttribute(root, "ActiveUserDataPlugin", activeUserDataPlugin.GetName());
+                MenuSerializer.AppendAttribute(root, "ActiveUserDataPlugin", activeUserDataPlugin.GetName());
             }
             if (activePostProcessorPlugin != null)
             {
-                XmlAttribute activePostProcessorPluginAttribute = MenuSerializer.AppendAttribute(root, "ActivePostProcessorPlugin", activePostProcessorPlugin.GetName());
+                MenuSerializer.AppendAttribute(root, "ActivePostProcessorPlugin", activePostProcessorPlugin.GetName());
             }
             if (activeMachineCodePlugin != null)
             {
-                XmlAttribute activeMachineCodePluginAttribute = MenuSerializer.AppendAttribute(root, "ActiveMachineCodePlugin", activeMachineCodePlugin.GetName());
+                MenuSerializer.AppendAttribute(root, "ActiveMachineCodePlugin", activeMachineCodePlugin.GetName());
             }
             if (activeDBWorkerPlugin != null)
             {
-                XmlAttribute activeDBWorkerPluginAttribute = MenuSerializer.AppendAttribute(root, "ActiveDBWorkerPlugin", activeDBWorkerPlugin.GetName());
+                MenuSerializer.AppendAttribute(root, "ActiveDBWorkerPlugin", activeDBWorkerPlugin.GetName());
             }
-            XmlAttribute serviceParamEncryptionModeAttribute = MenuSerializer.AppendAttribute(root, "ServiceParamEncryptionMode", (int)this.ServiceParamEncryptionMode);
+            MenuSerializer.AppendAttribute(root, "ServiceParamEncryptionMode", (int)this.ServiceParamEncryptionMode);
 			foreach ( RSAKey key in keys )
 			{
 				AppendKeyNode( root, key ) ;
@@ -1213,34 +1213,34 @@ namespace LogicNP.CryptoLicensing
 			if (featureNames.Count > 0)
 			{
 				XmlNode featuresNode = cspXML.CreateElement("Features");
-				XmlAttribute valueAttribute = MenuSerializer.AppendAttribute( featuresNode, "Value", JoinFeatureNames() );
+				MenuSerializer.AppendAttribute( featuresNode, "Value", JoinFeatureNames() );
 				root.AppendChild(featuresNode);
 			}
 
 			XmlNode licenseServiceURLNode = cspXML.CreateElement("LicenseServiceURL");
-			XmlAttribute valueAttribute1 = MenuSerializer.AppendAttribute( licenseServiceURLNode, "Value", lastQuery );
+			MenuSerializer.AppendAttribute( licenseServiceURLNode, "Value", lastQuery );
 			if (!String.IsNullOrEmpty( reason ))
 			{
-				XmlAttribute licenseServiceSettingsFilePath = MenuSerializer.AppendAttribute( licenseServiceURLNode, "SettingsFilePath", reason );
+				MenuSerializer.AppendAttribute( licenseServiceURLNode, "SettingsFilePath", reason );
 			}
 			root.AppendChild( licenseServiceURLNode );
 
             XmlNode hostAssemblyNode = cspXML.CreateElement("HostAssemblyPath");
-            XmlAttribute valueAttribute2 = MenuSerializer.AppendAttribute(hostAssemblyNode, "Value", hostAssemblyPath);
-            XmlNode hostAssemblyNode1 = root.AppendChild(hostAssemblyNode);
+            MenuSerializer.AppendAttribute(hostAssemblyNode, "Value", hostAssemblyPath);
+            root.AppendChild(hostAssemblyNode);
 
             XmlNode licenseServerFolderPathNode = cspXML.CreateElement("LicenseServiceFolderPath");
-            XmlAttribute valueAttribute3 = MenuSerializer.AppendAttribute(licenseServerFolderPathNode, "Value", licenseServiceFolderPath);
+            MenuSerializer.AppendAttribute(licenseServerFolderPathNode, "Value", licenseServiceFolderPath);
 			root.AppendChild( licenseServerFolderPathNode );
 
 			XmlNode pluginsNode = CreatePluginsNode( cspXML ) ;
-			XmlNode pluginsNode1 = root.AppendChild( pluginsNode ) ;
+			root.AppendChild( pluginsNode );
 
 			XmlNode profilesNode = CreateProfilesNode( cspXML ) ;
 			root.AppendChild( profilesNode ) ;
 
 			XmlNode licMgmtNode = cspXML.CreateElement("LicMgmt");
-			XmlNode licMgmtNode1 = root.AppendChild(licMgmtNode);
+			root.AppendChild(licMgmtNode);
 			SaveLicenseManagementSettings(licMgmtNode);
 
 			return true;
@@ -1248,10 +1248,10 @@ namespace LogicNP.CryptoLicensing
 
         private void SaveLicenseManagementSettings(XmlNode licmgmt)
         {
-            XmlAttribute handlerSet = MenuSerializer.AppendAttribute(licmgmt, "ConnString", licenseManagement.ConnectionString);
-            XmlAttribute windowList = MenuSerializer.AppendAttribute(licmgmt, "AddToDatabase", licenseManagement.AddToDatabase);
-            XmlAttribute userDataPosition = MenuSerializer.AppendAttribute(licmgmt, "TableNamePrefix", licenseManagement.TableNamePrefix);
-            XmlAttribute optionsHandle = MenuSerializer.AppendAttribute(licmgmt, "TableNameSuffix", licenseManagement.TableNameSuffix);
+            MenuSerializer.AppendAttribute(licmgmt, "ConnString", licenseManagement.ConnectionString);
+            MenuSerializer.AppendAttribute(licmgmt, "AddToDatabase", licenseManagement.AddToDatabase);
+            MenuSerializer.AppendAttribute(licmgmt, "TableNamePrefix", licenseManagement.TableNamePrefix);
+            MenuSerializer.AppendAttribute(licmgmt, "TableNameSuffix", licenseManagement.TableNameSuffix);
 
         }
 
@@ -1273,7 +1273,7 @@ namespace LogicNP.CryptoLicensing
 				foreach ( Profile myProfileSettings in nextAddress )
 				{
 					XmlNode profileNode = CreateProfileNode( cspXML, myProfileSettings ) ;
-					XmlNode addedprofileNode = profilesNode.AppendChild( profileNode ) ;
+					profilesNode.AppendChild( profileNode );
 				}
 			}
 			catch{}	
@@ -1286,109 +1286,109 @@ namespace LogicNP.CryptoLicensing
 		{
 			XmlNode profileNode = cspXML.CreateElement("Profile");
 
-			XmlAttribute nameAttribute = MenuSerializer.AppendAttribute(profileNode, "Name", profileSettings.name);			
-			XmlAttribute useFromGetProfileAttribute = MenuSerializer.AppendAttribute(profileNode, "EnableWithGetProfile", 
+			MenuSerializer.AppendAttribute(profileNode, "Name", profileSettings.name);			
+			MenuSerializer.AppendAttribute(profileNode, "EnableWithGetProfile", 
 				profileSettings.enableWithGetProfile);
 			
-			XmlAttribute useFromSerialAttribute = MenuSerializer.AppendAttribute(profileNode, "EnableWithSerials", profileSettings.enableWithSerials);
-			XmlAttribute expiryDaysAttribute = MenuSerializer.AppendAttribute(profileNode, "TimeSpanValue", profileSettings.timeSpanValue);
-			XmlAttribute expiryUnitAttribute = MenuSerializer.AppendAttribute(profileNode, "TimeSpanUnits", (Int32)profileSettings.timeSpanUnits);
-			XmlAttribute validationModeAttribute = MenuSerializer.AppendAttribute( profileNode, "SerialValidationMode",
+			MenuSerializer.AppendAttribute(profileNode, "EnableWithSerials", profileSettings.enableWithSerials);
+			MenuSerializer.AppendAttribute(profileNode, "TimeSpanValue", profileSettings.timeSpanValue);
+			MenuSerializer.AppendAttribute(profileNode, "TimeSpanUnits", (Int32)profileSettings.timeSpanUnits);
+			MenuSerializer.AppendAttribute( profileNode, "SerialValidationMode",
 				(Int32)profileSettings.serialValidationMode);
             
-			XmlAttribute addLicensesToLicenseManagementTableAttribute = MenuSerializer.AppendAttribute( profileNode, "AddGeneratedLicensesToLicenseManagementTable",
+			MenuSerializer.AppendAttribute( profileNode, "AddGeneratedLicensesToLicenseManagementTable",
 				profileSettings.addGeneratedLicensesToLicenseManagementTable );
 
-			XmlAttribute hasMaxSerialValidationAttribute = MenuSerializer.AppendAttribute( profileNode, "HasMaxSerialValidations",
+			MenuSerializer.AppendAttribute( profileNode, "HasMaxSerialValidations",
 				profileSettings.hasMaxSerialValidations );
-			XmlAttribute maxSerialValidationAttribute = MenuSerializer.AppendAttribute( profileNode, "MaxSerialValidations",
+			MenuSerializer.AppendAttribute( profileNode, "MaxSerialValidations",
 				profileSettings.maxSerialValidations );
 
-			XmlAttribute getProfileReturnsSameLicenseAttribute = MenuSerializer.AppendAttribute( profileNode, "GetLicenseFromProfileReturnsSameLicensePerMachine",
+			MenuSerializer.AppendAttribute( profileNode, "GetLicenseFromProfileReturnsSameLicensePerMachine",
 				profileSettings.GetLicenseFromProfileReturnsSameLicensePerMachine );
-			XmlAttribute guidAttribute = MenuSerializer.AppendAttribute( profileNode, "Guid", profileSettings.guid.ToString("B"));
-			XmlAttribute idAttribute = MenuSerializer.AppendAttribute( profileNode, "ID", profileSettings.id.ToString());
+			MenuSerializer.AppendAttribute( profileNode, "Guid", profileSettings.guid.ToString("B"));
+			MenuSerializer.AppendAttribute( profileNode, "ID", profileSettings.id.ToString());
 
 			if ( ! MenuSerializer.ExtractQueue( profileSettings.licenseSettings.nameInitialized ))
 			{	
-				XmlAttribute featuresExAttribute = MenuSerializer.AppendAttribute( profileNode, "FeaturesEx",
+				MenuSerializer.AppendAttribute( profileNode, "FeaturesEx",
 					Convert.ToBase64String(profileSettings.licenseSettings.nameInitialized));
 			}
 
-			XmlAttribute licenseeDetailAttribute = MenuSerializer.AppendAttribute( profileNode, "NumberOfUsers",
+			MenuSerializer.AppendAttribute( profileNode, "NumberOfUsers",
                 profileSettings.licenseSettings.wrapperCache );
 			
-			XmlAttribute dateExpiresAttribute = MenuSerializer.AppendAttribute(profileNode, "DateExpires", 
+			MenuSerializer.AppendAttribute(profileNode, "DateExpires", 
 				profileSettings.licenseSettings.DateExpires.Ticks );
-			XmlAttribute machineCodeAttribute = MenuSerializer.AppendAttribute(profileNode, "MachineCode", 
+			MenuSerializer.AppendAttribute(profileNode, "MachineCode", 
 				profileSettings.licenseSettings.MachineCode != null ? Convert.ToBase64String(profileSettings.licenseSettings.MachineCode) : string.Empty );
-			XmlAttribute licenseServerMachineCodeAttribute = MenuSerializer.AppendAttribute(profileNode, "LicenseServerMachineCode",
+			MenuSerializer.AppendAttribute(profileNode, "LicenseServerMachineCode",
 				profileSettings.licenseSettings.LicenseServerMachineCode != null ? Convert.ToBase64String(profileSettings.licenseSettings.LicenseServerMachineCode) : string.Empty);
 			
-			XmlAttribute validAtDesignTimeAttribute = MenuSerializer.AppendAttribute( profileNode, "ValidAtDesignTime",
+			MenuSerializer.AppendAttribute( profileNode, "ValidAtDesignTime",
 				profileSettings.licenseSettings.ValidAtDesignTime );
-			XmlAttribute validAtRunTimeAttribute = MenuSerializer.AppendAttribute( profileNode, "ValidAtRunTime",
+			MenuSerializer.AppendAttribute( profileNode, "ValidAtRunTime",
 				profileSettings.licenseSettings.ValidAtRunTime );
-			XmlAttribute hasSeparateRuntimeLicenseAttribute = MenuSerializer.AppendAttribute( profileNode, "HasSeparateRuntimeLicense",
+			MenuSerializer.AppendAttribute( profileNode, "HasSeparateRuntimeLicense",
 				profileSettings.licenseSettings.HasSeparateRuntimeLicense );
-			XmlAttribute explicitRunTimeLicenseCodeAttribute = MenuSerializer.AppendAttribute( profileNode, "ExplicitRunTimeLicenseCode",
+			MenuSerializer.AppendAttribute( profileNode, "ExplicitRunTimeLicenseCode",
 				profileSettings.licenseSettings.ExplicitRunTimeLicenseCode );
 
-			XmlAttribute maxActivationsAttribute = MenuSerializer.AppendAttribute( profileNode, "MaxActivations",
+			MenuSerializer.AppendAttribute( profileNode, "MaxActivations",
 				profileSettings.licenseSettings.MaxActivations );
-			XmlAttribute activationsAreFloatingAttribute = MenuSerializer.AppendAttribute( profileNode, "ActivationsAreFloating",
+			MenuSerializer.AppendAttribute( profileNode, "ActivationsAreFloating",
 				profileSettings.licenseSettings.ActivationsAreFloating );
-			XmlAttribute floatingHeartBeatInterval = MenuSerializer.AppendAttribute( profileNode, "FloatingHeartBeatInterval",
+			MenuSerializer.AppendAttribute( profileNode, "FloatingHeartBeatInterval",
 				profileSettings.licenseSettings.FloatingHeartBeatInterval );
 			Int32 floatingUserExpiresAfter = 0 ;
 			LeasePeriodUnit floatingUserExpiresAfterTimeUnit = 0 ;
 			MenuSerializer.FromTimeSpan( out floatingUserExpiresAfter, out floatingUserExpiresAfterTimeUnit,
 				profileSettings.licenseSettings.FloatingLeasePeriod );
-			XmlAttribute floatingUserExpiresAfterAttribute = MenuSerializer.AppendAttribute( profileNode, "FloatingLeasePeriodValue",
+			MenuSerializer.AppendAttribute( profileNode, "FloatingLeasePeriodValue",
 				floatingUserExpiresAfter );
-			XmlAttribute floatingUserExpiresAfterTimeUnitAttribute = MenuSerializer.AppendAttribute( profileNode, "FloatingLeasePeriodUnits",
+			MenuSerializer.AppendAttribute( profileNode, "FloatingLeasePeriodUnits",
 				(Int32) floatingUserExpiresAfterTimeUnit );
 
-			XmlAttribute countMaxDaysOfUseAttribute = MenuSerializer.AppendAttribute( profileNode, "MaxUsageDays",
+			MenuSerializer.AppendAttribute( profileNode, "MaxUsageDays",
 				profileSettings.licenseSettings.MaxUsageDays );
-			XmlAttribute countMaxUniqueDaysOfUseAttribute = MenuSerializer.AppendAttribute( profileNode, "MaxUniqueUsageDays",
+			MenuSerializer.AppendAttribute( profileNode, "MaxUniqueUsageDays",
 				profileSettings.licenseSettings.MaxUniqueUsageDays );
-			XmlAttribute countMaxDaysOfExecutionAttribute = MenuSerializer.AppendAttribute( profileNode, "MaxExecutions",
+			MenuSerializer.AppendAttribute( profileNode, "MaxExecutions",
 				profileSettings.licenseSettings.MaxExecutions );
-			XmlAttribute countMaxHoursOfExecutionAttribute = MenuSerializer.AppendAttribute( profileNode, "MaxRuntime",
+			MenuSerializer.AppendAttribute( profileNode, "MaxRuntime",
 				profileSettings.licenseSettings.MaxRuntime );
-			XmlAttribute countMaxExecutionsAttribute = MenuSerializer.AppendAttribute( profileNode, "MaxCumulativeRuntime", 
+			MenuSerializer.AppendAttribute( profileNode, "MaxCumulativeRuntime", 
 				profileSettings.licenseSettings.MaxCumulativeRuntime );
-			XmlAttribute countMaxInstancesAttribute = MenuSerializer.AppendAttribute( profileNode, "MaxInstances",
+			MenuSerializer.AppendAttribute( profileNode, "MaxInstances",
 				profileSettings.licenseSettings.MaxInstances );
 
-			XmlAttribute notifyServiceOnValidationAttribute = MenuSerializer.AppendAttribute( profileNode, "NotifyServiceOnValidation",
+			MenuSerializer.AppendAttribute( profileNode, "NotifyServiceOnValidation",
 				profileSettings.licenseSettings.NotifyServiceOnValidation );
-			XmlAttribute enableTamperCheckingAttribute = MenuSerializer.AppendAttribute( profileNode, "EnableTamperChecking",
+			MenuSerializer.AppendAttribute( profileNode, "EnableTamperChecking",
 				profileSettings.licenseSettings.EnableTamperChecking );
 
-			XmlAttribute hostAssemblyNameAttribute = MenuSerializer.AppendAttribute( profileNode, "HostAssemblyName",
+			MenuSerializer.AppendAttribute( profileNode, "HostAssemblyName",
 				profileSettings.licenseSettings.FormatToolbar() );
-			XmlAttribute performHostAssemblyStrongNameVerificationAttribute = MenuSerializer.AppendAttribute( profileNode, "PerformHostAssemblyStrongNameVerification",
+			MenuSerializer.AppendAttribute( profileNode, "PerformHostAssemblyStrongNameVerification",
 				profileSettings.licenseSettings.PerformHostAssemblyStrongNameVerification );
-			XmlAttribute enableAntiDebuggerProtectionAttribute = MenuSerializer.AppendAttribute( profileNode, "EnableAntiDebuggerProtection",
+			MenuSerializer.AppendAttribute( profileNode, "EnableAntiDebuggerProtection",
 				profileSettings.licenseSettings.EnableAntiDebuggerProtection );
 			
 			if ( ! String.IsNullOrEmpty( profileSettings.licenseSettings.AllowedDomains ))
 			{
-				XmlAttribute AllowedDomainsAttribute = MenuSerializer.AppendAttribute( profileNode, "AllowedDomains",
+				MenuSerializer.AppendAttribute( profileNode, "AllowedDomains",
 					profileSettings.licenseSettings.AllowedDomains);
 			}
 
-			XmlAttribute hasProfileNameAttribute = MenuSerializer.AppendAttribute( profileNode, "HasProfileName",
+			MenuSerializer.AppendAttribute( profileNode, "HasProfileName",
 				profileSettings.licenseSettings.HasProfileName );
-			XmlAttribute detectDateRollbackAttribute = MenuSerializer.AppendAttribute( profileNode, "DetectDateRollback",
+			MenuSerializer.AppendAttribute( profileNode, "DetectDateRollback",
 				profileSettings.licenseSettings.DetectDateRollback );
-			XmlAttribute verifyLocalTimeWithServiceAttribute = MenuSerializer.AppendAttribute( profileNode, "VerifyLocalTimeWithService",
+			MenuSerializer.AppendAttribute( profileNode, "VerifyLocalTimeWithService",
 				profileSettings.licenseSettings.VerifyLocalTimeWithService );
-			XmlAttribute performCryptoLicensingStrongNameVerificationAttribute = MenuSerializer.AppendAttribute( profileNode, "PerformCryptoLicensingModuleStrongNameVerification",
+			MenuSerializer.AppendAttribute( profileNode, "PerformCryptoLicensingModuleStrongNameVerification",
 				profileSettings.licenseSettings.PerformCryptoLicensingModuleStrongNameVerification );
-			XmlAttribute disallowInRemoteSessionAttribute = MenuSerializer.AppendAttribute( profileNode, "DisallowInRemoteSession",
+			MenuSerializer.AppendAttribute( profileNode, "DisallowInRemoteSession",
 				profileSettings.licenseSettings.DisallowInRemoteSession );
 
 			if (profileSettings.dataFields.Count > 0)
@@ -1399,8 +1399,8 @@ namespace LogicNP.CryptoLicensing
 				{
                     KeyValuePair<String, String> kvPair = dataFieldEnumerator.Current;
 					XmlNode profileDataFieldNode = MenuSerializer.AppendElement(profileDataFieldsNode, "DataField");
-					XmlAttribute nameAttribute1 = MenuSerializer.AppendAttribute(profileDataFieldNode, "Name", kvPair.Key);
-					XmlAttribute valueAttribute = MenuSerializer.AppendAttribute(profileDataFieldNode, "Value", kvPair.Value);
+					MenuSerializer.AppendAttribute(profileDataFieldNode, "Name", kvPair.Key);
+					MenuSerializer.AppendAttribute(profileDataFieldNode, "Value", kvPair.Value);
 				}
 			}
             

@@ -34,7 +34,7 @@ namespace LogicNP.CryptoLicensing
                     String sql = "select count(*) from {0}";
                     sql = String.Format(sql, m_tableNamePrefix + this.m_tableName);
                     dbCommand.CommandText = sql;
-                    int tableCount = Convert.ToInt32(dbCommand.ExecuteScalar());
+                    dbCommand.ExecuteScalar();
                     return true;
                 }
             }
@@ -52,7 +52,7 @@ namespace LogicNP.CryptoLicensing
                         String sql = "select count(*) from {0}";
                         sql = String.Format(sql, m_tableNamePrefix + this.m_tableName);
                         dbCommand.CommandText = sql;
-                        int tableCount = Convert.ToInt32(dbCommand.ExecuteScalar());
+                        dbCommand.ExecuteScalar();
                         return true;
                     }
                 }
@@ -65,15 +65,14 @@ namespace LogicNP.CryptoLicensing
         {
             try
             {
-                DBWorker dbWorker;
-                using (DbConnection dbConn = (dbWorker = GetDBWorker(m_connectionString)).GetConnection(m_connectionString))
+                using (DbConnection dbConn = GetDBWorker(m_connectionString).GetConnection(m_connectionString))
                 {
                     dbConn.Open();
                     if (IsDBInitialized(dbConn))
                     {
                         bool idExist;
                         bool licenseCodeExist;
-                        Exception ex = HasRequiredColumns(dbConn, out idExist, out licenseCodeExist);
+                        HasRequiredColumns(dbConn, out idExist, out licenseCodeExist);
                         if (idExist && licenseCodeExist)
                         {
                             UpdateLicenseMgmtFields(dbConn);
@@ -93,13 +92,12 @@ namespace LogicNP.CryptoLicensing
             {
                 throw new Exception("Connection string not specified.");
             }
-            bool ok = InitializeDB();
+            InitializeDB();
         }
 
         internal bool InitializeDB()
         {
-            DBWorker dbWorker;
-            using (DbConnection dbConn = (dbWorker = GetDBWorker(m_connectionString)).GetConnection(m_connectionString))
+            using (DbConnection dbConn = GetDBWorker(m_connectionString).GetConnection(m_connectionString))
             {
                 dbConn.Open();
                 m_licenseMgmtFields.Clear();
@@ -254,7 +252,7 @@ namespace LogicNP.CryptoLicensing
                     dbCommand.CommandType = System.Data.CommandType.Text;
                     dbCommand.CommandText = String.Format("Create table {0} (LS_ID {1} NOT NULL)"
                         , m_tableNamePrefix + this.m_tableName, dbWorker.GetLongVarcharTypeDefinition(20));
-                    int rowCount = dbCommand.ExecuteNonQuery();
+                    dbCommand.ExecuteNonQuery();
 
                     dbWorker.CreateClusteredIndex(dbConn, m_tableNamePrefix + this.m_tableName, "LS_ID");
                 }
@@ -278,7 +276,7 @@ namespace LogicNP.CryptoLicensing
                     dbCommand.CommandType = System.Data.CommandType.Text;
                     dbCommand.CommandText = String.Format("ALTER TABLE {0} ADD {1} {2}", m_tableNamePrefix + this.m_tableName
                         , field.name, field.GetTypeDefinition(m_controller, dbWorker));
-                    int rowCount = dbCommand.ExecuteNonQuery();
+                    dbCommand.ExecuteNonQuery();
                 }
             }
             SetLicenseMgmtField(field);
@@ -295,10 +293,10 @@ namespace LogicNP.CryptoLicensing
                 {
                     dbCommand.CommandType = System.Data.CommandType.Text;
                     dbCommand.CommandText = dbWorker.GetColumnDropSQL(m_tableNamePrefix + this.m_tableName, field.name);
-                    int rowCount = dbCommand.ExecuteNonQuery();
+                    dbCommand.ExecuteNonQuery();
                 }
             }
-            bool ok = m_licenseMgmtFields.Remove(field.name.ToLower());
+            m_licenseMgmtFields.Remove(field.name.ToLower());
             m_insertSql = null;
         }
 
@@ -374,7 +372,7 @@ namespace LogicNP.CryptoLicensing
                             {
                                 dbWorker.AddInputParameter(dbCommand, field.name, field.GetValue(m_controller));
                             }
-                            int rowCount = dbCommand.ExecuteNonQuery();
+                            dbCommand.ExecuteNonQuery();
                         }
                     }
                 }

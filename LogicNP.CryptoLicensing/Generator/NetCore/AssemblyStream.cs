@@ -94,15 +94,15 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
         private byte[] Serialize()
         {
-            CustomInfoWriter symbolToken = new CustomInfoWriter();
+            CustomInfoWriter writer = new CustomInfoWriter();
 
             foreach (string name in customInfo.Keys)
             {
-                symbolToken.Write(name.ToString());
-                symbolToken.Write(customInfo[name]?.ToString());
+                writer.Write(name);
+                writer.Write(customInfo[name]);
             }
 
-            return symbolToken.ToArray();
+            return writer.ToArray();
         }
 
         private void Deserialize(byte[] buffer)

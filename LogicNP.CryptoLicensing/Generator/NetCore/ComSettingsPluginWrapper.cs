@@ -115,10 +115,9 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
             {
                 this.settingsUIRequested = true;
                 int windowHandle = this.innerPlugin.GetSettingsUI();
-                int num = windowHandle;
-                if (num != 0)
+                if (windowHandle != 0)
                 {
-                    this.settingsUI = new NativeWindowHost((nint)num);
+                    this.settingsUI = new NativeWindowHost(windowHandle);
                     return this.settingsUI;
                 }
             }

@@ -138,10 +138,9 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
             {
                 this.userDataUIRequested = true;
                 int windowHandle = this.innerPlugin.GetUserDataUI();
-                int num = windowHandle;
-                if (num != 0)
+                if (windowHandle != 0)
                 {
-                    this.userDataUI = new NativeWindowHost((nint)num);
+                    this.userDataUI = new NativeWindowHost(windowHandle);
                     return this.userDataUI;
                 }
             }
@@ -149,8 +148,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
             {
                 return this.userDataUI;
             }
-            Control userDataUI = base.GetUserDataUI();
-            return userDataUI;
+            return base.GetUserDataUI();
         }
     }
 }

@@ -95,13 +95,13 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
             {
                 XmlNode programNode = node.OwnerDocument.CreateElement("Program");
 
-                XmlAttribute pathAttr = MenuSerializer.AppendAttribute(programNode, "Path", program.path);
+                MenuSerializer.AppendAttribute(programNode, "Path", program.path);
 
-                XmlAttribute argumentsAttr = MenuSerializer.AppendAttribute(programNode, "Arguments", program.arguments);
+                MenuSerializer.AppendAttribute(programNode, "Arguments", program.arguments);
 
-                XmlAttribute useShellExecuteAttr = MenuSerializer.AppendAttribute(programNode, "UseShellExecute", program.useShellExecute);
+                MenuSerializer.AppendAttribute(programNode, "UseShellExecute", program.useShellExecute);
 
-                XmlNode n = node.AppendChild(programNode);
+                node.AppendChild(programNode);
             }
         }
 
@@ -120,7 +120,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
                 program.path = MenuSerializer.ReadAttribute(programNode, "Path", program.path);
                 program.arguments = MenuSerializer.ReadAttribute(programNode, "Arguments", program.arguments);
                 program.useShellExecute = MenuSerializer.ReadAttribute(programNode, "UseShellExecute", program.useShellExecute);
-                int c = programs.Add(program);
+                programs.Add(program);
             }
         }
 

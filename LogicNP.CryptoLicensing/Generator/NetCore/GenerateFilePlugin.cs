@@ -36,10 +36,10 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
 
         public override bool SaveSettings(XmlNode node)
         {
-            XmlAttribute templateFileAttr = MenuSerializer.AppendAttribute(node, "TemplateFile", templateFile);
-            XmlAttribute generateTypeAttr = MenuSerializer.AppendAttribute(node, "GenerateType", (int)generateType);
-            XmlAttribute generateFilePathAttr = MenuSerializer.AppendAttribute(node, "GenerateFilePath", generateFilePath);
-            XmlAttribute fileModeAttr = MenuSerializer.AppendAttribute(node, "FileMode", (int)fileMode);
+            MenuSerializer.AppendAttribute(node, "TemplateFile", templateFile);
+            MenuSerializer.AppendAttribute(node, "GenerateType", (int)generateType);
+            MenuSerializer.AppendAttribute(node, "GenerateFilePath", generateFilePath);
+            MenuSerializer.AppendAttribute(node, "FileMode", (int)fileMode);
 
             return base.SaveSettings(node);
         }

@@ -29,8 +29,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
         static ProcessList()
         {
 
-            nint nullPtr = (nint)0;
-            namesSet = nullPtr;
+            namesSet = 0;
 
         }
 

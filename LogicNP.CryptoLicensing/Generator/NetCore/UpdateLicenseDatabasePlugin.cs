@@ -39,7 +39,7 @@ namespace LogicNP.CryptoLicensing.Generator.NetCore
         public override Boolean SaveSettings(XmlNode node)
         {
 
-            XmlAttribute xmlAttributePlugin = MenuSerializer.AppendAttribute(node, "Critical", critical);
+            MenuSerializer.AppendAttribute(node, "Critical", critical);
 
             return (base.SaveSettings(node));
 
