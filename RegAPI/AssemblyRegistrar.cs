@@ -57,19 +57,19 @@ namespace RegAPI
         string runtimeDirectory = RuntimeEnvironment.GetRuntimeDirectory();
 
         // Get potential regasm paths
-        string regasmPath32Bit = Path.Combine(runtimeDirectory, "Regasm.exe");
-        string regasmPath64Bit = null;
+        string runtimeRegasmPath = Path.Combine(runtimeDirectory, "Regasm.exe");
+        string otherBitnessRegasmPath = null;
 
-        if (regasmPath32Bit.Contains("\\Framework64\\"))
+        if (runtimeRegasmPath.Contains("\\Framework64\\"))
         {
-          regasmPath64Bit = regasmPath32Bit.Replace("\\Framework64\\", "\\Framework\\");
+          otherBitnessRegasmPath = runtimeRegasmPath.Replace("\\Framework64\\", "\\Framework\\");
         }
-        else if (regasmPath32Bit.Contains("\\Framework\\"))
+        else if (runtimeRegasmPath.Contains("\\Framework\\"))
         {
-          regasmPath64Bit = regasmPath32Bit.Replace("\\Framework\\", "\\Framework64\\");
+          otherBitnessRegasmPath = runtimeRegasmPath.Replace("\\Framework\\", "\\Framework64\\");
         }
         // Run regasm to do registration/unregistration
-        foreach (string regasmPath in new string[] { regasmPath32Bit, regasmPath64Bit })
+        foreach (string regasmPath in new string[] { runtimeRegasmPath, otherBitnessRegasmPath })
         {
           if (regasmPath != null && File.Exists(regasmPath))
           {
